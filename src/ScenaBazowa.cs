@@ -1,0 +1,40 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem.UI;
+using UnityEngine.UI;
+
+namespace GarvoRia
+{
+    /// <summary>
+    /// Scena bazowa budowana w kodzie: kamera, EventSystem oraz płótna menu i HUD,
+    /// które wypełniają kolejne części gry.
+    /// </summary>
+    public static class ScenaBazowa
+    {
+        /// <summary>Rozdzielczość odniesienia płócien UI.</summary>
+        public static readonly Vector2 Odniesienie = new Vector2(1920f, 1080f);
+
+        public static void Zbuduj()
+        {
+            var kamera = new GameObject("Main Camera", typeof(Camera));
+            kamera.tag = "MainCamera";
+            new GameObject("EventSystem", typeof(EventSystem), typeof(InputSystemUIInputModule));
+            Plotno("MenuCanvas", 0);
+            Plotno("HudCanvas", 10);
+        }
+
+        /// <summary>Płótno nakładkowe skalowane do rozdzielczości odniesienia.</summary>
+        public static GameObject Plotno(string nazwa, int kolejnosc)
+        {
+            var go = new GameObject(nazwa, typeof(RectTransform), typeof(Canvas), typeof(CanvasScaler), typeof(GraphicRaycaster));
+            Canvas c = go.GetComponent<Canvas>();
+            c.renderMode = RenderMode.ScreenSpaceOverlay;
+            c.sortingOrder = kolejnosc;
+            CanvasScaler s = go.GetComponent<CanvasScaler>();
+            s.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
+            s.referenceResolution = Odniesienie;
+            s.matchWidthOrHeight = 0.5f;
+            return go;
+        }
+    }
+}

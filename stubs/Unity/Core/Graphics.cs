@@ -1,0 +1,412 @@
+// Stand-in for Unity's assets and scene components that the game reads back: meshes, materials,
+// shaders, textures, renderers, the Animator, cameras and terrains. Nothing is drawn.
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace UnityEngine
+{
+    public sealed class Mesh : Object
+    {
+        private readonly List<Vector3> verts = new List<Vector3>();
+        private readonly List<int> tris = new List<int>();
+        private readonly List<Vector2> uv0 = new List<Vector2>();
+        private readonly List<Color> cols = new List<Color>();
+        private int declaredVertexCount;
+
+        public Matrix4x4[] bindposes { get; set; } = new Matrix4x4[0];
+        public Bounds bounds { get; set; }
+        public int vertexCount { get { return verts.Count > 0 ? verts.Count : declaredVertexCount; } }
+        public Vector3[] vertices { get { return verts.ToArray(); } set { verts.Clear(); verts.AddRange(value); } }
+        public int[] triangles { get { return tris.ToArray(); } set { tris.Clear(); tris.AddRange(value); } }
+        public Vector2[] uv { get { return uv0.ToArray(); } set { uv0.Clear(); uv0.AddRange(value); } }
+        public Color[] colors { get { return cols.ToArray(); } set { cols.Clear(); cols.AddRange(value); } }
+
+        public void MarkDynamic() { }
+        public void Clear() { verts.Clear(); tris.Clear(); uv0.Clear(); cols.Clear(); declaredVertexCount = 0; }
+        public void SetVertices(List<Vector3> v) { verts.Clear(); verts.AddRange(v); }
+        public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) { uv0.Clear(); uv0.AddRange(uvs); } }
+        public void SetColors(List<Color> c) { cols.Clear(); cols.AddRange(c); }
+        public void SetTriangles(List<int> t, int submesh) { tris.Clear(); tris.AddRange(t); }
+        public void SetTriangles(int[] t, int submesh) { tris.Clear(); tris.AddRange(t); }
+
+        public void RecalculateBounds()
+        {
+            if (verts.Count == 0) { bounds = new Bounds(Vector3.zero, Vector3.zero); return; }
+            var b = new Bounds(verts[0], Vector3.zero);
+            foreach (Vector3 v in verts) b.Encapsulate(v);
+            bounds = b;
+        }
+        public void RecalculateNormals() { }
+
+        [Serializable]
+        private sealed class MeshFile
+        {
+            public string name = "";
+            public int vertexCount;
+            public Vector3[] vertices;
+            public int[] triangles;
+            public Matrix4x4[] bindposes;
+        }
+
+        /// <summary>Reads the plain mesh form kept under Resources (*.mesh.json).</summary>
+        internal static Mesh FromJson(string json)
+        {
+            MeshFile f = JsonUtility.FromJson<MeshFile>(json);
+            var m = new Mesh { name = f.name, declaredVertexCount = f.vertexCount, bindposes = f.bindposes ?? new Matrix4x4[0] };
+            if (f.vertices != null) m.vertices = f.vertices;
+            if (f.triangles != null) m.triangles = f.triangles;
+            m.RecalculateBounds();
+            return m;
+        }
+    }
+
+    public sealed class Shader : Object
+    {
+        private static readonly HashSet<string> Pipeline = new HashSet<string>
+        {
+            "Universal Render Pipeline/Lit", "Universal Render Pipeline/Unlit", "Universal Render Pipeline/Simple Lit",
+            "Universal Render Pipeline/Particles/Unlit", "UI/Default", "Sprites/Default", "Unlit/Color", "Unlit/Texture",
+            "Standard", "TextMeshPro/Mobile/Distance Field", "TextMeshPro/Distance Field",
+            "Hidden/Universal Render Pipeline/UberPost", "Hidden/Universal Render Pipeline/BokehDepthOfField",
+            "Hidden/Universal Render Pipeline/ScreenSpaceAmbientOcclusion",
+        };
+        private static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
+
+        public bool isSupported { get { return true; } }
+
+        /// <summary>The pipeline's shaders, or a placeholder shader file under Resources whose first line is `Shader "name"`.</summary>
+        public static Shader Find(string name)
+        {
+            if (Pipeline.Contains(name)) return new Shader { name = name };
+            if (Directory.Exists(Resources.Root))
+                foreach (string f in Directory.GetFiles(Resources.Root, "*.shader", SearchOption.AllDirectories))
+                {
+                    Shader s = FromFile(f);
+                    if (s.name == name) return s;
+                }
+            return null;
+        }
+
+        internal static Shader FromFile(string file)
+        {
+            string first = File.ReadAllText(file).Trim();
+            int a = first.IndexOf('"'), b = a >= 0 ? first.IndexOf('"', a + 1) : -1;
+            return new Shader { name = b > a ? first.Substring(a + 1, b - a - 1) : Path.GetFileNameWithoutExtension(file) };
+        }
+
+        public static int PropertyToID(string name)
+        {
+            lock (ids)
+            {
+                if (!ids.TryGetValue(name, out int id)) ids[name] = id = ids.Count + 1;
+                return id;
+            }
+        }
+    }
+
+    public class Material : Object
+    {
+        private readonly Dictionary<int, Color> colors = new Dictionary<int, Color>();
+        private readonly Dictionary<int, Texture> textures = new Dictionary<int, Texture>();
+        private readonly Dictionary<int, float> floats = new Dictionary<int, float>();
+
+        public Shader shader { get; set; }
+        public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : ""; }
+        public Material(Material source)
+        {
+            shader = source.shader;
+            name = source.name;
+            foreach (var kv in source.colors) colors[kv.Key] = kv.Value;
+            foreach (var kv in source.textures) textures[kv.Key] = kv.Value;
+            foreach (var kv in source.floats) floats[kv.Key] = kv.Value;
+        }
+
+        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); SetColor("_BaseColor", value); } }
+        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); SetTexture("_BaseMap", value); } }
+        public void SetColor(string n, Color c) { SetColor(Shader.PropertyToID(n), c); }
+        public void SetColor(int id, Color c) { colors[id] = c; }
+        public Color GetColor(string n) { return GetColor(Shader.PropertyToID(n)); }
+        public Color GetColor(int id) { return colors.TryGetValue(id, out Color c) ? c : Color.white; }
+        public void SetTexture(string n, Texture t) { textures[Shader.PropertyToID(n)] = t; }
+        public void SetTexture(int id, Texture t) { textures[id] = t; }
+        public Texture GetTexture(string n) { return textures.TryGetValue(Shader.PropertyToID(n), out Texture t) ? t : null; }
+        public void SetFloat(string n, float v) { floats[Shader.PropertyToID(n)] = v; }
+        public float GetFloat(string n) { return floats.TryGetValue(Shader.PropertyToID(n), out float v) ? v : 0f; }
+
+        /// <summary>Properties that were set, plus the usual colour and texture slots of the pipeline's shaders.</summary>
+        public bool HasProperty(string n)
+        {
+            int id = Shader.PropertyToID(n);
+            return colors.ContainsKey(id) || textures.ContainsKey(id) || floats.ContainsKey(id)
+                || n == "_Color" || n == "_BaseColor" || n == "_MainTex" || n == "_BaseMap" || n == "_EmissionMap" || n == "_EmissionColor";
+        }
+    }
+
+    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
+    public enum FilterMode { Point, Bilinear, Trilinear }
+
+    public class Texture : Object
+    {
+        public virtual int width { get; set; }
+        public virtual int height { get; set; }
+        public TextureWrapMode wrapMode { get; set; }
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+        public int anisoLevel { get; set; } = 1;
+    }
+
+    /// <summary>Pixels kept in memory, bottom row first as in Unity.</summary>
+    public sealed class Texture2D : Texture
+    {
+        internal Color32[] pixels;
+        public TextureFormat format { get; private set; }
+
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
+        public Texture2D(int width, int height, TextureFormat format, bool mipChain)
+        {
+            Resize(width, height);
+            this.format = format;
+        }
+
+        internal void Resize(int w, int h)
+        {
+            width = Math.Max(1, w);
+            height = Math.Max(1, h);
+            pixels = new Color32[width * height];
+        }
+
+        public Color32[] GetPixels32() { return (Color32[])pixels.Clone(); }
+        public void SetPixels32(Color32[] colors) { Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
+        public Color GetPixel(int x, int y) { return pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
+        public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
+        public Color[] GetPixels()
+        {
+            var r = new Color[pixels.Length];
+            for (int i = 0; i < r.Length; i++) r[i] = pixels[i];
+            return r;
+        }
+        public void SetPixels(Color[] colors) { for (int i = 0; i < Math.Min(colors.Length, pixels.Length); i++) pixels[i] = colors[i]; }
+        public void Apply() { }
+        public void Apply(bool updateMipmaps) { }
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
+
+        internal byte[] ToRgbaTopDown()
+        {
+            var data = new byte[width * height * 4];
+            for (int y = 0; y < height; y++)
+                for (int x = 0; x < width; x++)
+                {
+                    Color32 c = pixels[(height - 1 - y) * width + x];
+                    int o = (y * width + x) * 4;
+                    data[o] = c.r; data[o + 1] = c.g; data[o + 2] = c.b; data[o + 3] = c.a;
+                }
+            return data;
+        }
+    }
+
+    /// <summary>Image encoding and decoding, handed on to StbImageSharp and StbImageWriteSharp.</summary>
+    public static class ImageConversion
+    {
+        public static bool LoadImage(this Texture2D tex, byte[] data) { return LoadImage(tex, data, false); }
+        public static bool LoadImage(this Texture2D tex, byte[] data, bool markNonReadable)
+        {
+            StbImageSharp.ImageResult img;
+            try
+            {
+                img = StbImageSharp.ImageResult.FromMemory(data, StbImageSharp.ColorComponents.RedGreenBlueAlpha);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+            tex.Resize(img.Width, img.Height);
+            for (int y = 0; y < img.Height; y++)
+                for (int x = 0; x < img.Width; x++)
+                {
+                    int o = (y * img.Width + x) * 4;
+                    tex.pixels[(img.Height - 1 - y) * img.Width + x] = new Color32(img.Data[o], img.Data[o + 1], img.Data[o + 2], img.Data[o + 3]);
+                }
+            return true;
+        }
+
+        public static byte[] EncodeToPNG(this Texture2D tex)
+        {
+            using var ms = new MemoryStream();
+            new StbImageWriteSharp.ImageWriter().WritePng(tex.ToRgbaTopDown(), tex.width, tex.height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, ms);
+            return ms.ToArray();
+        }
+
+        public static byte[] EncodeToJPG(this Texture2D tex) { return EncodeToJPG(tex, 75); }
+        public static byte[] EncodeToJPG(this Texture2D tex, int quality)
+        {
+            using var ms = new MemoryStream();
+            new StbImageWriteSharp.ImageWriter().WriteJpg(tex.ToRgbaTopDown(), tex.width, tex.height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, ms, quality);
+            return ms.ToArray();
+        }
+    }
+
+    public class Renderer : Component
+    {
+        [SerializeField] private bool m_Enabled = true;
+        public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
+        public Material[] sharedMaterials = new Material[0];
+        public Material sharedMaterial
+        {
+            get { return sharedMaterials.Length > 0 ? sharedMaterials[0] : null; }
+            set { sharedMaterials = new[] { value }; }
+        }
+        public Material material { get { return sharedMaterial; } set { sharedMaterial = value; } }
+        public Material[] materials { get { return sharedMaterials; } set { sharedMaterials = value; } }
+        public Rendering.ShadowCastingMode shadowCastingMode = Rendering.ShadowCastingMode.On;
+        public bool receiveShadows = true;
+        public Rendering.LightProbeUsage lightProbeUsage = Rendering.LightProbeUsage.BlendProbes;
+        public Rendering.ReflectionProbeUsage reflectionProbeUsage = Rendering.ReflectionProbeUsage.BlendProbes;
+        public bool isVisible { get { return m_Enabled && gameObject.activeInHierarchy; } }
+
+        protected virtual Mesh BoundsMesh { get { return GetComponent<MeshFilter>()?.sharedMesh; } }
+
+        /// <summary>The mesh bounds moved into world space (the axis-aligned box of its corners).</summary>
+        public Bounds bounds
+        {
+            get
+            {
+                Mesh m = BoundsMesh;
+                Bounds local = m != null ? m.bounds : new Bounds(Vector3.zero, Vector3.zero);
+                var b = new Bounds(transform.TransformPoint(local.min), Vector3.zero);
+                for (int i = 0; i < 8; i++)
+                {
+                    Vector3 c = new Vector3((i & 1) == 0 ? local.min.x : local.max.x, (i & 2) == 0 ? local.min.y : local.max.y, (i & 4) == 0 ? local.min.z : local.max.z);
+                    b.Encapsulate(transform.TransformPoint(c));
+                }
+                return b;
+            }
+        }
+    }
+
+    public sealed class MeshFilter : Component
+    {
+        public Mesh sharedMesh;
+        public Mesh mesh { get { return sharedMesh; } set { sharedMesh = value; } }
+    }
+
+    public class MeshRenderer : Renderer { }
+
+    public class SkinnedMeshRenderer : Renderer
+    {
+        public Mesh sharedMesh;
+        public Transform[] bones = new Transform[0];
+        public Transform rootBone;
+        protected override Mesh BoundsMesh { get { return sharedMesh; } }
+    }
+
+    public enum HumanBodyBones
+    {
+        Hips, LeftUpperLeg, RightUpperLeg, LeftLowerLeg, RightLowerLeg, LeftFoot, RightFoot, Spine, Chest, Neck, Head,
+        LeftShoulder, RightShoulder, LeftUpperArm, RightUpperArm, LeftLowerArm, RightLowerArm, LeftHand, RightHand,
+        LeftToes, RightToes, LeftEye, RightEye, Jaw, UpperChest = 54,
+    }
+
+    public class AnimationClip : Object { public float length { get; set; } }
+
+    public struct AnimatorClipInfo
+    {
+        public AnimationClip clip { get; internal set; }
+        public float weight { get; internal set; }
+    }
+
+    /// <summary>Keeps the speed and the playing clip; human bones are the descendants named after HumanBodyBones.</summary>
+    public class Animator : Behaviour
+    {
+        public float speed = 1f;
+        public AnimationClip playingClip;
+
+        public Transform GetBoneTransform(HumanBodyBones bone)
+        {
+            string n = bone.ToString();
+            foreach (Transform t in GetComponentsInChildren<Transform>(true))
+                if (t.name == n) return t;
+            return null;
+        }
+        public int GetCurrentAnimatorClipInfoCount(int layer) { return playingClip != null ? 1 : 0; }
+        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layer)
+        {
+            return playingClip != null ? new[] { new AnimatorClipInfo { clip = playingClip, weight = 1f } } : new AnimatorClipInfo[0];
+        }
+    }
+
+    public class Camera : Behaviour
+    {
+        public float fieldOfView = 60f;
+        public float nearClipPlane = 0.3f;
+        public float farClipPlane = 1000f;
+        public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
+        public float depth;
+
+        public float aspect { get { return Screen.height > 0 ? (float)Screen.width / Screen.height : 1f; } }
+        public int pixelWidth { get { return Screen.width; } }
+        public int pixelHeight { get { return Screen.height; } }
+
+        /// <summary>The first enabled camera tagged MainCamera.</summary>
+        public static Camera main
+        {
+            get
+            {
+                foreach (Camera c in FindObjectsByType<Camera>(FindObjectsSortMode.None))
+                    if (c.enabled && c.CompareTag("MainCamera")) return c;
+                return null;
+            }
+        }
+    }
+
+    public sealed class TerrainData : Object
+    {
+        private float[,] heights = new float[2, 2];
+        public Vector3 size = new Vector3(1000f, 600f, 1000f);
+        public int heightmapResolution { get { return heights.GetLength(0); } set { heights = new float[value, value]; } }
+        public void SetHeights(int xBase, int yBase, float[,] h)
+        {
+            for (int y = 0; y < h.GetLength(0); y++)
+                for (int x = 0; x < h.GetLength(1); x++)
+                    heights[yBase + y, xBase + x] = h[y, x];
+        }
+        public float GetHeight(int x, int y) { return heights[y, x] * size.y; }
+
+        /// <summary>Bilinear height at normalised coordinates, in metres above the terrain's base.</summary>
+        public float GetInterpolatedHeight(float x, float y)
+        {
+            int n = heights.GetLength(0) - 1;
+            float fx = Mathf.Clamp01(x) * n, fy = Mathf.Clamp01(y) * n;
+            int x0 = Mathf.Min((int)fx, n - 1), y0 = Mathf.Min((int)fy, n - 1);
+            float tx = fx - x0, ty = fy - y0;
+            float a = Mathf.Lerp(heights[y0, x0], heights[y0, x0 + 1], tx);
+            float b = Mathf.Lerp(heights[y0 + 1, x0], heights[y0 + 1, x0 + 1], tx);
+            return Mathf.Lerp(a, b, ty) * size.y;
+        }
+    }
+
+    public sealed class Terrain : Behaviour
+    {
+        public TerrainData terrainData = new TerrainData();
+
+        public static Terrain[] activeTerrains
+        {
+            get { return Array.FindAll(FindObjectsByType<Terrain>(FindObjectsSortMode.None), t => t.enabled); }
+        }
+
+        /// <summary>Height of the terrain surface under a world position, relative to the terrain's y.</summary>
+        public float SampleHeight(Vector3 worldPosition)
+        {
+            Vector3 o = transform.position;
+            Vector3 s = terrainData.size;
+            return terrainData.GetInterpolatedHeight((worldPosition.x - o.x) / s.x, (worldPosition.z - o.z) / s.z);
+        }
+    }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum LightProbeUsage { Off, BlendProbes, UseProxyVolume, CustomProvided }
+    public enum ReflectionProbeUsage { Off, BlendProbes, BlendProbesAndSkybox, Simple }
+}

@@ -1,0 +1,117 @@
+// Stand-in for Unity's Input System package: keyboard, mouse and gamepad state set by the stand-in.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.InputSystem
+{
+    public class InputControl
+    {
+        public string name { get; internal set; }
+    }
+
+    public class ButtonControl : InputControl
+    {
+        internal bool down;
+        internal int pressFrame = -1, releaseFrame = -1;
+
+        public bool isPressed { get { return down; } }
+        public bool wasPressedThisFrame { get { return pressFrame == Time.frameCount; } }
+        public bool wasReleasedThisFrame { get { return releaseFrame == Time.frameCount; } }
+        public float ReadValue() { return down ? 1f : 0f; }
+
+        internal void Set(bool pressed)
+        {
+            if (pressed == down) return;
+            down = pressed;
+            if (pressed) pressFrame = Time.frameCount; else releaseFrame = Time.frameCount;
+        }
+    }
+
+    public sealed class KeyControl : ButtonControl { }
+
+    public sealed class Vector2Control : InputControl
+    {
+        internal Vector2 value;
+        public Vector2 ReadValue() { return value; }
+        public float x { get { return value.x; } }
+        public float y { get { return value.y; } }
+    }
+
+    public abstract class InputDevice
+    {
+        public bool added { get; internal set; } = true;
+    }
+
+    public sealed class Keyboard : InputDevice
+    {
+        public static Keyboard current { get; internal set; } = new Keyboard();
+        private readonly Dictionary<string, KeyControl> keys = new Dictionary<string, KeyControl>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>A key by its control name ("c", "digit1", "enter", "space", "escape", ...).</summary>
+        public KeyControl this[string control]
+        {
+            get
+            {
+                if (!keys.TryGetValue(control, out KeyControl k)) keys[control] = k = new KeyControl { name = control.ToLowerInvariant() };
+                return k;
+            }
+        }
+        internal IEnumerable<KeyControl> All { get { return keys.Values; } }
+
+        public KeyControl anyKey { get { return this["anyKey"]; } }
+        public KeyControl aKey { get { return this["a"]; } }
+        public KeyControl cKey { get { return this["c"]; } }
+        public KeyControl dKey { get { return this["d"]; } }
+        public KeyControl eKey { get { return this["e"]; } }
+        public KeyControl fKey { get { return this["f"]; } }
+        public KeyControl hKey { get { return this["h"]; } }
+        public KeyControl mKey { get { return this["m"]; } }
+        public KeyControl pKey { get { return this["p"]; } }
+        public KeyControl qKey { get { return this["q"]; } }
+        public KeyControl rKey { get { return this["r"]; } }
+        public KeyControl sKey { get { return this["s"]; } }
+        public KeyControl tKey { get { return this["t"]; } }
+        public KeyControl wKey { get { return this["w"]; } }
+        public KeyControl digit0Key { get { return this["digit0"]; } }
+        public KeyControl digit1Key { get { return this["digit1"]; } }
+        public KeyControl digit2Key { get { return this["digit2"]; } }
+        public KeyControl digit3Key { get { return this["digit3"]; } }
+        public KeyControl digit4Key { get { return this["digit4"]; } }
+        public KeyControl digit5Key { get { return this["digit5"]; } }
+        public KeyControl enterKey { get { return this["enter"]; } }
+        public KeyControl numpadEnterKey { get { return this["numpadEnter"]; } }
+        public KeyControl spaceKey { get { return this["space"]; } }
+        public KeyControl escapeKey { get { return this["escape"]; } }
+        public KeyControl tabKey { get { return this["tab"]; } }
+        public KeyControl backspaceKey { get { return this["backspace"]; } }
+        public KeyControl leftArrowKey { get { return this["leftArrow"]; } }
+        public KeyControl rightArrowKey { get { return this["rightArrow"]; } }
+        public KeyControl upArrowKey { get { return this["upArrow"]; } }
+        public KeyControl downArrowKey { get { return this["downArrow"]; } }
+        public KeyControl leftShiftKey { get { return this["leftShift"]; } }
+        public KeyControl f1Key { get { return this["f1"]; } }
+        public KeyControl f12Key { get { return this["f12"]; } }
+    }
+
+    public sealed class Mouse : InputDevice
+    {
+        public static Mouse current { get; internal set; } = new Mouse();
+        public Vector2Control position { get; } = new Vector2Control { name = "position" };
+        public Vector2Control delta { get; } = new Vector2Control { name = "delta" };
+        public Vector2Control scroll { get; } = new Vector2Control { name = "scroll" };
+        public ButtonControl leftButton { get; } = new ButtonControl { name = "leftButton" };
+        public ButtonControl rightButton { get; } = new ButtonControl { name = "rightButton" };
+        public ButtonControl middleButton { get; } = new ButtonControl { name = "middleButton" };
+
+        public void WarpCursorPosition(Vector2 p) { position.value = p; }
+    }
+
+    /// <summary>No gamepad is plugged in unless the stand-in connects one.</summary>
+    public sealed class Gamepad : InputDevice
+    {
+        public static Gamepad current { get; internal set; }
+        public ButtonControl buttonSouth { get; } = new ButtonControl { name = "buttonSouth" };
+        public ButtonControl buttonEast { get; } = new ButtonControl { name = "buttonEast" };
+        public ButtonControl startButton { get; } = new ButtonControl { name = "start" };
+    }
+}

@@ -1,0 +1,166 @@
+// Stand-in for Unity's UnityWebRequest: real HTTP and file:// reads; the setting STANDIN_HOSTS
+// (league.example=http://127.0.0.1:PORT,...) sends a named host to a local stand-in instead.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net.Http;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace UnityEngine.Networking
+{
+    public class DownloadHandler : IDisposable
+    {
+        internal byte[] bytes;
+        public byte[] data { get { return bytes; } }
+        public string text { get { return bytes == null ? null : Encoding.UTF8.GetString(bytes); } }
+        public bool isDone { get; internal set; }
+        public void Dispose() { }
+    }
+
+    public sealed class DownloadHandlerBuffer : DownloadHandler { }
+
+    public class UploadHandler : IDisposable
+    {
+        internal byte[] payload;
+        public byte[] data { get { return payload; } }
+        public string contentType { get; set; }
+        public void Dispose() { }
+    }
+
+    public sealed class UploadHandlerRaw : UploadHandler
+    {
+        public UploadHandlerRaw(byte[] data) { payload = data; }
+    }
+
+    public sealed class UnityWebRequestAsyncOperation : AsyncOperation
+    {
+        public UnityWebRequest webRequest { get; internal set; }
+    }
+
+    public class UnityWebRequest : IDisposable
+    {
+        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+
+        public const string kHttpVerbGET = "GET";
+        public const string kHttpVerbPOST = "POST";
+        public const string kHttpVerbPUT = "PUT";
+        public const string kHttpVerbDELETE = "DELETE";
+
+        private static readonly HttpClient client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = true }) { Timeout = Timeout.InfiniteTimeSpan };
+        private readonly Dictionary<string, string> headers = new Dictionary<string, string>();
+        private volatile bool done;
+
+        public string url { get; set; }
+        public string method { get; set; }
+        public int timeout { get; set; }
+        public long responseCode { get; private set; }
+        public string error { get; private set; }
+        public Result result { get; private set; } = Result.InProgress;
+        public bool isDone { get { return done; } }
+        public DownloadHandler downloadHandler { get; set; }
+        public UploadHandler uploadHandler { get; set; }
+
+        public UnityWebRequest(string url, string method)
+        {
+            this.url = url;
+            this.method = method;
+        }
+        public UnityWebRequest(string url, string method, DownloadHandler download, UploadHandler upload) : this(url, method)
+        {
+            downloadHandler = download;
+            uploadHandler = upload;
+        }
+
+        public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null); }
+        public static UnityWebRequest Delete(string uri) { return new UnityWebRequest(uri, kHttpVerbDELETE, new DownloadHandlerBuffer(), null); }
+        public static UnityWebRequest Post(string uri, string postData, string contentType)
+        {
+            return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(),
+                new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData ?? "")) { contentType = contentType });
+        }
+        public static UnityWebRequest Put(string uri, string bodyData)
+        {
+            return new UnityWebRequest(uri, kHttpVerbPUT, new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(bodyData ?? "")));
+        }
+
+        public void SetRequestHeader(string name, string value) { headers[name] = value; }
+
+        /// <summary>The URL with a host named in STANDIN_HOSTS replaced by its local address.</summary>
+        internal static string Mapped(string url)
+        {
+            string map = Environment.GetEnvironmentVariable("STANDIN_HOSTS");
+            if (string.IsNullOrEmpty(map) || !Uri.TryCreate(url, UriKind.Absolute, out Uri u)) return url;
+            foreach (string pair in map.Split(','))
+            {
+                int eq = pair.IndexOf('=');
+                if (eq > 0 && pair.Substring(0, eq).Trim().Equals(u.Host, StringComparison.OrdinalIgnoreCase))
+                    return pair.Substring(eq + 1).Trim().TrimEnd('/') + u.PathAndQuery;
+            }
+            return url;
+        }
+
+        public UnityWebRequestAsyncOperation SendWebRequest()
+        {
+            var op = new UnityWebRequestAsyncOperation { webRequest = this };
+            Task.Run(async () =>
+            {
+                await Perform();
+                if (downloadHandler != null) downloadHandler.isDone = true;
+                done = true;
+                op.isDone = true;
+            });
+            return op;
+        }
+
+        private async Task Perform()
+        {
+            try
+            {
+                if (url.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
+                {
+                    string path = new Uri(url).LocalPath;
+                    if (!File.Exists(path)) { Fail(Result.ConnectionError, "Cannot connect to destination host"); return; }
+                    Store(File.ReadAllBytes(path));
+                    responseCode = 200;
+                    result = Result.Success;
+                    return;
+                }
+                var msg = new HttpRequestMessage(new HttpMethod(method), Mapped(url));
+                if (uploadHandler?.payload != null)
+                {
+                    msg.Content = new ByteArrayContent(uploadHandler.payload);
+                    if (!string.IsNullOrEmpty(uploadHandler.contentType))
+                        msg.Content.Headers.TryAddWithoutValidation("Content-Type", uploadHandler.contentType);
+                }
+                foreach (var h in headers)
+                    if (!msg.Headers.TryAddWithoutValidation(h.Key, h.Value)) msg.Content?.Headers.TryAddWithoutValidation(h.Key, h.Value);
+                using var cts = timeout > 0 ? new CancellationTokenSource(TimeSpan.FromSeconds(timeout)) : new CancellationTokenSource();
+                using HttpResponseMessage resp = await client.SendAsync(msg, cts.Token);
+                responseCode = (long)resp.StatusCode;
+                Store(await resp.Content.ReadAsByteArrayAsync(cts.Token));
+                if (resp.IsSuccessStatusCode) result = Result.Success;
+                else Fail(Result.ProtocolError, "HTTP/1.1 " + responseCode + " " + resp.ReasonPhrase);
+            }
+            catch (OperationCanceledException)
+            {
+                Fail(Result.ConnectionError, "Request timeout");
+            }
+            catch (Exception e) when (e is HttpRequestException || e is IOException || e is UriFormatException || e is InvalidOperationException)
+            {
+                Fail(Result.ConnectionError, "Cannot connect to destination host");
+            }
+        }
+
+        private void Store(byte[] data) { if (downloadHandler != null) downloadHandler.bytes = data; }
+        private void Fail(Result r, string message)
+        {
+            result = r;
+            error = message;
+        }
+
+        public void Abort() { if (!done) Fail(Result.ConnectionError, "Request aborted"); }
+        public void Dispose() { }
+    }
+}
