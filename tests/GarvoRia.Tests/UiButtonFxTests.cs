@@ -42,7 +42,7 @@ public class UiButtonFxTests
         Assert.Equal(0f, glow.color.a);
 
         StandInInput.MouseMove(new Vector2(960f, 540f));
-        Player.Frame();
+        Player.Frames(2);
         float s = button.transform.localScale.x;
         Assert.InRange(s, 1.001f, 1.029f);
         Player.Frames(60);
