@@ -357,6 +357,21 @@ namespace UnityEngine
                 return null;
             }
         }
+
+        /// <summary>World to view space with Unity's flip: the camera looks down -z.</summary>
+        public Matrix4x4 worldToCameraMatrix
+        {
+            get { return Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse; }
+        }
+        public Matrix4x4 projectionMatrix { get { return Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane); } }
+
+        /// <summary>Screen pixels (origin bottom-left); z is the distance in front of the camera.</summary>
+        public Vector3 WorldToScreenPoint(Vector3 p)
+        {
+            Vector4 c = projectionMatrix * (worldToCameraMatrix * new Vector4(p.x, p.y, p.z, 1f));
+            float w = Mathf.Abs(c.w) < 1e-6f ? 1e-6f : c.w;
+            return new Vector3((c.x / w * 0.5f + 0.5f) * Screen.width, (c.y / w * 0.5f + 0.5f) * Screen.height, c.w);
+        }
     }
 
     public sealed class TerrainData : Object

@@ -63,6 +63,8 @@ namespace UnityEngine
             return new Matrix4x4(new Vector4(r.x, r.y, r.z, 0f), new Vector4(u.x, u.y, u.z, 0f), new Vector4(f.x, f.y, f.z, 0f), new Vector4(pos.x, pos.y, pos.z, 1f));
         }
 
+        public static Matrix4x4 Scale(Vector3 s) { return TRS(Vector3.zero, Quaternion.identity, s); }
+
         /// <summary>OpenGL-style projection (camera looks down -z in view space), as Unity builds it.</summary>
         public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
         {
