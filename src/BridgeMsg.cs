@@ -1,0 +1,54 @@
+using System;
+
+namespace GarvoRia
+{
+    /// <summary>
+    /// Jedna wiadomość mostka, czytana przez JsonUtility: nazwy pól to klucze JSON. Typ wiadomości
+    /// (telemetry, devices, result, ergState, wpApi, wpResult) mówi, które pola niesie.
+    /// </summary>
+    [Serializable]
+    public class BridgeMsg
+    {
+        public string type;
+
+        // telemetry
+        /// <summary>Ride time in seconds.</summary>
+        public float t;
+        /// <summary>Position on the route in metres.</summary>
+        public float d;
+        /// <summary>Distance ridden in metres; see <see cref="RideD"/>.</summary>
+        public float rd;
+        /// <summary>3-second average power in W; below 0 means no reading.</summary>
+        public float power3s;
+        /// <summary>"ride" or "run".</summary>
+        public string sport;
+        /// <summary>Metres climbed so far.</summary>
+        public float ascent;
+        /// <summary>Route progress 0..1 as the bridge counts it.</summary>
+        public float progress;
+
+        // devices
+        public string panelVersion;
+        public int kilka;
+
+        // ergState
+        public bool on;
+        public float watts;
+
+        // result
+        public bool completed;
+        public float distanceM;
+        public float timeSec;
+        public string rideId;
+
+        // wpApi (odpowiedź) i wpResult
+        public int id;
+        public int code;
+        public string body;
+        public bool ok;
+        public string segJson;
+
+        /// <summary>Distance ridden in metres (JSON key rd), unlike <see cref="d"/>, the route position.</summary>
+        public float RideD => rd;
+    }
+}
