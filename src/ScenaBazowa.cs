@@ -21,6 +21,13 @@ namespace GarvoRia
             new GameObject("EventSystem", typeof(EventSystem), typeof(InputSystemUIInputModule));
             Plotno("MenuCanvas", 0);
             Plotno("HudCanvas", 10);
+            Mostek();
+        }
+
+        /// <summary>Klient mostka; adres z flagi -garvoria-bridge (domyślnie ws://127.0.0.1:8765).</summary>
+        public static BridgeClient Mostek()
+        {
+            return new GameObject("BridgeClient").AddComponent<BridgeClient>();
         }
 
         /// <summary>Płótno nakładkowe skalowane do rozdzielczości odniesienia.</summary>

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Net.Http;
+using System.Threading.Tasks;
 using GarvoRia;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -40,7 +41,7 @@ namespace GarvoRia.Tests
         }
 
         [Fact]
-        public void Profile_reaches_the_league_and_WP_calls_come_back_through_the_callback()
+        public async Task Profile_reaches_the_league_and_WP_calls_come_back_through_the_callback()
         {
             BridgeClient c = serwery.Klient();
             Assert.True(Serwery.Czekaj(() => c.Connected));
@@ -53,7 +54,7 @@ namespace GarvoRia.Tests
             Assert.Contains("\"disabled\":[]", body);
 
             using var http = new HttpClient();
-            string profil = http.GetStringAsync(serwery.LeagueUrl + "/wp-json/league/v1/ride/profile").Result;
+            string profil = await http.GetStringAsync(serwery.LeagueUrl + "/wp-json/league/v1/ride/profile");
             Assert.Contains("\"kg\":78.5", profil);
             Assert.Contains("\"ftp\":265", profil);
         }
