@@ -20,8 +20,9 @@ namespace GarvoRia
             kamera.tag = "MainCamera";
             new GameObject("EventSystem", typeof(EventSystem), typeof(InputSystemUIInputModule));
             Plotno("MenuCanvas", 0);
-            Plotno("HudCanvas", 10);
-            Mostek();
+            GameObject hud = Plotno("HudCanvas", 10);
+            BridgeClient mostek = Mostek();
+            PanelePrzejazdu.Zbuduj(hud, mostek);
         }
 
         /// <summary>Klient mostka; adres z flagi -garvoria-bridge (domyślnie ws://127.0.0.1:8765).</summary>
