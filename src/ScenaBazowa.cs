@@ -22,6 +22,24 @@ namespace GarvoRia
             Plotno("MenuCanvas", 0);
             Plotno("HudCanvas", 10);
             Mostek();
+            Trasy(kamera);
+        }
+
+        /// <summary>
+        /// Trasy: RouteManager z katalogiem, zawodnik z postacią, CameraRig na kamerze
+        /// i wybór trasy zapamiętanej w PlayerPrefs (domyślnie pierwszej).
+        /// </summary>
+        public static RouteManager Trasy(GameObject kamera)
+        {
+            RiderController rider = new GameObject("Rider").AddComponent<RiderController>();
+            PostacKolarza.Zbuduj(rider.transform);
+            var go = new GameObject("RouteManager");
+            RouteManager rm = go.AddComponent<RouteManager>();
+            go.AddComponent<RouteCatalog>();
+            rm.rider = rider;
+            rm.cameraRig = kamera.AddComponent<CameraRig>();
+            rm.Select(Mathf.Clamp(PlayerPrefs.GetInt(RouteManager.KluczTrasy, 0), 0, rm.routeIds.Length - 1));
+            return rm;
         }
 
         /// <summary>Klient mostka; adres z flagi -garvoria-bridge (domyślnie ws://127.0.0.1:8765).</summary>
