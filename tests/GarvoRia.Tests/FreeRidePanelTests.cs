@@ -25,11 +25,11 @@ namespace GarvoRia.Tests
         static string Widac(TMP_Text t) => t.GetParsedText();
         string Widac(string sciezka) => panel.transform.Find(sciezka).GetComponent<TMP_Text>().GetParsedText();
 
-        void Telemetria(float t, float rd, float w, string sport = "ride", float ascent = 0f)
+        void Telemetria(float t, float rd, float w, string sport = "ride", float ascent = 0f, float d = -1f, float progress = -1f)
         {
             mostek.InjectLocal(string.Format(CultureInfo.InvariantCulture,
-                "{{\"type\":\"telemetry\",\"t\":{0},\"d\":{1},\"rd\":{1},\"power3s\":{2},\"sport\":\"{3}\",\"ascent\":{4},\"progress\":{5}}}",
-                t, rd, w, sport, ascent, rd / 20000f));
+                "{{\"type\":\"telemetry\",\"t\":{0},\"d\":{1},\"rd\":{2},\"power3s\":{3},\"sport\":\"{4}\",\"ascent\":{5},\"progress\":{6}}}",
+                t, d < 0f ? rd : d, rd, w, sport, ascent, progress < 0f ? rd / 20000f : progress));
         }
 
         [Fact]
@@ -42,6 +42,8 @@ namespace GarvoRia.Tests
             mostek.SendSimMode(true);
             Assert.True(Serwery.Czekaj(() => ostatnia != null && ostatnia.t > 3f));
 
+            RouteManager rm = Object.FindAnyObjectByType<RouteManager>();
+            Assert.Equal(rm.routeNames[rm.Selected], Widac(panel.subtitle));
             Assert.Equal((ostatnia.RideD / 1000f).ToString("0.00").Replace('.', ',') + " KM", Widac(panel.distText));
             Assert.Matches(@"^\d+,\d KM/H$", Widac(panel.avgSpdText));
             Assert.Matches(@"^(1[5-9]\d|2[0-1]\d) W$", Widac(panel.avgPwrText));
@@ -83,6 +85,34 @@ namespace GarvoRia.Tests
             Assert.Equal("ŚR. TEMPO", Widac("AvgSpdBg/AvgSpdL"));
             Assert.Equal("5:33 /KM", Widac(panel.avgSpdText));
             Assert.Equal(new[] { "1 KM", "10,8 KM/H", "5:34 /KM" }, new[] { Widac("Split1/Km"), Widac("Split1/Spd"), Widac("Split1/Pwr") });
+        }
+    
+
+        [Fact]
+        public void Progress_goes_to_the_event_finish_wraps_a_loop_route_and_follows_the_bridge_in_a_workout()
+        {
+            RouteManager rm = Object.FindAnyObjectByType<RouteManager>();
+            rm.Select(rm.IndexOf("malbork"));
+            Assert.True(Serwery.Czekaj(() => rm.Ready, 5f));
+            float dlugosc = rm.CurrentPath.TotalLength;
+            try
+            {
+                Telemetria(10f, 100f, 200f, d: dlugosc * 1.25f, progress: 0.9f);
+                Assert.Equal(0.25f, panel.progressFill.fillAmount, 3);
+                WorkoutRun.Active = true;
+                Telemetria(11f, 110f, 200f, d: dlugosc * 1.25f, progress: 0.9f);
+                Assert.Equal("90%", Widac(panel.progressPct));
+                EventRun.Armed = true;
+                EventRun.FinishM = 4000f;
+                Telemetria(12f, 120f, 200f, d: 1000f, progress: 0.9f);
+                Assert.Equal("25%", Widac(panel.progressPct));
+            }
+            finally
+            {
+                WorkoutRun.Active = false;
+                EventRun.Armed = false;
+                EventRun.FinishM = 0f;
+            }
         }
     }
 }
