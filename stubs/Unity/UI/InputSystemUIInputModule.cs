@@ -1,4 +1,4 @@
-// Stand-in for the Input System package's UnityEngine.InputSystem.UI.InputSystemUIInputModule: mouse pointer and submit into UI events.
+// Stand-in for Unity's Input System package UI module (UnityEngine.InputSystem.UI.InputSystemUIInputModule): mouse pointer and submit into UI events.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

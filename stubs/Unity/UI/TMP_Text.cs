@@ -1,4 +1,4 @@
-// Stand-in for TextMeshPro's TMPro.TMP_Text, TextMeshProUGUI, TMP_FontAsset and text enums: text state and a size estimate; no glyphs are built.
+// Stand-in for Unity's TextMeshPro package (TMPro): TMP_Text, TextMeshProUGUI, TMP_FontAsset and the text enums; text state and a size estimate, no glyphs are built.
 using System;
 using System.Text.RegularExpressions;
 using UnityEngine;
