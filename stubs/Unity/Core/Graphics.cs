@@ -233,6 +233,7 @@ namespace UnityEngine
         public static byte[] EncodeToPNG(this Texture2D tex)
         {
             using var ms = new MemoryStream();
+            StbImageWriteSharp.StbImageWrite.stbi_write_png_compression_level = 1;
             new StbImageWriteSharp.ImageWriter().WritePng(tex.ToRgbaTopDown(), tex.width, tex.height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, ms);
             return ms.ToArray();
         }
