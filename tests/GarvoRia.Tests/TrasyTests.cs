@@ -52,6 +52,10 @@ namespace GarvoRia.Tests
                 Assert.True(e.elevM > 0f && e.maxGradePct > 0f);
             }
             Assert.Equal("sierakow", rm.SelectedId);
+            // Postać zawodnika: kości dla Animatora i głowa podmieniona na uśmiech.
+            Animator anim = rm.rider.GetComponentInChildren<Animator>();
+            Assert.NotNull(anim.GetBoneTransform(HumanBodyBones.Chest));
+            Assert.Equal("Male_Head_usmiech", rm.rider.GetComponentInChildren<SkinnedMeshRenderer>().sharedMesh.name);
             Assert.Equal(3, PlayerPrefs.GetInt(RouteManager.KluczTrasy, 0));
         }
 
