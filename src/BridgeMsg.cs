@@ -18,6 +18,9 @@ namespace GarvoRia
         public float d;
         /// <summary>Distance ridden in metres; see <see cref="RideD"/>.</summary>
         public float rd;
+        /// <summary>Speed [m/s] and cadence [rpm]; the rider follows them when DevDrive is off.</summary>
+        public float v;
+        public float cadence;
         /// <summary>3-second average power in W; below 0 means no reading.</summary>
         public float power3s;
         /// <summary>"ride" or "run".</summary>

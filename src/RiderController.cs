@@ -28,6 +28,10 @@ namespace GarvoRia
         public float rideHeight;
         /// <summary>Bazowy pas jazdy [m w prawo od osi].</summary>
         public float laneBase = 1.5f;
+        /// <summary>Mostek: bez DevDrive telemetria (d, v) prowadzi zawodnika.</summary>
+        public BridgeClient bridge;
+        /// <summary>Odstęp [m] od pozycji z mostka, powyżej którego zawodnik przeskakuje zamiast doganiać.</summary>
+        private const float SkokM = 50f;
 
         // Prędkość [m/s] i kadencja [rpm], do których dążą wartości wygładzone.
         private float speed;
@@ -35,6 +39,8 @@ namespace GarvoRia
         private int throttlePct;
         private float prevKurs;
         private bool kursInit;
+        // Pozycja [m] z ostatniej telemetrii, przesuwana co klatkę jej prędkością; NaN = brak danych.
+        private float mostD = float.NaN;
 
         /// <summary>Pozycja na trasie [m], którą widać na ekranie (na pętli rośnie dalej niż długość).</summary>
         public float VisualDistance { get; private set; }
@@ -48,6 +54,24 @@ namespace GarvoRia
         public float LaneNow { get; private set; }
         public bool DevDrive { get; private set; }
 
+        void OnEnable()
+        {
+            if (bridge != null) bridge.OnTelemetry += Telemetria;
+        }
+
+        void OnDisable()
+        {
+            if (bridge != null) bridge.OnTelemetry -= Telemetria;
+        }
+
+        private void Telemetria(BridgeMsg m)
+        {
+            if (DevDrive) return;
+            speed = m.v;
+            cadence = m.cadence;
+            mostD = m.d;
+        }
+
         public void SetDevDrive(bool on)
         {
             DevDrive = on;
@@ -55,6 +79,7 @@ namespace GarvoRia
             // Bez gazu zawodnik staje, dopóki prędkości nie poda telemetria.
             speed = 0f;
             cadence = 0f;
+            mostD = float.NaN;
         }
 
         public void SetDevThrottle(int pct)
@@ -113,6 +138,13 @@ namespace GarvoRia
             // Pod 1 cm/s zawodnik stoi (wygładzanie wykładnicze samo nie dochodzi do zera).
             if (speed == 0f && SmoothSpeed < 0.01f) SmoothSpeed = 0f;
             float d = VisualDistance + SmoothSpeed * dt;
+            if (!DevDrive && !float.IsNaN(mostD))
+            {
+                // Telemetria wyznacza pozycję: daleki rozjazd = skok, bliski = płynne doganianie.
+                mostD += speed * dt;
+                float blad = mostD - d;
+                d = Mathf.Abs(blad) > SkokM ? mostD : d + blad * (1f - Mathf.Exp(-dt));
+            }
             VisualDistance = path.loop ? d : path.Wrap(d);
             Ustaw(dt);
         }

@@ -21,18 +21,21 @@ namespace GarvoRia
             new GameObject("EventSystem", typeof(EventSystem), typeof(InputSystemUIInputModule));
             Plotno("MenuCanvas", 0);
             Plotno("HudCanvas", 10);
-            Mostek();
-            Trasy(kamera);
+            Trasy(kamera, Mostek());
         }
 
         /// <summary>
         /// Trasy: RouteManager z katalogiem, zawodnik z postacią, CameraRig na kamerze
-        /// i wybór trasy zapamiętanej w PlayerPrefs (domyślnie pierwszej).
+        /// i wybór trasy zapamiętanej w PlayerPrefs (domyślnie pierwszej). Zawodnik słucha telemetrii mostka.
         /// </summary>
-        public static RouteManager Trasy(GameObject kamera)
+        public static RouteManager Trasy(GameObject kamera, BridgeClient mostek)
         {
-            RiderController rider = new GameObject("Rider").AddComponent<RiderController>();
+            var riderGo = new GameObject("Rider");
+            riderGo.SetActive(false);
+            RiderController rider = riderGo.AddComponent<RiderController>();
+            rider.bridge = mostek;
             PostacKolarza.Zbuduj(rider.transform);
+            riderGo.SetActive(true);
             var go = new GameObject("RouteManager");
             RouteManager rm = go.AddComponent<RouteManager>();
             go.AddComponent<RouteCatalog>();

@@ -149,5 +149,21 @@ namespace GarvoRia.Tests
             Assert.Equal(pos + Vector3.up * rider.rideHeight, rider.transform.position);
             Assert.Equal(0f, rider.VisualDistance);
         }
+
+        [Fact]
+        public void BezDevDriveZawodnikJedzieZaTelemetriaMostka()
+        {
+            RouteManager rm = Scena(0);
+            RiderController rider = rm.rider;
+            BridgeClient mostek = Object.FindAnyObjectByType<BridgeClient>();
+            mostek.InjectLocal("{\"type\":\"telemetry\",\"d\":400,\"v\":8,\"cadence\":90}");
+            Player.Frames(120);
+            Assert.InRange(rider.VisualDistance, 412f, 420f);
+            Assert.InRange(rider.SmoothSpeed, 7f, 8f);
+            // Bliski rozjazd jest doganiany płynnie, bez skoku.
+            mostek.InjectLocal("{\"type\":\"telemetry\",\"d\":440,\"v\":8,\"cadence\":90}");
+            Player.Frame();
+            Assert.InRange(rider.VisualDistance, 416f, 425f);
+        }
     }
 }
