@@ -1,0 +1,13 @@
+using System;
+
+namespace GarvoRia
+{
+    /// <summary>Banda (baner) z panelu WP, element „bandy” w odpowiedzi /ride/maps.</summary>
+    [Serializable]
+    public class BandaDto
+    {
+        public string id;
+        public string tekst;
+        public string url;
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace GarvoRia
+{
+    /// <summary>Dodatkowe dane tras.</summary>
+    public class RouteExtras : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace GarvoRia
+{
+    /// <summary>Bramka aktualizacji aplikacji.</summary>
+    public class UpdateGate : MonoBehaviour
+    {
+    }
+}
