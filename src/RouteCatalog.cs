@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace GarvoRia
@@ -23,6 +25,7 @@ namespace GarvoRia
                     routeIndex = i,
                     name = t.name,
                     city = t.city,
+                    cykl = t.cykl,
                     km = m / 1000f,
                     elevM = podjazdy,
                     maxGradePct = maxPct,
@@ -30,6 +33,47 @@ namespace GarvoRia
                     mapa = Resources.Load<Texture2D>("Trasy/" + ids[i] + "_mapa"),
                 };
             }
+        }
+
+        /// <summary>Nazwy cykli w kolejności pierwszego wystąpienia w katalogu.</summary>
+        public List<string> Cycles()
+        {
+            var cykle = new List<string>();
+            foreach (RouteEntry e in entries)
+                if (e != null && !string.IsNullOrEmpty(e.cykl) && !cykle.Contains(e.cykl)) cykle.Add(e.cykl);
+            return cykle;
+        }
+
+        /// <summary>Wpisy cyklu w kolejności katalogu.</summary>
+        public IEnumerable<RouteEntry> InCycle(string cycle)
+        {
+            foreach (RouteEntry e in entries)
+                if (e != null && e.cykl == cycle) yield return e;
+        }
+
+        /// <summary>Liczba grywalnych tras cyklu (routeIndex &gt;= 0).</summary>
+        public int PlayableCount(string cycle)
+        {
+            int n = 0;
+            foreach (RouteEntry e in InCycle(cycle))
+                if (e.routeIndex >= 0) n++;
+            return n;
+        }
+
+        /// <summary>Cykl pasuje do filtra, gdy jego nazwa albo nazwa lub miasto jednej z tras zawiera
+        /// filtr (bez rozróżniania wielkości liter); pusty filtr pasuje zawsze.</summary>
+        public bool Matches(string cycle, string filter)
+        {
+            if (string.IsNullOrEmpty(filter)) return true;
+            if (Zawiera(cycle, filter)) return true;
+            foreach (RouteEntry e in InCycle(cycle))
+                if (Zawiera(e.name, filter) || Zawiera(e.city, filter)) return true;
+            return false;
+        }
+
+        static bool Zawiera(string tekst, string filtr)
+        {
+            return tekst != null && tekst.IndexOf(filtr, StringComparison.CurrentCultureIgnoreCase) >= 0;
         }
     }
 }

@@ -12,6 +12,8 @@ namespace GarvoRia
         public int routeIndex;
         public string name;
         public string city;
+        /// <summary>Nazwa cyklu, w którym trasa stoi w przeglądarce tras.</summary>
+        public string cykl;
         public float km;
         public float elevM;
         public float maxGradePct;

@@ -23,6 +23,7 @@ namespace GarvoRia
             Plotno("HudCanvas", 10);
             Mostek();
             Trasy(kamera);
+            PrzegladarkaTras();
         }
 
         /// <summary>
@@ -46,6 +47,28 @@ namespace GarvoRia
         public static BridgeClient Mostek()
         {
             return new GameObject("BridgeClient").AddComponent<BridgeClient>();
+        }
+
+        /// <summary>Przeglądarka tras na MenuCanvas (ukryta do otwarcia z menu) i RouteGate na obiekcie
+        /// RouteManager; pola bramki są ustawiane przed pierwszym zastosowaniem wyłączeń.</summary>
+        static void PrzegladarkaTras()
+        {
+            RouteManager trasy = Object.FindFirstObjectByType<RouteManager>();
+            RouteCatalog katalog = trasy.GetComponent<RouteCatalog>();
+            var go = new GameObject("RouteBrowser", typeof(RectTransform));
+            RectTransform r = (RectTransform)go.transform;
+            r.SetParent(GameObject.Find("MenuCanvas").transform, false);
+            r.anchorMin = Vector2.zero;
+            r.anchorMax = Vector2.one;
+            r.offsetMin = r.offsetMax = Vector2.zero;
+            RouteBrowser przegladarka = go.AddComponent<RouteBrowser>();
+            przegladarka.catalog = katalog;
+            go.SetActive(false);
+            RouteGate bramka = trasy.gameObject.AddComponent<RouteGate>();
+            bramka.browser = przegladarka;
+            bramka.catalog = katalog;
+            bramka.routes = trasy;
+            bramka.ZastosujPonownie();
         }
 
         /// <summary>Płótno nakładkowe skalowane do rozdzielczości odniesienia.</summary>

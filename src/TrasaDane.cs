@@ -22,6 +22,8 @@ namespace GarvoRia
         public string id;
         public string name;
         public string city;
+        /// <summary>Cykl (grupa kafli) przeglądarki tras.</summary>
+        public string cykl;
         public bool loop;
         public bool tylkoBieg;
         /// <summary>Mnożnik efektu nachylenia kamery (CameraRig.slopeGain); 0 = trasa jeszcze nieprzejechana.</summary>
