@@ -26,14 +26,14 @@ namespace GarvoRia.Tests
         /// <summary>ws://127.0.0.1:PORT of the bridge stand-in.</summary>
         public string BridgeUrl { get; }
 
-        public Serwery() : this(true) { }
+        public Serwery() : this(true, null) { }
 
-        Serwery(bool liga, params string[] bridgeArgs)
+        Serwery(bool liga, string daneLigi, params string[] bridgeArgs)
         {
             string leagueArg;
             if (liga)
             {
-                league = Start("league", "League", "--port 0");
+                league = Start("league", "League", "--port 0" + (daneLigi != null ? " --data \"" + daneLigi + "\"" : ""));
                 LeagueUrl = Czytaj(league, "league listening on ");
                 leagueArg = LeagueUrl;
             }
@@ -49,10 +49,13 @@ namespace GarvoRia.Tests
         }
 
         /// <summary>A bridge alone: League calls through it get code 0.</summary>
-        public static Serwery BezLigi() => new Serwery(false);
+        public static Serwery BezLigi() => new Serwery(false, null);
 
         /// <summary>Both stand-ins; extra bridge flags such as "--run" or "--course-m 500".</summary>
-        public static Serwery Z(params string[] bridgeArgs) => new Serwery(true, bridgeArgs);
+        public static Serwery Z(params string[] bridgeArgs) => new Serwery(true, null, bridgeArgs);
+
+        /// <summary>Both stand-ins, the League serving from the given data folder (e.g. a temporary one).</summary>
+        public static Serwery ZDanymiLigi(string folder) => new Serwery(true, folder);
 
         /// <summary>A BridgeClient on a new GameObject, pointed at this bridge.</summary>
         public BridgeClient Klient()
