@@ -161,9 +161,12 @@ namespace GarvoRia.Tests
             Assert.InRange(rider.VisualDistance, 412f, 420f);
             Assert.InRange(rider.SmoothSpeed, 7f, 8f);
             // Bliski rozjazd jest doganiany płynnie, bez skoku.
+            float przed = rider.VisualDistance;
             mostek.InjectLocal("{\"type\":\"telemetry\",\"d\":440,\"v\":8,\"cadence\":90}");
             Player.Frame();
-            Assert.InRange(rider.VisualDistance, 416f, 425f);
+            Assert.InRange(rider.VisualDistance, przed, przed + 1f);
+            Player.Frames(300);
+            Assert.InRange(rider.VisualDistance, 475f, 482f);
         }
     }
 }
