@@ -22,18 +22,23 @@ namespace GarvoRia
             Plotno("MenuCanvas", 0);
             GameObject hud = Plotno("HudCanvas", 10);
             BridgeClient mostek = Mostek();
-            Trasy(kamera);
+            Trasy(kamera, mostek);
+            PrzegladarkaTras();
             PanelePrzejazdu.Zbuduj(hud, mostek);
         }
 
         /// <summary>
         /// Trasy: RouteManager z katalogiem, zawodnik z postacią, CameraRig na kamerze
-        /// i wybór trasy zapamiętanej w PlayerPrefs (domyślnie pierwszej).
+        /// i wybór trasy zapamiętanej w PlayerPrefs (domyślnie pierwszej). Zawodnik słucha telemetrii mostka.
         /// </summary>
-        public static RouteManager Trasy(GameObject kamera)
+        public static RouteManager Trasy(GameObject kamera, BridgeClient mostek)
         {
-            RiderController rider = new GameObject("Rider").AddComponent<RiderController>();
+            var riderGo = new GameObject("Rider");
+            riderGo.SetActive(false);
+            RiderController rider = riderGo.AddComponent<RiderController>();
+            rider.bridge = mostek;
             PostacKolarza.Zbuduj(rider.transform);
+            riderGo.SetActive(true);
             var go = new GameObject("RouteManager");
             RouteManager rm = go.AddComponent<RouteManager>();
             go.AddComponent<RouteCatalog>();
@@ -47,6 +52,28 @@ namespace GarvoRia
         public static BridgeClient Mostek()
         {
             return new GameObject("BridgeClient").AddComponent<BridgeClient>();
+        }
+
+        /// <summary>Przeglądarka tras na MenuCanvas (ukryta do otwarcia z menu) i RouteGate na obiekcie
+        /// RouteManager; pola bramki są ustawiane przed pierwszym zastosowaniem wyłączeń.</summary>
+        static void PrzegladarkaTras()
+        {
+            RouteManager trasy = Object.FindFirstObjectByType<RouteManager>();
+            RouteCatalog katalog = trasy.GetComponent<RouteCatalog>();
+            var go = new GameObject("RouteBrowser", typeof(RectTransform));
+            RectTransform r = (RectTransform)go.transform;
+            r.SetParent(GameObject.Find("MenuCanvas").transform, false);
+            r.anchorMin = Vector2.zero;
+            r.anchorMax = Vector2.one;
+            r.offsetMin = r.offsetMax = Vector2.zero;
+            RouteBrowser przegladarka = go.AddComponent<RouteBrowser>();
+            przegladarka.catalog = katalog;
+            go.SetActive(false);
+            RouteGate bramka = trasy.gameObject.AddComponent<RouteGate>();
+            bramka.browser = przegladarka;
+            bramka.catalog = katalog;
+            bramka.routes = trasy;
+            bramka.ZastosujPonownie();
         }
 
         /// <summary>Płótno nakładkowe skalowane do rozdzielczości odniesienia.</summary>

@@ -52,6 +52,10 @@ namespace GarvoRia.Tests
                 Assert.True(e.elevM > 0f && e.maxGradePct > 0f);
             }
             Assert.Equal("sierakow", rm.SelectedId);
+            // Postać zawodnika: kości dla Animatora i głowa podmieniona na uśmiech.
+            Animator anim = rm.rider.GetComponentInChildren<Animator>();
+            Assert.NotNull(anim.GetBoneTransform(HumanBodyBones.Chest));
+            Assert.Equal("Male_Head_usmiech", rm.rider.GetComponentInChildren<SkinnedMeshRenderer>().sharedMesh.name);
             Assert.Equal(3, PlayerPrefs.GetInt(RouteManager.KluczTrasy, 0));
         }
 
@@ -144,6 +148,25 @@ namespace GarvoRia.Tests
             Player.RunFor(1f);
             Assert.Equal(pos + Vector3.up * rider.rideHeight, rider.transform.position);
             Assert.Equal(0f, rider.VisualDistance);
+        }
+
+        [Fact]
+        public void BezDevDriveZawodnikJedzieZaTelemetriaMostka()
+        {
+            RouteManager rm = Scena(0);
+            RiderController rider = rm.rider;
+            BridgeClient mostek = Object.FindAnyObjectByType<BridgeClient>();
+            mostek.InjectLocal("{\"type\":\"telemetry\",\"d\":400,\"v\":8,\"cadence\":90}");
+            Player.Frames(120);
+            Assert.InRange(rider.VisualDistance, 412f, 420f);
+            Assert.InRange(rider.SmoothSpeed, 7f, 8f);
+            // Bliski rozjazd jest doganiany płynnie, bez skoku.
+            float przed = rider.VisualDistance;
+            mostek.InjectLocal("{\"type\":\"telemetry\",\"d\":440,\"v\":8,\"cadence\":90}");
+            Player.Frame();
+            Assert.InRange(rider.VisualDistance, przed, przed + 1f);
+            Player.Frames(300);
+            Assert.InRange(rider.VisualDistance, 475f, 482f);
         }
     }
 }
