@@ -17,6 +17,7 @@ namespace GarvoRia.Tests
         public FtpResultPanelTests(Serwery serwery)
         {
             this.serwery = serwery;
+            // A fresh folder per test: applying saves liga.ftp, which the other test must not read back.
             System.Environment.SetEnvironmentVariable("STANDIN_DATA", Directory.CreateTempSubdirectory("garvoria").FullName);
             Player.Reset();
             ScenaBazowa.Zbuduj();
