@@ -90,13 +90,18 @@ namespace UnityEngine
         {
             for (Type t = source.GetType(); t != null && t != typeof(Object); t = t.BaseType)
             {
+                bool engine = t.Assembly == typeof(Object).Assembly && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour);
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (!Serialization.IsSerialized(f)) continue;
-                    f.SetValue(target, CloneValue(f.GetValue(source), map));
+                    if (!(engine ? Serialization.IsEngineState(f) : Serialization.IsSerialized(f))) continue;
+                    object v = CloneValue(f.GetValue(source), map);
+                    if (!ReferenceEquals(v, Skip)) f.SetValue(target, v);
                 }
             }
         }
+
+        /// <summary>Marks a value Unity does not serialize: the copy keeps its own default.</summary>
+        private static readonly object Skip = new object();
 
         private static object CloneValue(object v, Dictionary<object, object> map)
         {
@@ -107,18 +112,26 @@ namespace UnityEngine
             if (v is Array arr)
             {
                 Array na = Array.CreateInstance(t.GetElementType(), arr.Length);
-                for (int i = 0; i < arr.Length; i++) na.SetValue(CloneValue(arr.GetValue(i), map), i);
+                for (int i = 0; i < arr.Length; i++)
+                {
+                    object e = CloneValue(arr.GetValue(i), map);
+                    na.SetValue(ReferenceEquals(e, Skip) ? null : e, i);
+                }
                 return na;
             }
-            if (v is IList list && t.IsGenericType)
+            if (v is IList list && t.IsGenericType && !typeof(Delegate).IsAssignableFrom(t.GetGenericArguments()[0]))
             {
                 IList nl = (IList)Activator.CreateInstance(t);
-                foreach (object e in list) nl.Add(CloneValue(e, map));
+                foreach (object e in list)
+                {
+                    object c = CloneValue(e, map);
+                    nl.Add(ReferenceEquals(c, Skip) ? null : c);
+                }
                 return nl;
             }
             if (t.IsValueType) return v;
             if (t.IsDefined(typeof(SerializableAttribute), false)) return CopyObject(v, new Dictionary<object, object>(map));
-            return v;
+            return Skip;
         }
 
         public static T FindAnyObjectByType<T>() where T : Object { return FindFirstObjectByType<T>(FindObjectsInactive.Exclude); }
@@ -162,6 +175,12 @@ namespace UnityEngine
             if (f.IsDefined(typeof(NonSerializedAttribute), false)) return false;
             if (typeof(Delegate).IsAssignableFrom(f.FieldType)) return false;
             return f.IsPublic || f.IsDefined(typeof(SerializeField), false);
+        }
+
+        /// <summary>The engine's own components keep their state in private fields, all of it serialized in Unity.</summary>
+        public static bool IsEngineState(FieldInfo f)
+        {
+            return !f.IsStatic && !f.IsLiteral && !f.IsNotSerialized && !typeof(Delegate).IsAssignableFrom(f.FieldType);
         }
     }
 }
