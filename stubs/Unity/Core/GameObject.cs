@@ -12,7 +12,6 @@ namespace UnityEngine
 
         public Transform transform { get; private set; }
         public string tag { get; set; } = "Untagged";
-        public int layer { get; set; }
         public GameObject gameObject { get { return this; } }
 
         public GameObject() : this("New Game Object") { }
@@ -53,7 +52,6 @@ namespace UnityEngine
                 return true;
             }
         }
-        public bool isStatic { get; set; }
 
         public void SetActive(bool value)
         {
@@ -140,11 +138,6 @@ namespace UnityEngine
                 if (!c.destroyed && type.IsInstanceOfType(c)) return c;
             return null;
         }
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
         public T[] GetComponents<T>()
         {
             var r = new List<T>();
@@ -180,13 +173,6 @@ namespace UnityEngine
             }
             return default(T);
         }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var r = new List<T>();
-            for (Transform t = transform; t != null; t = t.parent)
-                if (includeInactive || t.gameObject.activeInHierarchy) r.AddRange(t.gameObject.GetComponents<T>());
-            return r.ToArray();
-        }
 
         public bool CompareTag(string t) { return tag == t; }
 
@@ -207,13 +193,6 @@ namespace UnityEngine
                 }
                 else if (go.name == name) return go;
             }
-            return null;
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            foreach (GameObject go in All)
-                if (!go.destroyed && go.activeInHierarchy && go.tag == tag) return go;
             return null;
         }
 
@@ -264,7 +243,7 @@ namespace UnityEngine
         {
             Transform t = src.transform is RectTransform ? new RectTransform() : new Transform();
             t.CopyLocal(src.transform);
-            var copy = new GameObject(src.name, t, src.active) { tag = src.tag, layer = src.layer };
+            var copy = new GameObject(src.name, t, src.active) { tag = src.tag };
             map[src] = copy;
             map[src.transform] = t;
             order.Add(copy);

@@ -19,7 +19,6 @@ namespace UnityEngine
         public int vertexCount { get { return verts.Count > 0 ? verts.Count : declaredVertexCount; } }
         public Vector3[] vertices { get { return verts.ToArray(); } set { verts.Clear(); verts.AddRange(value); } }
         public int[] triangles { get { return tris.ToArray(); } set { tris.Clear(); tris.AddRange(value); } }
-        public Vector2[] uv { get { return uv0.ToArray(); } set { uv0.Clear(); uv0.AddRange(value); } }
         public Color[] colors { get { return cols.ToArray(); } set { cols.Clear(); cols.AddRange(value); } }
 
         public void MarkDynamic() { }
@@ -37,7 +36,6 @@ namespace UnityEngine
             foreach (Vector3 v in verts) b.Encapsulate(v);
             bounds = b;
         }
-        public void RecalculateNormals() { }
 
         [Serializable]
         private sealed class MeshFile
@@ -180,13 +178,6 @@ namespace UnityEngine
         public void SetPixels32(Color32[] colors) { Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
         public Color GetPixel(int x, int y) { return pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
-        public Color[] GetPixels()
-        {
-            var r = new Color[pixels.Length];
-            for (int i = 0; i < r.Length; i++) r[i] = pixels[i];
-            return r;
-        }
-        public void SetPixels(Color[] colors) { for (int i = 0; i < Math.Min(colors.Length, pixels.Length); i++) pixels[i] = colors[i]; }
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
@@ -257,8 +248,6 @@ namespace UnityEngine
             get { return sharedMaterials.Length > 0 ? sharedMaterials[0] : null; }
             set { sharedMaterials = new[] { value }; }
         }
-        public Material material { get { return sharedMaterial; } set { sharedMaterial = value; } }
-        public Material[] materials { get { return sharedMaterials; } set { sharedMaterials = value; } }
         public Rendering.ShadowCastingMode shadowCastingMode = Rendering.ShadowCastingMode.On;
         public bool receiveShadows = true;
         public Rendering.LightProbeUsage lightProbeUsage = Rendering.LightProbeUsage.BlendProbes;
@@ -288,7 +277,6 @@ namespace UnityEngine
     public sealed class MeshFilter : Component
     {
         public Mesh sharedMesh;
-        public Mesh mesh { get { return sharedMesh; } set { sharedMesh = value; } }
     }
 
     public class MeshRenderer : Renderer { }
@@ -341,12 +329,8 @@ namespace UnityEngine
         public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f;
         public float farClipPlane = 1000f;
-        public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
-        public float depth;
 
         public float aspect { get { return Screen.height > 0 ? (float)Screen.width / Screen.height : 1f; } }
-        public int pixelWidth { get { return Screen.width; } }
-        public int pixelHeight { get { return Screen.height; } }
 
         /// <summary>The first enabled camera tagged MainCamera.</summary>
         public static Camera main
@@ -379,14 +363,14 @@ namespace UnityEngine
     {
         private float[,] heights = new float[2, 2];
         public Vector3 size = new Vector3(1000f, 600f, 1000f);
-        public int heightmapResolution { get { return heights.GetLength(0); } set { heights = new float[value, value]; } }
+        /// <summary>Sets a square heightmap of normalised heights (0..1 of size.y), indexed [y, x] as in Unity.</summary>
         public void SetHeights(int xBase, int yBase, float[,] h)
         {
+            if (xBase == 0 && yBase == 0 && h.GetLength(0) > heights.GetLength(0)) heights = new float[h.GetLength(0), h.GetLength(1)];
             for (int y = 0; y < h.GetLength(0); y++)
                 for (int x = 0; x < h.GetLength(1); x++)
                     heights[yBase + y, xBase + x] = h[y, x];
         }
-        public float GetHeight(int x, int y) { return heights[y, x] * size.y; }
 
         /// <summary>Bilinear height at normalised coordinates, in metres above the terrain's base.</summary>
         public float GetInterpolatedHeight(float x, float y)

@@ -56,23 +56,8 @@ namespace UnityEngine.InputSystem
                 return k;
             }
         }
-        internal IEnumerable<KeyControl> All { get { return keys.Values; } }
 
-        public KeyControl anyKey { get { return this["anyKey"]; } }
-        public KeyControl aKey { get { return this["a"]; } }
         public KeyControl cKey { get { return this["c"]; } }
-        public KeyControl dKey { get { return this["d"]; } }
-        public KeyControl eKey { get { return this["e"]; } }
-        public KeyControl fKey { get { return this["f"]; } }
-        public KeyControl hKey { get { return this["h"]; } }
-        public KeyControl mKey { get { return this["m"]; } }
-        public KeyControl pKey { get { return this["p"]; } }
-        public KeyControl qKey { get { return this["q"]; } }
-        public KeyControl rKey { get { return this["r"]; } }
-        public KeyControl sKey { get { return this["s"]; } }
-        public KeyControl tKey { get { return this["t"]; } }
-        public KeyControl wKey { get { return this["w"]; } }
-        public KeyControl digit0Key { get { return this["digit0"]; } }
         public KeyControl digit1Key { get { return this["digit1"]; } }
         public KeyControl digit2Key { get { return this["digit2"]; } }
         public KeyControl digit3Key { get { return this["digit3"]; } }
@@ -81,16 +66,6 @@ namespace UnityEngine.InputSystem
         public KeyControl enterKey { get { return this["enter"]; } }
         public KeyControl numpadEnterKey { get { return this["numpadEnter"]; } }
         public KeyControl spaceKey { get { return this["space"]; } }
-        public KeyControl escapeKey { get { return this["escape"]; } }
-        public KeyControl tabKey { get { return this["tab"]; } }
-        public KeyControl backspaceKey { get { return this["backspace"]; } }
-        public KeyControl leftArrowKey { get { return this["leftArrow"]; } }
-        public KeyControl rightArrowKey { get { return this["rightArrow"]; } }
-        public KeyControl upArrowKey { get { return this["upArrow"]; } }
-        public KeyControl downArrowKey { get { return this["downArrow"]; } }
-        public KeyControl leftShiftKey { get { return this["leftShift"]; } }
-        public KeyControl f1Key { get { return this["f1"]; } }
-        public KeyControl f12Key { get { return this["f12"]; } }
     }
 
     public sealed class Mouse : InputDevice
@@ -100,8 +75,6 @@ namespace UnityEngine.InputSystem
         public Vector2Control delta { get; } = new Vector2Control { name = "delta" };
         public Vector2Control scroll { get; } = new Vector2Control { name = "scroll" };
         public ButtonControl leftButton { get; } = new ButtonControl { name = "leftButton" };
-        public ButtonControl rightButton { get; } = new ButtonControl { name = "rightButton" };
-        public ButtonControl middleButton { get; } = new ButtonControl { name = "middleButton" };
 
         public void WarpCursorPosition(Vector2 p) { position.value = p; }
     }
@@ -111,7 +84,5 @@ namespace UnityEngine.InputSystem
     {
         public static Gamepad current { get; internal set; }
         public ButtonControl buttonSouth { get; } = new ButtonControl { name = "buttonSouth" };
-        public ButtonControl buttonEast { get; } = new ButtonControl { name = "buttonEast" };
-        public ButtonControl startButton { get; } = new ButtonControl { name = "start" };
     }
 }

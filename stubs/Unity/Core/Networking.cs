@@ -21,19 +21,6 @@ namespace UnityEngine.Networking
 
     public sealed class DownloadHandlerBuffer : DownloadHandler { }
 
-    public class UploadHandler : IDisposable
-    {
-        internal byte[] payload;
-        public byte[] data { get { return payload; } }
-        public string contentType { get; set; }
-        public void Dispose() { }
-    }
-
-    public sealed class UploadHandlerRaw : UploadHandler
-    {
-        public UploadHandlerRaw(byte[] data) { payload = data; }
-    }
-
     public sealed class UnityWebRequestAsyncOperation : AsyncOperation
     {
         public UnityWebRequest webRequest { get; internal set; }
@@ -44,48 +31,25 @@ namespace UnityEngine.Networking
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
         public const string kHttpVerbGET = "GET";
-        public const string kHttpVerbPOST = "POST";
-        public const string kHttpVerbPUT = "PUT";
-        public const string kHttpVerbDELETE = "DELETE";
 
         private static readonly HttpClient client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = true }) { Timeout = Timeout.InfiniteTimeSpan };
-        private readonly Dictionary<string, string> headers = new Dictionary<string, string>();
         private volatile bool done;
 
         public string url { get; set; }
         public string method { get; set; }
         public int timeout { get; set; }
-        public long responseCode { get; private set; }
         public string error { get; private set; }
         public Result result { get; private set; } = Result.InProgress;
         public bool isDone { get { return done; } }
         public DownloadHandler downloadHandler { get; set; }
-        public UploadHandler uploadHandler { get; set; }
 
         public UnityWebRequest(string url, string method)
         {
             this.url = url;
             this.method = method;
         }
-        public UnityWebRequest(string url, string method, DownloadHandler download, UploadHandler upload) : this(url, method)
-        {
-            downloadHandler = download;
-            uploadHandler = upload;
-        }
 
-        public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null); }
-        public static UnityWebRequest Delete(string uri) { return new UnityWebRequest(uri, kHttpVerbDELETE, new DownloadHandlerBuffer(), null); }
-        public static UnityWebRequest Post(string uri, string postData, string contentType)
-        {
-            return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(),
-                new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData ?? "")) { contentType = contentType });
-        }
-        public static UnityWebRequest Put(string uri, string bodyData)
-        {
-            return new UnityWebRequest(uri, kHttpVerbPUT, new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(bodyData ?? "")));
-        }
-
-        public void SetRequestHeader(string name, string value) { headers[name] = value; }
+        public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, kHttpVerbGET) { downloadHandler = new DownloadHandlerBuffer() }; }
 
         /// <summary>The URL with a host named in STANDIN_HOSTS replaced by its local address.</summary>
         internal static string Mapped(string url)
@@ -123,25 +87,15 @@ namespace UnityEngine.Networking
                     string path = new Uri(url).LocalPath;
                     if (!File.Exists(path)) { Fail(Result.ConnectionError, "Cannot connect to destination host"); return; }
                     Store(File.ReadAllBytes(path));
-                    responseCode = 200;
                     result = Result.Success;
                     return;
                 }
                 var msg = new HttpRequestMessage(new HttpMethod(method), Mapped(url));
-                if (uploadHandler?.payload != null)
-                {
-                    msg.Content = new ByteArrayContent(uploadHandler.payload);
-                    if (!string.IsNullOrEmpty(uploadHandler.contentType))
-                        msg.Content.Headers.TryAddWithoutValidation("Content-Type", uploadHandler.contentType);
-                }
-                foreach (var h in headers)
-                    if (!msg.Headers.TryAddWithoutValidation(h.Key, h.Value)) msg.Content?.Headers.TryAddWithoutValidation(h.Key, h.Value);
                 using var cts = timeout > 0 ? new CancellationTokenSource(TimeSpan.FromSeconds(timeout)) : new CancellationTokenSource();
                 using HttpResponseMessage resp = await client.SendAsync(msg, cts.Token);
-                responseCode = (long)resp.StatusCode;
                 Store(await resp.Content.ReadAsByteArrayAsync(cts.Token));
                 if (resp.IsSuccessStatusCode) result = Result.Success;
-                else Fail(Result.ProtocolError, "HTTP/1.1 " + responseCode + " " + resp.ReasonPhrase);
+                else Fail(Result.ProtocolError, "HTTP/1.1 " + (int)resp.StatusCode + " " + resp.ReasonPhrase);
             }
             catch (OperationCanceledException)
             {
@@ -160,7 +114,6 @@ namespace UnityEngine.Networking
             error = message;
         }
 
-        public void Abort() { if (!done) Fail(Result.ConnectionError, "Request aborted"); }
         public void Dispose() { }
     }
 }

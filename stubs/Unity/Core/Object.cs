@@ -17,7 +17,6 @@ namespace UnityEngine
         private string objName = "";
 
         public virtual string name { get { return objName; } set { objName = value ?? ""; } }
-        public int GetInstanceID() { return id; }
         public override int GetHashCode() { return id; }
         public override bool Equals(object other) { return other is Object o ? o == this : other == null && IsNull(this); }
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
@@ -150,7 +149,6 @@ namespace UnityEngine
         {
             return new List<T>(Find<T>(inactive == FindObjectsInactive.Include)).ToArray();
         }
-        public static T FindObjectOfType<T>() where T : Object { return FindFirstObjectByType<T>(); }
 
         private static IEnumerable<T> Find<T>(bool includeInactive) where T : Object
         {

@@ -281,13 +281,6 @@ namespace UnityEngine.StandIn
             At(1, () => Mouse.current.leftButton.Set(false));
         }
 
-        public static void ConnectGamepad() { Gamepad.current = new Gamepad(); }
-        public static void PressGamepad(ButtonControl b)
-        {
-            At(0, () => b.Set(true));
-            At(1, () => b.Set(false));
-        }
-
         /// <summary>Screen centre of the first active UI object with the given name.</summary>
         public static bool CentreOf(string name, out Vector2 pos)
         {

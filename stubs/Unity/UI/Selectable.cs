@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.UI.Selectable, Button and Slider: interaction state, colour-tint transition and their events.
+// Stand-in for Unity's UnityEngine.UI.Selectable and Button: interaction state, colour-tint transition and their events.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -94,63 +94,5 @@ namespace UnityEngine.UI
         }
 
         public virtual void OnSubmit(BaseEventData eventData) { Press(); }
-    }
-
-    /// <summary>A horizontal value slider: a press sets the value at the pointer.</summary>
-    public class Slider : Selectable
-    {
-        public class SliderEvent : UnityEvent<float> { }
-
-        float minValueField, maxValueField = 1f, valueField;
-
-        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
-        /// <summary>Stretched from the left to the value (its anchorMax.x follows the normalized value).</summary>
-        public RectTransform fillRect { get; set; }
-        /// <summary>Anchored at the value (its anchors' x follow the normalized value).</summary>
-        public RectTransform handleRect { get; set; }
-        public bool wholeNumbers { get; set; }
-
-        public float minValue { get { return minValueField; } set { minValueField = value; Set(valueField, true); } }
-        public float maxValue { get { return maxValueField; } set { maxValueField = value; Set(valueField, true); } }
-        public float value { get { return valueField; } set { Set(value, true); } }
-
-        public float normalizedValue
-        {
-            get { return Mathf.Approximately(minValue, maxValue) ? 0f : Mathf.InverseLerp(minValue, maxValue, value); }
-            set { this.value = Mathf.Lerp(minValue, maxValue, value); }
-        }
-
-        public virtual void SetValueWithoutNotify(float input) { Set(input, false); }
-
-        void Set(float input, bool notify)
-        {
-            float v = Mathf.Clamp(input, Mathf.Min(minValue, maxValue), Mathf.Max(minValue, maxValue));
-            if (wholeNumbers) v = Mathf.Round(v);
-            bool changed = v != valueField;
-            valueField = v;
-            UpdateVisuals();
-            if (changed && notify) onValueChanged.Invoke(v);
-        }
-
-        void UpdateVisuals()
-        {
-            float n = normalizedValue;
-            if (fillRect != null) fillRect.anchorMax = new Vector2(n, fillRect.anchorMax.y);
-            if (handleRect != null)
-            {
-                handleRect.anchorMin = new Vector2(n, handleRect.anchorMin.y);
-                handleRect.anchorMax = new Vector2(n, handleRect.anchorMax.y);
-            }
-        }
-
-        public override void OnPointerDown(PointerEventData eventData)
-        {
-            base.OnPointerDown(eventData);
-            if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || !IsInteractable()) return;
-            RectTransform area = transform as RectTransform;
-            Vector3 local = area.InverseTransformPoint(new Vector3(eventData.position.x, eventData.position.y, area.position.z));
-            Rect r = area.rect;
-            if (r.width > 0f) normalizedValue = Mathf.Clamp01((local.x - r.xMin) / r.width);
-        }
     }
 }
