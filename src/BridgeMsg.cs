@@ -21,6 +21,8 @@ namespace GarvoRia
         /// <summary>Speed [m/s] and cadence [rpm]; the rider follows them when DevDrive is off.</summary>
         public float v;
         public float cadence;
+        /// <summary>The ride is paused on the bridge.</summary>
+        public bool paused;
         /// <summary>3-second average power in W; below 0 means no reading.</summary>
         public float power3s;
         /// <summary>"ride" or "run".</summary>

@@ -2,11 +2,31 @@ using UnityEngine;
 
 namespace GarvoRia
 {
-    /// <summary>HUD jazdy na HudCanvas: nakładki oczekiwania i pauzy oraz format tempa.</summary>
+    /// <summary>
+    /// HUD jazdy na HudCanvas: nakładka oczekiwania (do pierwszej telemetrii mostka), nakładka pauzy
+    /// (gdy mostek zgłasza pauzę) oraz format tempa.
+    /// </summary>
     public class HudV3Controller : MonoBehaviour
     {
+        public BridgeClient bridge;
         public GameObject waitingOverlay;
         public GameObject pauseOverlay;
+
+        void OnEnable()
+        {
+            if (bridge != null) bridge.OnTelemetry += Telemetria;
+        }
+
+        void OnDisable()
+        {
+            if (bridge != null) bridge.OnTelemetry -= Telemetria;
+        }
+
+        private void Telemetria(BridgeMsg m)
+        {
+            if (waitingOverlay != null) waitingOverlay.SetActive(false);
+            if (pauseOverlay != null) pauseOverlay.SetActive(m.paused);
+        }
 
         /// <summary>Pace per km as "m:ss" (3 m/s gives "5:33"); "--:--" when there is no speed.</summary>
         public static string Tempo(float metresPerSecond)

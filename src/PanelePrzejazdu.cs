@@ -18,10 +18,36 @@ namespace GarvoRia
         static readonly Color Etykieta = new Color(0.73f, 0.75f, 0.78f, 1f);
         static readonly Color Akcent = new Color(0.79f, 0.96f, 0.01f, 1f);
 
-        public static void Zbuduj(GameObject hudCanvas, BridgeClient mostek)
+        public static HudV3Controller Zbuduj(GameObject hudCanvas, BridgeClient mostek)
         {
+            HudV3Controller hud = Nakladki(hudCanvas, mostek);
             WolnaJazda(hudCanvas.transform, mostek);
             WynikFtp(hudCanvas, mostek);
+            return hud;
+        }
+
+        /// <summary>
+        /// HUD jazdy na płótnie z paskami oczekiwania i pauzy u góry ekranu. Płótno jest na chwilę
+        /// wyłączone, żeby HUD przy OnEnable miał już mostek.
+        /// </summary>
+        public static HudV3Controller Nakladki(GameObject hudCanvas, BridgeClient mostek)
+        {
+            hudCanvas.SetActive(false);
+            HudV3Controller hud = hudCanvas.AddComponent<HudV3Controller>();
+            hud.bridge = mostek;
+            hud.waitingOverlay = Pasek("WaitingOverlay", hudCanvas.transform, "CZEKAM NA TRENAŻER");
+            hud.pauseOverlay = Pasek("PauseOverlay", hudCanvas.transform, "PAUZA");
+            hud.pauseOverlay.SetActive(false);
+            hudCanvas.SetActive(true);
+            return hud;
+        }
+
+        static GameObject Pasek(string nazwa, Transform hud, string napis)
+        {
+            RectTransform r = Prostokat(nazwa, hud, new Vector2(0.5f, 1f), new Vector2(0.5f, 1f), new Vector2(0.5f, 1f), new Vector2(0f, -24f), new Vector2(520f, 64f));
+            Obraz(r, Tlo).raycastTarget = false;
+            Tekst("Label", r, Pole(0f, 1f), napis, 28f, Akcent, TextAlignmentOptions.Center).raycastTarget = false;
+            return r.gameObject;
         }
 
         /// <summary>

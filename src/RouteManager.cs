@@ -18,6 +18,8 @@ namespace GarvoRia
         public string[] routeNames;
         public RiderController rider;
         public CameraRig cameraRig;
+        /// <summary>HUD jazdy; jego aktywny obiekt = ekran jazdy na wierzchu.</summary>
+        public HudV3Controller hud;
         /// <summary>Profil pasa jazdy wczytanej trasy.</summary>
         public LaneProfile lanePass;
 

@@ -22,9 +22,9 @@ namespace GarvoRia
             Plotno("MenuCanvas", 0);
             GameObject hud = Plotno("HudCanvas", 10);
             BridgeClient mostek = Mostek();
-            Trasy(kamera, mostek);
+            RouteManager trasy = Trasy(kamera, mostek);
             PrzegladarkaTras();
-            PanelePrzejazdu.Zbuduj(hud, mostek);
+            trasy.hud = PanelePrzejazdu.Zbuduj(hud, mostek);
         }
 
         /// <summary>

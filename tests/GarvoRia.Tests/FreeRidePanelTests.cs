@@ -54,6 +54,19 @@ namespace GarvoRia.Tests
         }
 
         [Fact]
+        public void Ride_hud_waits_for_telemetry_and_shows_the_bridge_pause()
+        {
+            HudV3Controller hud = Object.FindAnyObjectByType<RouteManager>().hud;
+            Assert.True(hud.waitingOverlay.activeSelf);
+            Assert.False(hud.pauseOverlay.activeSelf);
+            mostek.InjectLocal("{\"type\":\"telemetry\",\"t\":5,\"paused\":true}");
+            Assert.False(hud.waitingOverlay.activeSelf);
+            Assert.True(hud.pauseOverlay.activeSelf);
+            mostek.InjectLocal("{\"type\":\"telemetry\",\"t\":6,\"paused\":false}");
+            Assert.False(hud.pauseOverlay.activeSelf);
+        }
+
+        [Fact]
         public void Kilometre_splits_come_newest_first_and_a_clock_restart_clears_them()
         {
             Assert.Equal("PRZEWYŻSZENIE", Widac("AscBg/AscL"));

@@ -23,11 +23,15 @@ namespace GarvoRia.Tests
         }
 
         [Fact]
-        public void ProgramKonczySieNaQuitZKodem0()
+        public void ProgramWykonujeAkcjeZWejsciaIKonczySieNaQuitZKodem0()
         {
-            var (code, log) = Uruchom("wait 0.5\nquit\n");
+            string shot = Path.Combine(Directory.CreateTempSubdirectory("garvoria-shot").FullName, "a.png");
+            var (code, log) = Uruchom("wait 1\nkey c\nkey 2\nscroll 1\nmove 900 500\nclick 960 540\nshot " + shot + "\nquit\n");
             Assert.Equal(0, code);
             Assert.DoesNotContain("[exception]", log);
+            Assert.Contains("[trasy] Wulkan", log);
+            Assert.True(File.Exists(shot));
+            Assert.Contains("HudCanvas/FreeRidePanel/Subtitle: Wulkan", File.ReadAllText(shot + ".txt"));
         }
     }
 }
