@@ -7,7 +7,5 @@ namespace GarvoRia
     public class BandaDto
     {
         public string id;
-        public string tekst;
-        public string url;
     }
 }

@@ -19,7 +19,6 @@ namespace GarvoRia
             public float h;
         }
 
-        public string id;
         public string name;
         public string city;
         /// <summary>Cykl (grupa kafli) przeglądarki tras.</summary>

@@ -36,6 +36,7 @@ namespace GarvoRia.Tests
                 Assert.Same(path, rm.rider.path);
                 Assert.Same(path, rm.cameraRig.path);
                 Assert.Same(rm.rider.transform, rm.cameraRig.target);
+                Assert.Equal(TrasaDane.Wczytaj(rm.routeIds[i]).slopeGain, rm.cameraRig.slopeGain);
                 Assert.Equal(rm.routeIds[i], path.name);
                 Assert.True(path.TotalLength > 1f);
                 Assert.True(Vector3.Distance(rm.rider.transform.position, path.SamplePos(0f)) < 3f);
@@ -135,19 +136,19 @@ namespace GarvoRia.Tests
         }
 
         [Fact]
-        public void WylaczonyZawodnikZostajeTamGdzieGoPostawiono()
+        public void WylaczonyZawodnikStoiAKolaKreciOverrideSpeed()
         {
-            RouteManager rm = Scena(2);
-            RiderController rider = rm.rider;
+            RiderController rider = Scena(2).rider;
             rider.SetDevDrive(true);
             rider.SetDevThrottle(80);
             rider.enabled = false;
-            rm.CurrentPath.Sample(500f, out Vector3 pos, out Quaternion rot);
-            rider.transform.position = pos + Vector3.up * rider.rideHeight;
-            rider.transform.rotation = rot;
-            Player.RunFor(1f);
-            Assert.Equal(pos + Vector3.up * rider.rideHeight, rider.transform.position);
-            Assert.Equal(0f, rider.VisualDistance);
+            BikeSync bike = rider.GetComponent<BikeSync>();
+            bike.overrideSpeed = 5f;
+            Vector3 pos = rider.transform.position;
+            Quaternion q = bike.wheels[0].localRotation;
+            Player.Frame();
+            Assert.Equal(pos, rider.transform.position);
+            Assert.True(Quaternion.Angle(q, bike.wheels[0].localRotation) > 5f);
         }
 
         [Fact]
