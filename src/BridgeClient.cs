@@ -26,12 +26,8 @@ namespace GarvoRia
         public static BridgeClient Instance { get; private set; }
 
         public event Action<BridgeMsg> OnTelemetry;
-        /// <summary>The ride was saved to the League account (ok, segJson).</summary>
+        /// <summary>The ride was saved to the League account.</summary>
         public event Action<BridgeMsg> OnWpResult;
-        /// <summary>ERG state from the trainer (on, watts).</summary>
-        public event Action<BridgeMsg> OnErgState;
-        /// <summary>The ride ended (completed, distanceM, timeSec, rideId).</summary>
-        public event Action<BridgeMsg> OnResult;
         /// <summary>Every outgoing JSON, also while disconnected.</summary>
         public event Action<string> OnSend;
 
@@ -62,7 +58,10 @@ namespace GarvoRia
 
         void Update()
         {
-            if (odbior != null && odbior.IsCompleted)
+            // Odpowiedzi, które przyszły przed zamknięciem, trafiają do swoich wywołań, zanim reszta dostanie 0.
+            bool padlo = odbior != null && odbior.IsCompleted;
+            while (przychodzace.TryDequeue(out string json)) InjectLocal(json);
+            if (padlo)
             {
                 // Połączenie padło: pytania do Ligi bez odpowiedzi kończą się kodem 0 (brak sieci).
                 odbior = null;
@@ -77,7 +76,6 @@ namespace GarvoRia
                 socket = new ClientWebSocket();
                 odbior = Odbieraj(socket, url, cts.Token);
             }
-            while (przychodzace.TryDequeue(out string json)) InjectLocal(json);
         }
 
         void OnDestroy()
@@ -125,8 +123,6 @@ namespace GarvoRia
                 case "devices":
                     PanelKilka = m.kilka == 1 || (Version.TryParse(m.panelVersion, out Version v) && v >= new Version(1, 0, 25));
                     break;
-                case "ergState": OnErgState?.Invoke(m); break;
-                case "result": OnResult?.Invoke(m); break;
                 case "wpResult": OnWpResult?.Invoke(m); break;
                 case "wpProfile": Debug.Log("[bridge] profil Ligi: HTTP " + m.code); break;
                 case "wpApi":

@@ -4,7 +4,7 @@ namespace GarvoRia
 {
     /// <summary>
     /// Jedna wiadomość mostka, czytana przez JsonUtility: nazwy pól to klucze JSON. Typ wiadomości
-    /// (telemetry, devices, result, ergState, wpApi, wpResult) mówi, które pola niesie.
+    /// (telemetry, devices, wpApi, wpResult) mówi, które pola niesie.
     /// </summary>
     [Serializable]
     public class BridgeMsg
@@ -36,22 +36,10 @@ namespace GarvoRia
         public string panelVersion;
         public int kilka;
 
-        // ergState
-        public bool on;
-        public float watts;
-
-        // result
-        public bool completed;
-        public float distanceM;
-        public float timeSec;
-        public string rideId;
-
-        // wpApi (odpowiedź) i wpResult
+        // wpApi (odpowiedź)
         public int id;
         public int code;
         public string body;
-        public bool ok;
-        public string segJson;
 
         /// <summary>Distance ridden in metres (JSON key rd), unlike <see cref="d"/>, the route position.</summary>
         public float RideD => rd;

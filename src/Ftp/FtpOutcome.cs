@@ -15,6 +15,6 @@ namespace GarvoRia.Ftp
         public FtpProtocol protocol;
 
         /// <summary>A ramp test (FTP = 75 % of the best minute) rather than 20 minutes (95 %).</summary>
-        public bool Ramp => protocol != FtpProtocol.Ftp20;
+        public bool Ramp => protocol != FtpProtocol.Test20;
     }
 }

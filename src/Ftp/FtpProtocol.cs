@@ -1,10 +1,11 @@
 namespace GarvoRia.Ftp
 {
-    /// <summary>Protokół testu FTP: rampa (domyślny), lżejsza rampa albo 20 minut.</summary>
+    /// <summary>Protokół testu FTP: rampy (domyślna, lżejsza, Ftp20) albo test 20-minutowy.</summary>
     public enum FtpProtocol
     {
         Ramp = 0,
         Lite,
         Ftp20,
+        Test20,
     }
 }

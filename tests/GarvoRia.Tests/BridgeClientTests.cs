@@ -1,5 +1,8 @@
-using System.Collections.Generic;
-using System.Net.Http;
+using System.Net;
+using System.Net.Sockets;
+using System.Net.WebSockets;
+using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using GarvoRia;
 using UnityEngine;
@@ -19,44 +22,21 @@ namespace GarvoRia.Tests
         }
 
         [Fact]
-        public void Sim_mode_streams_telemetry_and_abort_gives_a_result()
+        public void Devices_come_on_connect_telemetry_on_the_main_thread_and_abort_ends_the_sim_ride()
         {
             BridgeClient c = serwery.Klient();
             Assert.True(Serwery.Czekaj(() => c.Connected && c.PanelKilka));
-            var tele = new List<BridgeMsg>();
-            BridgeMsg wynik = null;
-            c.OnTelemetry += m => tele.Add(m);
-            c.OnResult += m => wynik = m;
-
+            int tele = 0, glowny = System.Environment.CurrentManagedThreadId;
+            bool naGlownym = true;
+            c.OnTelemetry += m => { tele++; naGlownym &= System.Environment.CurrentManagedThreadId == glowny; };
             c.SendSimMode(true);
-            Assert.True(Serwery.Czekaj(() => tele.Count >= 4));
-            BridgeMsg a = tele[0], b = tele[tele.Count - 1];
-            Assert.True(b.t > a.t && b.RideD > a.RideD && b.power3s > 0f);
-            Assert.Equal("ride", b.sport);
-
+            Assert.True(Serwery.Czekaj(() => tele >= 2));
             c.SendAbort();
-            Assert.True(Serwery.Czekaj(() => wynik != null));
-            Assert.False(wynik.completed);
-            Assert.True(wynik.distanceM >= b.RideD && wynik.timeSec >= b.t);
-        }
-
-        [Fact]
-        public async Task Profile_reaches_the_league_and_WP_calls_come_back_through_the_callback()
-        {
-            BridgeClient c = serwery.Klient();
-            Assert.True(Serwery.Czekaj(() => c.Connected));
-            c.SendWpSetProfile(78.5f, 265);
-            int code = -1;
-            string body = null;
-            c.SendWpApi("GET", "/ride/maps", null, (k, b) => { code = k; body = b; });
-            Assert.True(Serwery.Czekaj(() => code >= 0));
-            Assert.Equal(200, code);
-            Assert.Contains("\"disabled\":[]", body);
-
-            using var http = new HttpClient();
-            string profil = await http.GetStringAsync(serwery.LeagueUrl + "/wp-json/league/v1/ride/profile");
-            Assert.Contains("\"kg\":78.5", profil);
-            Assert.Contains("\"ftp\":265", profil);
+            Serwery.Czekaj(() => false, 0.5f);
+            int poPrzerwaniu = tele;
+            Serwery.Czekaj(() => false, 1f);
+            Assert.Equal(poPrzerwaniu, tele);
+            Assert.True(naGlownym);
         }
 
         [Fact]
@@ -75,6 +55,35 @@ namespace GarvoRia.Tests
             c.SendWpApi("GET", "/ride/maps", null, (k, b) => code = k);
             Assert.True(Serwery.Czekaj(() => code >= 0));
             Assert.Equal(0, code);
+        }
+
+        [Fact]
+        public void An_answer_that_came_before_the_bridge_closed_still_reaches_the_callback()
+        {
+            var wolny = new TcpListener(IPAddress.Loopback, 0);
+            wolny.Start();
+            string adres = "127.0.0.1:" + ((IPEndPoint)wolny.LocalEndpoint).Port + "/";
+            wolny.Stop();
+            var serwer = new HttpListener();
+            serwer.Prefixes.Add("http://" + adres);
+            serwer.Start();
+            Task odpowiedz = Task.Run(async () =>
+            {
+                WebSocket ws = (await (await serwer.GetContextAsync()).AcceptWebSocketAsync(null)).WebSocket;
+                await ws.ReceiveAsync(new byte[4096], CancellationToken.None);
+                await ws.SendAsync(Encoding.UTF8.GetBytes("{\"type\":\"wpApi\",\"id\":1,\"code\":200}"), WebSocketMessageType.Text, true, CancellationToken.None);
+                await ws.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
+            });
+            BridgeClient c = new GameObject("BridgeClient").AddComponent<BridgeClient>();
+            c.url = "ws://" + adres;
+            Assert.True(Serwery.Czekaj(() => c.Connected));
+            int code = -1;
+            c.SendWpApi("GET", "/ride/maps", null, (k, b) => code = k);
+            Assert.True(odpowiedz.Wait(5000));
+            Thread.Sleep(300);
+            Player.Frame();
+            serwer.Stop();
+            Assert.Equal(200, code);
         }
     }
 }

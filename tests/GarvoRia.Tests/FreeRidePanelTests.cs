@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.IO;
 using GarvoRia;
 using TMPro;
 using UnityEngine;
@@ -91,6 +92,18 @@ namespace GarvoRia.Tests
         }
 
         [Fact]
+        public void By_hand_the_program_on_a_sim_treadmill_bridge_shows_the_run_in_a_shot()
+        {
+            using Serwery bieznia = Serwery.Z("--sim", "--run");
+            string shot = Path.Combine(Directory.CreateTempSubdirectory("garvoria-shot").FullName, "a.png");
+            var (code, _) = StartTests.Uruchom("wait 4\nshot " + shot + "\nquit\n", "-garvoria-bridge", bieznia.BridgeUrl);
+            Assert.Equal(0, code);
+            string widac = File.ReadAllText(shot + ".txt");
+            Assert.Contains("FreeRidePanel/AvgSpdBg/AvgSpdL: ŚR. TEMPO", widac);
+            Assert.Matches(@"FreeRidePanel/AvgSpdBg/AvgSpd: \d+:\d\d /KM", widac);
+        }
+
+        [Fact]
         public void A_run_shows_pace_instead_of_speed_and_power()
         {
             for (int s = 0; s <= 334; s++) Telemetria(s, 3f * s, -1f, "run");
@@ -99,7 +112,6 @@ namespace GarvoRia.Tests
             Assert.Equal("5:33 /KM", Widac(panel.avgSpdText));
             Assert.Equal(new[] { "1 KM", "10,8 KM/H", "5:34 /KM" }, new[] { Widac("Split1/Km"), Widac("Split1/Spd"), Widac("Split1/Pwr") });
         }
-    
 
         [Fact]
         public void Progress_goes_to_the_event_finish_wraps_a_loop_route_and_follows_the_bridge_in_a_workout()

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Net.Http;
 using GarvoRia;
 using GarvoRia.Ftp;
 using TMPro;
@@ -48,16 +47,17 @@ namespace GarvoRia.Tests
             Assert.False(wynik.applyBtn.interactable);
             Assert.Equal("WYNIK NIEWAŻNY", Widac(wynik.applyLabel));
 
-            wynik.ShowOutcome(new FtpOutcome { valid = true, ftpW = 266, avg20W = 280, minutes = 20, protocol = FtpProtocol.Ftp20 });
+            wynik.ShowOutcome(new FtpOutcome { valid = true, ftpW = 266, avg20W = 280, minutes = 20, protocol = FtpProtocol.Test20 });
             Assert.Equal("TWOJE FTP (95% ŚREDNIEJ Z 20 MINUT)", Etykieta);
             Assert.Equal("ŚREDNIA Z 20 MINUT: 280 W · CAŁE 20 MINUT PRZEJECHANE", Widac(wynik.subText));
             Assert.Equal("WZÓR: FTP = 95% × 280 W = 266 W", Widac(wynik.altText));
 
-            wynik.ShowOutcome(new FtpOutcome { valid = false, minutes = 12, protocol = FtpProtocol.Ftp20 });
+            wynik.ShowOutcome(new FtpOutcome { valid = false, minutes = 12, protocol = FtpProtocol.Test20 });
             Assert.Equal("TEST NIEWAŻNY — PRZERWANY PRZED KOŃCEM 20 MINUT (12 MIN Z 20)", Widac(wynik.subText));
 
             PlayerPrefs.SetFloat("liga.ftp", 250f);
-            wynik.ShowOutcome(new FtpOutcome { valid = true, ftpW = 275, best1MinW = 367, minutes = 12, lastStepW = 340 });
+            wynik.ShowOutcome(new FtpOutcome { valid = true, ftpW = 275, best1MinW = 367, minutes = 12, lastStepW = 340, protocol = FtpProtocol.Ftp20 });
+            Assert.Equal("TWOJE FTP (75% NAJLEPSZEJ MINUTY)", Etykieta);
             Assert.Equal("POPRZEDNIE FTP: 250 W · +25 W (+10%)", Widac(wynik.deltaText));
             wynik.ShowOutcome(new FtpOutcome { valid = true, ftpW = 225, best1MinW = 300, minutes = 10, lastStepW = 300 });
             Assert.Equal("POPRZEDNIE FTP: 250 W · -25 W (-10%)", Widac(wynik.deltaText));
@@ -72,7 +72,7 @@ namespace GarvoRia.Tests
             int wyslane = 0;
             mostek.OnSend += json => { if (json.Contains("wpSetProfile")) wyslane++; };
             PlayerPrefs.SetFloat("liga.weightKg", 72.5f);
-            wynik.ShowOutcome(new FtpOutcome { valid = true, ftpW = 266, avg20W = 280, minutes = 20, protocol = FtpProtocol.Ftp20 });
+            wynik.ShowOutcome(new FtpOutcome { valid = true, ftpW = 266, avg20W = 280, minutes = 20, protocol = FtpProtocol.Test20 });
 
             Assert.True(StandInInput.CentreOf("ApplyBtn", out Vector2 zastosuj));
             StandInInput.Click(zastosuj);
@@ -84,11 +84,11 @@ namespace GarvoRia.Tests
             Assert.Equal(266f, PlayerPrefs.GetFloat("liga.ftp"));
             Assert.Equal("USTAWIONO", Widac(wynik.applyLabel));
             Assert.False(wynik.applyBtn.interactable);
-            using var http = new HttpClient();
             string profil = null;
-            Assert.True(Serwery.Czekaj(() =>
-                (profil = http.GetStringAsync(serwery.LeagueUrl + "/wp-json/league/v1/ride/profile").Result).Contains("\"ftp\":266")));
+            mostek.SendWpApi("GET", "/ride/profile", null, (k, b) => profil = b);
+            Assert.True(Serwery.Czekaj(() => profil != null));
             Assert.Contains("\"kg\":72.5", profil);
+            Assert.Contains("\"ftp\":266", profil);
 
             Assert.True(StandInInput.CentreOf("CloseBtn", out Vector2 zamknij));
             StandInInput.Click(zamknij);
