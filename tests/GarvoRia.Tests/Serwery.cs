@@ -19,6 +19,8 @@ namespace GarvoRia.Tests
     public sealed class Serwery : IDisposable
     {
         static readonly object BuildLock = new object();
+        /// <summary>Each stand-in is built once per test run, so an edited stand-in is never run stale.</summary>
+        static readonly System.Collections.Generic.HashSet<string> Zbudowane = new System.Collections.Generic.HashSet<string>();
         Process league, bridge;
 
         /// <summary>http://127.0.0.1:PORT of the League stand-in (null without one); set STANDIN_HOSTS league.example to it.</summary>
@@ -84,7 +86,7 @@ namespace GarvoRia.Tests
             string dll = Path.Combine(Path.GetDirectoryName(project), "bin", Configuration(), "net10.0", name + ".dll");
             lock (BuildLock)
             {
-                if (!File.Exists(dll))
+                if (Zbudowane.Add(project))
                 {
                     using Process b = Process.Start(new ProcessStartInfo("dotnet", $"build \"{project}\" -c {Configuration()} -v q") { UseShellExecute = false });
                     b.WaitForExit();
