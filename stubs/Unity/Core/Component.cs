@@ -153,14 +153,20 @@ namespace UnityEngine
 
     public sealed class WaitForSecondsRealtime : CustomYieldInstruction
     {
-        private readonly float until;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time)
+        private readonly float seconds;
+        private float until = -1f;
+        public WaitForSecondsRealtime(float time) { seconds = time; }
+        /// <summary>The wait starts when the coroutine yields it and restarts each time, so one instance can be reused.</summary>
+        public override bool keepWaiting
         {
-            waitTime = time;
-            until = Time.realtimeSinceStartup + time;
+            get
+            {
+                if (until < 0f) until = Time.realtimeSinceStartup + seconds;
+                if (Time.realtimeSinceStartup < until) return true;
+                until = -1f;
+                return false;
+            }
         }
-        public override bool keepWaiting { get { return Time.realtimeSinceStartup < until; } }
     }
 
     public class AsyncOperation : YieldInstruction
@@ -239,7 +245,12 @@ namespace UnityEngine
                 if (!more)
                 {
                     stack.Pop();
-                    if (stack.Count == 0) { Stop(); return; }
+                    if (stack.Count == 0)
+                    {
+                        Stop();
+                        foreach (Coroutine waiter in StandIn.Player.Coroutines.ToArray()) if (waiter.waitFor == this) waiter.Step(phase);
+                        return;
+                    }
                     continue;
                 }
                 object y = top.Current;

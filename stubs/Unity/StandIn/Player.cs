@@ -83,15 +83,14 @@ namespace UnityEngine.StandIn
             foreach (MonoBehaviour mb in list) RunInvokes(mb);
             foreach (MonoBehaviour mb in list)
                 if (mb.started && Live(mb)) Messages.Send(mb, "LateUpdate");
-            foreach (Coroutine co in Coroutines.ToArray()) co.Step(Phase.EndOfFrame);
-            Coroutines.RemoveAll(c => c.Done);
-
             foreach (var p in pendingDestroy.ToArray())
                 if (p.at <= Time.time)
                 {
                     pendingDestroy.Remove(p);
                     p.obj.DestroyNow();
                 }
+            foreach (Coroutine co in Coroutines.ToArray()) co.Step(Phase.EndOfFrame);
+            Coroutines.RemoveAll(c => c.Done);
         }
 
         private static void RunInvokes(MonoBehaviour mb)
