@@ -303,8 +303,6 @@ namespace UnityEngine
             return m;
         }
 
-        public static bool Has(Component c, string name) { return Find(c.GetType(), name, 0) != null; }
-
         public static void Send(Component c, string name, params object[] args)
         {
             MethodInfo m = Find(c.GetType(), name, args.Length);

@@ -46,7 +46,6 @@ namespace UnityEngine
 
         public static void SetInt(string key, int value) { Values[key] = value; }
         public static void SetFloat(string key, float value) { Values[key] = value; }
-        public static void SetString(string key, string value) { Values[key] = value ?? ""; }
         public static int GetInt(string key, int defaultValue = 0) { return Values.TryGetValue(key, out object v) && v is int i ? i : defaultValue; }
         public static float GetFloat(string key, float defaultValue = 0f) { return Values.TryGetValue(key, out object v) && v is float f ? f : defaultValue; }
         public static string GetString(string key, string defaultValue = "") { return Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
@@ -247,18 +246,6 @@ namespace UnityEngine
         {
             string file = FindFile(path);
             return file == null ? null : LoadFile(file, type);
-        }
-
-        public static T[] LoadAll<T>(string folder) where T : Object
-        {
-            var r = new List<T>();
-            string dir = Path.Combine(Root, folder);
-            if (!Directory.Exists(dir)) return r.ToArray();
-            var files = Directory.GetFiles(dir, "*", SearchOption.AllDirectories);
-            Array.Sort(files, StringComparer.Ordinal);
-            foreach (string f in files)
-                if (!f.EndsWith(".meta") && LoadFile(f, typeof(T)) is T o) r.Add(o);
-            return r.ToArray();
         }
 
         /// <summary>Reads a file as the asset type asked for: mesh JSON, images, text.</summary>

@@ -1,4 +1,4 @@
-// Stand-in for Unity's assets and scene components that the game reads back: meshes, materials,
+// Stand-in for Unity's assets and scene components that the game reads back: meshes,
 // shaders, textures, renderers, the Animator, cameras and terrains. Nothing is drawn.
 using System;
 using System.Collections.Generic;
@@ -21,11 +21,8 @@ namespace UnityEngine
         public int[] triangles { get { return tris.ToArray(); } set { tris.Clear(); tris.AddRange(value); } }
         public Color[] colors { get { return cols.ToArray(); } set { cols.Clear(); cols.AddRange(value); } }
 
-        public void MarkDynamic() { }
         public void Clear() { verts.Clear(); tris.Clear(); uv0.Clear(); cols.Clear(); declaredVertexCount = 0; }
         public void SetVertices(List<Vector3> v) { verts.Clear(); verts.AddRange(v); }
-        public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) { uv0.Clear(); uv0.AddRange(uvs); } }
-        public void SetColors(List<Color> c) { cols.Clear(); cols.AddRange(c); }
         public void SetTriangles(List<int> t, int submesh) { tris.Clear(); tris.AddRange(t); }
         public void SetTriangles(int[] t, int submesh) { tris.Clear(); tris.AddRange(t); }
 
@@ -69,9 +66,6 @@ namespace UnityEngine
             "Hidden/Universal Render Pipeline/UberPost", "Hidden/Universal Render Pipeline/BokehDepthOfField",
             "Hidden/Universal Render Pipeline/ScreenSpaceAmbientOcclusion",
         };
-        private static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
-
-        public bool isSupported { get { return true; } }
 
         /// <summary>The pipeline's shaders, or a placeholder shader file under Resources whose first line is `Shader "name"`.</summary>
         public static Shader Find(string name)
@@ -92,66 +86,14 @@ namespace UnityEngine
             int a = first.IndexOf('"'), b = a >= 0 ? first.IndexOf('"', a + 1) : -1;
             return new Shader { name = b > a ? first.Substring(a + 1, b - a - 1) : Path.GetFileNameWithoutExtension(file) };
         }
-
-        public static int PropertyToID(string name)
-        {
-            lock (ids)
-            {
-                if (!ids.TryGetValue(name, out int id)) ids[name] = id = ids.Count + 1;
-                return id;
-            }
-        }
-    }
-
-    public class Material : Object
-    {
-        private readonly Dictionary<int, Color> colors = new Dictionary<int, Color>();
-        private readonly Dictionary<int, Texture> textures = new Dictionary<int, Texture>();
-        private readonly Dictionary<int, float> floats = new Dictionary<int, float>();
-
-        public Shader shader { get; set; }
-        public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : ""; }
-        public Material(Material source)
-        {
-            shader = source.shader;
-            name = source.name;
-            foreach (var kv in source.colors) colors[kv.Key] = kv.Value;
-            foreach (var kv in source.textures) textures[kv.Key] = kv.Value;
-            foreach (var kv in source.floats) floats[kv.Key] = kv.Value;
-        }
-
-        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); SetColor("_BaseColor", value); } }
-        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); SetTexture("_BaseMap", value); } }
-        public void SetColor(string n, Color c) { SetColor(Shader.PropertyToID(n), c); }
-        public void SetColor(int id, Color c) { colors[id] = c; }
-        public Color GetColor(string n) { return GetColor(Shader.PropertyToID(n)); }
-        public Color GetColor(int id) { return colors.TryGetValue(id, out Color c) ? c : Color.white; }
-        public void SetTexture(string n, Texture t) { textures[Shader.PropertyToID(n)] = t; }
-        public void SetTexture(int id, Texture t) { textures[id] = t; }
-        public Texture GetTexture(string n) { return textures.TryGetValue(Shader.PropertyToID(n), out Texture t) ? t : null; }
-        public void SetFloat(string n, float v) { floats[Shader.PropertyToID(n)] = v; }
-        public float GetFloat(string n) { return floats.TryGetValue(Shader.PropertyToID(n), out float v) ? v : 0f; }
-
-        /// <summary>Properties that were set, plus the usual colour and texture slots of the pipeline's shaders.</summary>
-        public bool HasProperty(string n)
-        {
-            int id = Shader.PropertyToID(n);
-            return colors.ContainsKey(id) || textures.ContainsKey(id) || floats.ContainsKey(id)
-                || n == "_Color" || n == "_BaseColor" || n == "_MainTex" || n == "_BaseMap" || n == "_EmissionMap" || n == "_EmissionColor";
-        }
     }
 
     public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-    public enum FilterMode { Point, Bilinear, Trilinear }
 
     public class Texture : Object
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public TextureWrapMode wrapMode { get; set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public int anisoLevel { get; set; } = 1;
     }
 
     /// <summary>Pixels kept in memory, bottom row first as in Unity.</summary>
@@ -174,10 +116,7 @@ namespace UnityEngine
             pixels = new Color32[width * height];
         }
 
-        public Color32[] GetPixels32() { return (Color32[])pixels.Clone(); }
         public void SetPixels32(Color32[] colors) { Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
-        public Color GetPixel(int x, int y) { return pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
-        public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
@@ -242,51 +181,13 @@ namespace UnityEngine
     {
         [SerializeField] private bool m_Enabled = true;
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
-        public Material[] sharedMaterials = new Material[0];
-        public Material sharedMaterial
-        {
-            get { return sharedMaterials.Length > 0 ? sharedMaterials[0] : null; }
-            set { sharedMaterials = new[] { value }; }
-        }
-        public Rendering.ShadowCastingMode shadowCastingMode = Rendering.ShadowCastingMode.On;
-        public bool receiveShadows = true;
-        public Rendering.LightProbeUsage lightProbeUsage = Rendering.LightProbeUsage.BlendProbes;
-        public Rendering.ReflectionProbeUsage reflectionProbeUsage = Rendering.ReflectionProbeUsage.BlendProbes;
-        public bool isVisible { get { return m_Enabled && gameObject.activeInHierarchy; } }
-
-        protected virtual Mesh BoundsMesh { get { return GetComponent<MeshFilter>()?.sharedMesh; } }
-
-        /// <summary>The mesh bounds moved into world space (the axis-aligned box of its corners).</summary>
-        public Bounds bounds
-        {
-            get
-            {
-                Mesh m = BoundsMesh;
-                Bounds local = m != null ? m.bounds : new Bounds(Vector3.zero, Vector3.zero);
-                var b = new Bounds(transform.TransformPoint(local.min), Vector3.zero);
-                for (int i = 0; i < 8; i++)
-                {
-                    Vector3 c = new Vector3((i & 1) == 0 ? local.min.x : local.max.x, (i & 2) == 0 ? local.min.y : local.max.y, (i & 4) == 0 ? local.min.z : local.max.z);
-                    b.Encapsulate(transform.TransformPoint(c));
-                }
-                return b;
-            }
-        }
     }
-
-    public sealed class MeshFilter : Component
-    {
-        public Mesh sharedMesh;
-    }
-
-    public class MeshRenderer : Renderer { }
 
     public class SkinnedMeshRenderer : Renderer
     {
         public Mesh sharedMesh;
         public Transform[] bones = new Transform[0];
         public Transform rootBone;
-        protected override Mesh BoundsMesh { get { return sharedMesh; } }
     }
 
     public enum HumanBodyBones
@@ -296,19 +197,10 @@ namespace UnityEngine
         LeftToes, RightToes, LeftEye, RightEye, Jaw, UpperChest = 54,
     }
 
-    public class AnimationClip : Object { public float length { get; set; } }
-
-    public struct AnimatorClipInfo
-    {
-        public AnimationClip clip { get; internal set; }
-        public float weight { get; internal set; }
-    }
-
-    /// <summary>Keeps the speed and the playing clip; human bones are the descendants named after HumanBodyBones.</summary>
+    /// <summary>Keeps the speed; human bones are the descendants named after HumanBodyBones.</summary>
     public class Animator : Behaviour
     {
         public float speed = 1f;
-        public AnimationClip playingClip;
 
         public Transform GetBoneTransform(HumanBodyBones bone)
         {
@@ -316,11 +208,6 @@ namespace UnityEngine
             foreach (Transform t in GetComponentsInChildren<Transform>(true))
                 if (t.name == n) return t;
             return null;
-        }
-        public int GetCurrentAnimatorClipInfoCount(int layer) { return playingClip != null ? 1 : 0; }
-        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layer)
-        {
-            return playingClip != null ? new[] { new AnimatorClipInfo { clip = playingClip, weight = 1f } } : new AnimatorClipInfo[0];
         }
     }
 
@@ -363,14 +250,6 @@ namespace UnityEngine
     {
         private float[,] heights = new float[2, 2];
         public Vector3 size = new Vector3(1000f, 600f, 1000f);
-        /// <summary>Sets a square heightmap of normalised heights (0..1 of size.y), indexed [y, x] as in Unity.</summary>
-        public void SetHeights(int xBase, int yBase, float[,] h)
-        {
-            if (xBase == 0 && yBase == 0 && h.GetLength(0) > heights.GetLength(0)) heights = new float[h.GetLength(0), h.GetLength(1)];
-            for (int y = 0; y < h.GetLength(0); y++)
-                for (int x = 0; x < h.GetLength(1); x++)
-                    heights[yBase + y, xBase + x] = h[y, x];
-        }
 
         /// <summary>Bilinear height at normalised coordinates, in metres above the terrain's base.</summary>
         public float GetInterpolatedHeight(float x, float y)
@@ -402,11 +281,4 @@ namespace UnityEngine
             return terrainData.GetInterpolatedHeight((worldPosition.x - o.x) / s.x, (worldPosition.z - o.z) / s.z);
         }
     }
-}
-
-namespace UnityEngine.Rendering
-{
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
-    public enum LightProbeUsage { Off, BlendProbes, UseProxyVolume, CustomProvided }
-    public enum ReflectionProbeUsage { Off, BlendProbes, BlendProbesAndSkybox, Simple }
 }

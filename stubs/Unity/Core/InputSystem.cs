@@ -65,7 +65,6 @@ namespace UnityEngine.InputSystem
         public KeyControl digit5Key { get { return this["digit5"]; } }
         public KeyControl enterKey { get { return this["enter"]; } }
         public KeyControl numpadEnterKey { get { return this["numpadEnter"]; } }
-        public KeyControl spaceKey { get { return this["space"]; } }
     }
 
     public sealed class Mouse : InputDevice
@@ -75,8 +74,6 @@ namespace UnityEngine.InputSystem
         public Vector2Control delta { get; } = new Vector2Control { name = "delta" };
         public Vector2Control scroll { get; } = new Vector2Control { name = "scroll" };
         public ButtonControl leftButton { get; } = new ButtonControl { name = "leftButton" };
-
-        public void WarpCursorPosition(Vector2 p) { position.value = p; }
     }
 
     /// <summary>No gamepad is plugged in unless the stand-in connects one.</summary>

@@ -37,7 +37,6 @@ namespace UnityEngine
     public static class Application
     {
         public static int targetFrameRate { get; set; } = 60;
-        public static bool isPlaying { get { return true; } }
         public static string productName { get { return "GarvoRia"; } }
         public static string companyName { get { return "GarvoRia"; } }
 

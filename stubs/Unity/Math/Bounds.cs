@@ -38,24 +38,6 @@ namespace UnityEngine
             return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
         }
 
-        public bool Intersects(Bounds bounds)
-        {
-            Vector3 lo = min, hi = max, blo = bounds.min, bhi = bounds.max;
-            return lo.x <= bhi.x && hi.x >= blo.x && lo.y <= bhi.y && hi.y >= blo.y && lo.z <= bhi.z && hi.z >= blo.z;
-        }
-
-        /// <summary>Squared distance from the point to the box (0 inside).</summary>
-        public float SqrDistance(Vector3 point)
-        {
-            float sum = 0f;
-            for (int i = 0; i < 3; i++)
-            {
-                float d = Math.Abs(point[i] - m_Center[i]) - m_Extents[i];
-                if (d > 0f) sum += d * d;
-            }
-            return sum;
-        }
-
         public static bool operator ==(Bounds lhs, Bounds rhs) => lhs.center == rhs.center && lhs.extents == rhs.extents;
         public static bool operator !=(Bounds lhs, Bounds rhs) => !(lhs == rhs);
 

@@ -20,7 +20,6 @@ namespace UnityEngine.StandIn
 
         /// <summary>Exceptions thrown by game code since the last Reset (each is also logged).</summary>
         public static readonly List<Exception> Exceptions = new List<Exception>();
-        public static bool QuitRequested { get { return quitRequested; } }
         public static int ExitCode { get; private set; }
 
         internal static void Register(Component c) { if (c is MonoBehaviour mb) Behaviours.Add(mb); }
@@ -189,7 +188,8 @@ namespace UnityEngine.StandIn
             string[] p = line.Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
             string arg = p.Length > 1 ? p[1].Trim() : "";
             CultureInfo inv = CultureInfo.InvariantCulture;
-            switch (p[0].ToLowerInvariant())
+            string action = p[0].ToLowerInvariant();
+            switch (action)
             {
                 case "wait": waitUntil = Time.unscaledTime + float.Parse(arg, inv); break;
                 case "key": StandInInput.PressKey(arg); break;
@@ -207,7 +207,7 @@ namespace UnityEngine.StandIn
                         Debug.LogWarning("[standin] no visible object named " + arg);
                         break;
                     }
-                    if (p[0] == "move") StandInInput.MouseMove(pos); else StandInInput.Click(pos);
+                    if (action == "move") StandInInput.MouseMove(pos); else StandInInput.Click(pos);
                     break;
                 default: Debug.LogWarning("[standin] unknown action: " + line); break;
             }

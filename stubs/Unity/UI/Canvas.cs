@@ -19,9 +19,6 @@ namespace UnityEngine
         }
 
         public int sortingOrder { get; set; }
-        /// <summary>A nested canvas draws in its own sorting order only when this is set.</summary>
-        public bool overrideSorting { get; set; }
-        public Camera worldCamera { get; set; }
 
         /// <summary>True when no canvas sits above this one in the hierarchy.</summary>
         public bool isRootCanvas
@@ -40,17 +37,6 @@ namespace UnityEngine
                     if (above != null) root = above;
                 }
                 return root;
-            }
-        }
-
-        /// <summary>The root canvas's CanvasScaler factor (1 without a scaler).</summary>
-        public float scaleFactor
-        {
-            get
-            {
-                Canvas root = rootCanvas;
-                CanvasScaler scaler = root.GetComponent<CanvasScaler>();
-                return scaler != null && scaler.enabled ? scaler.Factor() : 1f;
             }
         }
     }
@@ -101,7 +87,6 @@ namespace UnityEngine
             if (canvas != null)
             {
                 if (!canvas.enabled) return;
-                if (canvas.overrideSorting || canvas.isRootCanvas) order = canvas.sortingOrder;
                 raycaster = Raycaster(canvas);
             }
             foreach (CanvasGroup group in t.GetComponents<CanvasGroup>())

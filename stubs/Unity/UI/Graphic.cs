@@ -13,7 +13,6 @@ namespace UnityEngine.UI
         internal readonly List<int> indices = new List<int>();
 
         public int currentVertCount { get { return positions.Count; } }
-        public int currentIndexCount { get { return indices.Count; } }
 
         public void Clear()
         {

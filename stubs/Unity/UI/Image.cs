@@ -1,22 +1,5 @@
-// Stand-in for Unity's UnityEngine.UI.Image and RawImage and UnityEngine.Sprite: fill, aspect and uv rules shape the mesh; textures are not sampled.
+// Stand-in for Unity's UnityEngine.UI.Image: fill rules shape the mesh; textures are not sampled.
 using System.Collections.Generic;
-
-namespace UnityEngine
-{
-    /// <summary>A region of a texture.</summary>
-    public sealed class Sprite : Object
-    {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        /// <summary>Pivot in pixels from the rect's bottom-left corner.</summary>
-        public Vector2 pivot { get; private set; }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
-        {
-            return new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height) };
-        }
-    }
-}
 
 namespace UnityEngine.UI
 {
@@ -25,29 +8,22 @@ namespace UnityEngine.UI
         public enum Type { Simple, Sliced, Tiled, Filled }
         public enum FillMethod { Horizontal, Vertical, Radial360 = 4 }
 
-        Sprite spriteValue;
         Type typeValue;
         float fillAmountValue = 1f;
         FillMethod fillMethodValue = FillMethod.Radial360;
-        bool preserveAspectValue;
         int fillOriginValue;
 
-        public Sprite sprite { get { return spriteValue; } set { spriteValue = value; SetVerticesDirty(); } }
         public Type type { get { return typeValue; } set { typeValue = value; SetVerticesDirty(); } }
         /// <summary>Share of the image shown when type is Filled, clamped to 0..1.</summary>
         public float fillAmount { get { return fillAmountValue; } set { fillAmountValue = Mathf.Clamp01(value); SetVerticesDirty(); } }
         public FillMethod fillMethod { get { return fillMethodValue; } set { fillMethodValue = value; SetVerticesDirty(); } }
         /// <summary>Horizontal: 0 left, 1 right. Vertical: 0 bottom, 1 top. Radial360: 0 bottom, 1 right, 2 top, 3 left.</summary>
         public int fillOrigin { get { return fillOriginValue; } set { fillOriginValue = value; SetVerticesDirty(); } }
-        public bool preserveAspect { get { return preserveAspectValue; } set { preserveAspectValue = value; SetVerticesDirty(); } }
-        /// <summary>Scales sliced borders; borders are not drawn by the stand-in, the value is kept.</summary>
-        public float pixelsPerUnitMultiplier { get; set; } = 1f;
 
         protected override void OnPopulateMesh(VertexHelper vh)
         {
             vh.Clear();
             Rect r = GetPixelAdjustedRect();
-            if (preserveAspect && sprite != null && (type == Type.Simple || type == Type.Filled)) r = Fit(r, sprite.rect.width / sprite.rect.height);
             if (type != Type.Filled) { Quad(vh, r, color, new Rect(0f, 0f, 1f, 1f)); return; }
             if (fillAmount <= 0f) return;
             if (fillMethod == FillMethod.Radial360) { Radial(vh, r); return; }
@@ -66,14 +42,6 @@ namespace UnityEngine.UI
                 uv.yMin = fillOrigin == 1 ? 1f - uvSize : 0f; uv.height = uvSize;
             }
             Quad(vh, part, color, uv);
-        }
-
-        /// <summary>Largest rect of the given aspect inside r, centred.</summary>
-        static Rect Fit(Rect r, float aspect)
-        {
-            if (r.width / r.height > aspect) { float w = r.height * aspect; return new Rect(r.center.x - w / 2f, r.yMin, w, r.height); }
-            float h = r.width / aspect;
-            return new Rect(r.xMin, r.center.y - h / 2f, r.width, h);
         }
 
         /// <summary>A clockwise fan from the centre, starting at fillOrigin, over fillAmount of a turn.</summary>
@@ -95,22 +63,6 @@ namespace UnityEngine.UI
                 vh.AddVert(p, c, new Vector4((p.x - r.xMin) / r.width, (p.y - r.yMin) / r.height));
                 if (i > 0) vh.AddTriangle(0, i, i + 1);
             }
-        }
-    }
-
-    /// <summary>Shows a texture (or the part in uvRect).</summary>
-    public class RawImage : MaskableGraphic
-    {
-        Texture textureValue;
-        Rect uvRectValue = new Rect(0f, 0f, 1f, 1f);
-
-        public Texture texture { get { return textureValue; } set { textureValue = value; SetVerticesDirty(); } }
-        public Rect uvRect { get { return uvRectValue; } set { uvRectValue = value; SetVerticesDirty(); } }
-
-        protected override void OnPopulateMesh(VertexHelper vh)
-        {
-            vh.Clear();
-            Quad(vh, GetPixelAdjustedRect(), color, uvRect);
         }
     }
 }
