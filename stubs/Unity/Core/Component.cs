@@ -173,12 +173,6 @@ namespace UnityEngine
     {
         public virtual bool isDone { get; internal set; }
         public virtual float progress { get { return isDone ? 1f : 0f; } }
-        public event Action<AsyncOperation> completed;
-        internal void Complete()
-        {
-            isDone = true;
-            completed?.Invoke(this);
-        }
     }
 
     /// <summary>A running coroutine: a stack of enumerators and what the top one waits for.</summary>

@@ -251,6 +251,15 @@ namespace UnityEngine
         private float[,] heights = new float[2, 2];
         public Vector3 size = new Vector3(1000f, 600f, 1000f);
 
+        /// <summary>Sets a square heightmap of normalised heights (0..1 of size.y), indexed [y, x] as in Unity.</summary>
+        public void SetHeights(int xBase, int yBase, float[,] h)
+        {
+            if (xBase == 0 && yBase == 0 && h.GetLength(0) > heights.GetLength(0)) heights = new float[h.GetLength(0), h.GetLength(1)];
+            for (int y = 0; y < h.GetLength(0); y++)
+                for (int x = 0; x < h.GetLength(1); x++)
+                    heights[yBase + y, xBase + x] = h[y, x];
+        }
+
         /// <summary>Bilinear height at normalised coordinates, in metres above the terrain's base.</summary>
         public float GetInterpolatedHeight(float x, float y)
         {
