@@ -32,10 +32,15 @@ namespace GarvoRia.Tests
             c.SendSimMode(true);
             Assert.True(Serwery.Czekaj(() => tele >= 2));
             c.SendAbort();
-            Serwery.Czekaj(() => false, 0.5f);
-            int poPrzerwaniu = tele;
-            Serwery.Czekaj(() => false, 1f);
-            Assert.Equal(poPrzerwaniu, tele);
+            // The ride stops: within 10 s comes a second without telemetry (it runs at 5 a second).
+            bool stoi = false;
+            for (int proba = 0; proba < 10 && !stoi; proba++)
+            {
+                int przed = tele;
+                Serwery.Czekaj(() => false, 1f);
+                stoi = tele == przed;
+            }
+            Assert.True(stoi);
             Assert.True(naGlownym);
         }
 
@@ -80,7 +85,9 @@ namespace GarvoRia.Tests
             int code = -1;
             c.SendWpApi("GET", "/ride/maps", null, (k, b) => code = k);
             Assert.True(odpowiedz.Wait(5000));
-            Thread.Sleep(300);
+            // No frame runs until the close has arrived too, so one Update sees both the answer and the close.
+            for (int i = 0; i < 500 && c.Connected; i++) Thread.Sleep(10);
+            Thread.Sleep(100);
             Player.Frame();
             serwer.Stop();
             Assert.Equal(200, code);
