@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace GarvoRia
@@ -29,16 +30,20 @@ namespace GarvoRia
         public float slopeGain;
         public Punkt[] points;
 
-        /// <summary>Wczytuje trasę z Resources; null, gdy nie ma pliku.</summary>
+        /// <summary>Trasy już wczytane: RouteManager i RouteCatalog czytają te same pliki.</summary>
+        private static readonly Dictionary<string, TrasaDane> wczytane = new Dictionary<string, TrasaDane>();
+
+        /// <summary>Wczytuje trasę z Resources (raz na proces); null, gdy nie ma pliku.</summary>
         public static TrasaDane Wczytaj(string routeId)
         {
+            if (wczytane.TryGetValue(routeId, out TrasaDane gotowa)) return gotowa;
             TextAsset plik = Resources.Load<TextAsset>("Trasy/" + routeId);
             if (plik == null)
             {
                 Debug.LogError("[trasy] brak Resources/Trasy/" + routeId);
                 return null;
             }
-            return JsonUtility.FromJson<TrasaDane>(plik.text);
+            return wczytane[routeId] = JsonUtility.FromJson<TrasaDane>(plik.text);
         }
 
         /// <summary>Punkty w świecie (y = wysokość).</summary>

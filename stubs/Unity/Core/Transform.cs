@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -145,20 +144,13 @@ namespace UnityEngine
         public Vector2 anchoredPosition;
         public Vector2 sizeDelta = new Vector2(100f, 100f);
 
-        private static readonly Type canvasType = typeof(RectTransform).Assembly.GetType("UnityEngine.Canvas");
-        private static readonly Type scalerType = typeof(RectTransform).Assembly.GetType("UnityEngine.UI.CanvasScaler");
-
-        /// <summary>A root canvas: no RectTransform parent and a Canvas component.</summary>
+        /// <summary>A root canvas: no RectTransform parent and a Canvas component; factor from its CanvasScaler.</summary>
         private bool RootCanvas(out float factor)
         {
             factor = 1f;
-            if (parentT is RectTransform || go == null || canvasType == null || go.GetComponent(canvasType) == null) return false;
-            Component scaler = scalerType != null ? go.GetComponent(scalerType) : null;
-            if (scaler != null && (!(scaler is Behaviour b) || b.enabled))
-            {
-                MethodInfo m = scalerType.GetMethod("Factor", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                if (m != null) factor = Mathf.Max(1e-4f, (float)m.Invoke(scaler, null));
-            }
+            if (parentT is RectTransform || go == null || go.GetComponent<Canvas>() == null) return false;
+            UI.CanvasScaler scaler = go.GetComponent<UI.CanvasScaler>();
+            if (scaler != null && scaler.enabled) factor = Mathf.Max(1e-4f, scaler.Factor());
             return true;
         }
 
