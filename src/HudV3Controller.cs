@@ -1,25 +1,46 @@
+using TMPro;
 using UnityEngine;
 
 namespace GarvoRia
 {
     /// <summary>
     /// HUD jazdy na HudCanvas: nakładka oczekiwania (do pierwszej telemetrii mostka), nakładka pauzy
-    /// (gdy mostek zgłasza pauzę) oraz format tempa.
+    /// (gdy mostek zgłasza pauzę), nazwa trybu kamery przez chwilę po jego zmianie oraz format tempa.
     /// </summary>
     public class HudV3Controller : MonoBehaviour
     {
         public BridgeClient bridge;
         public GameObject waitingOverlay;
         public GameObject pauseOverlay;
+        public CameraRig cameraRig;
+        public GameObject cameraModeLabel;
+        /// <summary>Jak długo nazwa trybu kamery zostaje na ekranie [s].</summary>
+        public float cameraModeSeconds = 2f;
+        private float cameraModeUntil;
 
         void OnEnable()
         {
             if (bridge != null) bridge.OnTelemetry += Telemetria;
+            if (cameraRig != null) cameraRig.OnModeChanged += TrybKamery;
         }
 
         void OnDisable()
         {
             if (bridge != null) bridge.OnTelemetry -= Telemetria;
+            if (cameraRig != null) cameraRig.OnModeChanged -= TrybKamery;
+        }
+
+        void Update()
+        {
+            if (cameraModeLabel != null && cameraModeLabel.activeSelf && Time.unscaledTime >= cameraModeUntil) cameraModeLabel.SetActive(false);
+        }
+
+        private void TrybKamery(CameraRig.Mode m)
+        {
+            string nazwa = cameraRig.ModeName;
+            cameraModeLabel.GetComponentInChildren<TMP_Text>(true).text = nazwa;
+            cameraModeLabel.SetActive(nazwa.Length > 0);
+            cameraModeUntil = Time.unscaledTime + cameraModeSeconds;
         }
 
         private void Telemetria(BridgeMsg m)

@@ -18,19 +18,19 @@ namespace GarvoRia
         static readonly Color Etykieta = new Color(0.73f, 0.75f, 0.78f, 1f);
         static readonly Color Akcent = new Color(0.79f, 0.96f, 0.01f, 1f);
 
-        public static HudV3Controller Zbuduj(GameObject hudCanvas, BridgeClient mostek)
+        public static HudV3Controller Zbuduj(GameObject hudCanvas, BridgeClient mostek, CameraRig kamera)
         {
-            HudV3Controller hud = Nakladki(hudCanvas, mostek);
+            HudV3Controller hud = Nakladki(hudCanvas, mostek, kamera);
             WolnaJazda(hudCanvas.transform, mostek);
             WynikFtp(hudCanvas, mostek);
             return hud;
         }
 
         /// <summary>
-        /// HUD jazdy na płótnie z paskami oczekiwania i pauzy u góry ekranu. Płótno jest na chwilę
-        /// wyłączone, żeby HUD przy OnEnable miał już mostek.
+        /// HUD jazdy na płótnie z paskami oczekiwania i pauzy u góry ekranu oraz nazwy trybu kamery
+        /// pod nimi. Płótno jest na chwilę wyłączone, żeby HUD przy OnEnable miał już mostek i kamerę.
         /// </summary>
-        public static HudV3Controller Nakladki(GameObject hudCanvas, BridgeClient mostek)
+        public static HudV3Controller Nakladki(GameObject hudCanvas, BridgeClient mostek, CameraRig kamera)
         {
             hudCanvas.SetActive(false);
             HudV3Controller hud = hudCanvas.AddComponent<HudV3Controller>();
@@ -38,6 +38,10 @@ namespace GarvoRia
             hud.waitingOverlay = Pasek("WaitingOverlay", hudCanvas.transform, "CZEKAM NA TRENAŻER");
             hud.pauseOverlay = Pasek("PauseOverlay", hudCanvas.transform, "PAUZA");
             hud.pauseOverlay.SetActive(false);
+            hud.cameraRig = kamera;
+            hud.cameraModeLabel = Pasek("CameraModeLabel", hudCanvas.transform, "");
+            ((RectTransform)hud.cameraModeLabel.transform).anchoredPosition = new Vector2(0f, -96f);
+            hud.cameraModeLabel.SetActive(false);
             hudCanvas.SetActive(true);
             return hud;
         }

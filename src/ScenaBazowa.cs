@@ -24,7 +24,7 @@ namespace GarvoRia
             BridgeClient mostek = Mostek();
             RouteManager trasy = Trasy(kamera, mostek);
             PrzegladarkaTras();
-            trasy.hud = PanelePrzejazdu.Zbuduj(hud, mostek);
+            trasy.hud = PanelePrzejazdu.Zbuduj(hud, mostek, trasy.cameraRig);
         }
 
         /// <summary>

@@ -34,6 +34,21 @@ namespace GarvoRia.Tests
         }
 
         [Fact]
+        public void NazwaTrybuKameryPokazujeSieNaHudzieIZnika()
+        {
+            Kamera(TrasyTests.Scena(0));
+            string shot = System.IO.Path.Combine(System.IO.Directory.CreateTempSubdirectory("garvoria-kamera").FullName, "a.png");
+            StandInInput.PressKey("c");
+            Player.Frames(2);
+            ScreenCapture.CaptureScreenshot(shot);
+            Assert.Contains("HudCanvas/CameraModeLabel/Label: KAMERA: POV", System.IO.File.ReadAllText(shot + ".txt"));
+
+            Player.RunFor(2.5f);
+            ScreenCapture.CaptureScreenshot(shot);
+            Assert.DoesNotContain("KAMERA:", System.IO.File.ReadAllText(shot + ".txt"));
+        }
+
+        [Fact]
         public void ScrollZmieniaDystansPozaPovIPozaUi()
         {
             RouteManager rm = TrasyTests.Scena(1);
