@@ -19,7 +19,7 @@ namespace GarvoRia
         /// restores the garage model and quits. The fixed waits give scene objects time to start
         /// and layouts time to rebuild before anything is changed.
         /// </summary>
-        IEnumerator Zrzut()
+        IEnumerator UiShotRoutine()
         {
             // Screen.SetResolution applies on a later frame, so the 1.5 s wait after it lets the
             // window resize before any layout is measured.

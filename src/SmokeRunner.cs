@@ -45,7 +45,11 @@ namespace GarvoRia
         [HideInInspector] public bool reelMode; [HideInInspector] public float reelStart; [HideInInspector] public bool reelNoHud; [HideInInspector] public string reelBots; [HideInInspector] public bool reelHudW; [HideInInspector] public string reelRiders, reelProfil, reelTex; [HideInInspector] public float reelHq; [HideInInspector] public bool svShotsMode;
 
         string kaskRestore;
-        static readonly Dictionary<string, string> ReelSuits;
+        static readonly Dictionary<string, string> ReelSuits = new Dictionary<string, string>
+        {
+            ["lotto"] = "1788681625-3202|https://stroje.example/wp-content/uploads/2026/09/lotto.png",
+            ["goral"] = "lookshot-903|https://stroje.example/wp-content/uploads/2026/09/goral.png",
+        };
 
         /// <summary>
         /// Runs once, after the first scene loads. The first mode flag in argument order creates
@@ -355,7 +359,7 @@ namespace GarvoRia
             // falls through every mode and runs the full route check below.
             if (uiShot > 0) { yield return UiShotRoutine(); yield break; }
             if (clipMode) { yield return ClipRoutine(); yield break; }
-            if (reelMode) { yield return ReelRoutine(); yield break; }
+            if (reelMode) { yield return reelSegs.Count > 0 ? FilmReel() : ReelRoutine(); yield break; }
             if (shotMode) { yield return ShotRoutine(); yield break; }
             if (rideShotMode) { yield return RideShotRoutine(); yield break; }
             if (lookShotMode) { yield return LookShotRoutine(); yield break; }
