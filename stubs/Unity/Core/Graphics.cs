@@ -1,5 +1,5 @@
 // Stand-in for Unity's assets and scene components that the game reads back: meshes,
-// shaders, textures, renderers, the Animator, cameras and terrains. Nothing is drawn.
+// shaders, textures, materials, renderers, fog, the Animator, cameras and terrains. Nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -177,10 +177,33 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>Keeps the shader, colour and main texture the game sets and reads back.</summary>
+    public class Material : Object
+    {
+        public Shader shader;
+        public Color color = Color.white;
+        public Texture mainTexture;
+
+        public Material(Shader shader) { this.shader = shader; }
+    }
+
     public class Renderer : Component
     {
         [SerializeField] private bool m_Enabled = true;
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
+        public Material[] sharedMaterials = new Material[0];
+        public Material sharedMaterial
+        {
+            get { return sharedMaterials.Length > 0 ? sharedMaterials[0] : null; }
+            set { sharedMaterials = new[] { value }; }
+        }
+    }
+
+    /// <summary>Linear fog distances of the scene.</summary>
+    public static class RenderSettings
+    {
+        public static float fogStartDistance { get; set; }
+        public static float fogEndDistance { get; set; } = 300f;
     }
 
     public class SkinnedMeshRenderer : Renderer
