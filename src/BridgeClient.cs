@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Net.WebSockets;
 using System.Text;
 using System.Threading;
@@ -24,12 +25,18 @@ namespace GarvoRia
         public string url;
 
         public static BridgeClient Instance { get; private set; }
+        /// <summary>Tryb filmowy (-garvoria-film): mostek lokalny, bez gniazda.</summary>
+        public static bool FilmMode { get; } = Array.IndexOf(Environment.GetCommandLineArgs(), "-garvoria-film") >= 0;
+        /// <summary>Klip pokazu: FakeTelemetry dopisuje tu każdą telemetrię pokazu (JSON w wierszu).</summary>
+        public string showReplayPath;
 
         public event Action<BridgeMsg> OnTelemetry;
         /// <summary>The ride was saved to the League account.</summary>
         public event Action<BridgeMsg> OnWpResult;
         /// <summary>Every outgoing JSON, also while disconnected.</summary>
         public event Action<string> OnSend;
+        /// <summary>Inni zawodnicy (world) i ich wiadomości (worldmsg).</summary>
+        public event Action<BridgeMsg> OnWorld;
 
         /// <summary>True while the socket is open, or for good after <see cref="MarkLocalConnected"/>.</summary>
         public bool Connected => localConnected || (socket != null && socket.State == WebSocketState.Open);
@@ -46,6 +53,7 @@ namespace GarvoRia
         CancellationTokenSource cts = new CancellationTokenSource();
         float nastepnaProba;
         bool localConnected;
+        float pokazStart;
 
         void Awake()
         {
@@ -54,6 +62,7 @@ namespace GarvoRia
             int i = Array.IndexOf(args, "-garvoria-bridge");
             if (i >= 0 && i + 1 < args.Length) url = args[i + 1];
             else if (string.IsNullOrEmpty(url)) url = DomyslnyAdres;
+            showReplayPath = Path.Combine(Application.persistentDataPath, "pokaz.jsonl");
         }
 
         void Update()
@@ -70,7 +79,7 @@ namespace GarvoRia
                 wpCallbacks.Clear();
                 foreach (var cb in czekajace) cb(0, null);
             }
-            if (odbior == null && Time.unscaledTime >= nastepnaProba)
+            if (odbior == null && !FilmMode && Time.unscaledTime >= nastepnaProba)
             {
                 nastepnaProba = Time.unscaledTime + PonowienieSek;
                 socket = new ClientWebSocket();
@@ -124,6 +133,8 @@ namespace GarvoRia
                     PanelKilka = m.kilka == 1 || (Version.TryParse(m.panelVersion, out Version v) && v >= new Version(1, 0, 25));
                     break;
                 case "wpResult": OnWpResult?.Invoke(m); break;
+                case "world":
+                case "worldmsg": OnWorld?.Invoke(m); break;
                 case "wpProfile": Debug.Log("[bridge] profil Ligi: HTTP " + m.code); break;
                 case "wpApi":
                     if (wpCallbacks.Remove(m.id, out Action<int, string> cb)) cb(m.code, m.body);
@@ -155,6 +166,24 @@ namespace GarvoRia
             bool wyslane = Send("{\"type\":\"wpApi\",\"id\":" + id + ",\"method\":" + Tekst(method) + ",\"path\":" + Tekst(path) + ",\"body\":" + Tekst(body) + "}");
             if (!wyslane) { cb?.Invoke(0, null); return; }
             if (cb != null) wpCallbacks[id] = cb;
+        }
+
+        /// <summary>World JSON (world, worldmsg) do innych graczy przez mostek; obsłużony też lokalnie.</summary>
+        public void SendWorldMessage(string json)
+        {
+            Send(json);
+            InjectLocal(json);
+        }
+
+        /// <summary>Telemetria pokazu: dopisana do klipu pokazu i obsłużona jak z mostka. Zegar jazdy rusza na linii startu.</summary>
+        public void FakeTelemetry(float d, float watts, float rpm, bool started, bool finished, float v)
+        {
+            if (!started) pokazStart = Time.time;
+            string json = string.Format(CultureInfo.InvariantCulture,
+                "{{\"type\":\"telemetry\",\"t\":{0:0.00},\"d\":{1:0.00},\"rd\":{1:0.00},\"v\":{2:0.000},\"power\":{3:0},\"power3s\":{3:0},\"cadence\":{4:0},\"finished\":{5}}}",
+                Time.time - pokazStart, d, v, watts, rpm, finished ? "true" : "false");
+            File.AppendAllText(showReplayPath, json + "\n");
+            InjectLocal(json);
         }
 
         /// <summary>Sends the JSON when the socket is open; false when it is not.</summary>

@@ -4,7 +4,7 @@ namespace GarvoRia
 {
     /// <summary>
     /// Jedna wiadomość mostka, czytana przez JsonUtility: nazwy pól to klucze JSON. Typ wiadomości
-    /// (telemetry, devices, wpApi, wpResult) mówi, które pola niesie.
+    /// (telemetry, devices, wpApi, wpResult, world, worldmsg) mówi, które pola niesie.
     /// </summary>
     [Serializable]
     public class BridgeMsg
@@ -40,6 +40,20 @@ namespace GarvoRia
         public int id;
         public int code;
         public string body;
+
+        // world: inni zawodnicy; worldmsg: JSON w napisie (np. looks)
+        public Zawodnik[] riders;
+        public int total;
+        public string json;
+
+        /// <summary>Zawodnik z wiadomości world.</summary>
+        [Serializable]
+        public class Zawodnik
+        {
+            public int id, userId;
+            public string name, sport;
+            public float d, v, power, wkg, cadence;
+        }
 
         /// <summary>Distance ridden in metres (JSON key rd), unlike <see cref="d"/>, the route position.</summary>
         public float RideD => rd;
