@@ -19,12 +19,49 @@ namespace GarvoRia
             var kamera = new GameObject("Main Camera", typeof(Camera));
             kamera.tag = "MainCamera";
             new GameObject("EventSystem", typeof(EventSystem), typeof(InputSystemUIInputModule));
-            Plotno("MenuCanvas", 0);
+            GameObject menu = Plotno("MenuCanvas", 0);
             GameObject hud = Plotno("HudCanvas", 10);
             BridgeClient mostek = Mostek();
             RouteManager trasy = Trasy(kamera, mostek);
             PrzegladarkaTras();
             trasy.hud = PanelePrzejazdu.Zbuduj(hud, mostek);
+            Menu(menu, hud, trasy);
+        }
+
+        /// <summary>Menu główne na MenuCanvas: korzeń menu, panele (ukryte) i lista Bluetooth; licznik klatek na HUD.</summary>
+        public static MainMenuController Menu(GameObject menuCanvas, GameObject hud, RouteManager trasy)
+        {
+            MainMenuController m = menuCanvas.AddComponent<MainMenuController>();
+            RectTransform plotno = (RectTransform)menuCanvas.transform;
+            m.hudCanvas = hud;
+            m.cameraRig = trasy.cameraRig;
+            m.menuRoot = EventUi.Fill(plotno, "MenuRoot", HudSkin.Navy).gameObject;
+            m.menuRoot.transform.SetSiblingIndex(0);
+            EventUi.TopLeft(EventUi.Text((RectTransform)m.menuRoot.transform, "Tytul", "GARVORIA", 64f, HudSkin.Lime,
+                                         UiRuntimeFonts.Display).rectTransform, 120f, 90f, 900f, 80f);
+            m.sensorsPanel = Panel(plotno, "SensorsPanel", "CZUJNIKI");
+            m.accountPanel = Panel(plotno, "AccountPanel", "KONTO");
+            m.optionsPanel = Panel(plotno, "OptionsPanel", "OPCJE");
+            m.profilePanel = Panel(plotno, "ProfilePanel", "PROFIL");
+            m.workoutsPanel = Panel(plotno, "WorkoutsPanel", "TRENINGI");
+            m.btListPanel = Panel(plotno, "BtListPanel", "URZĄDZENIA BLUETOOTH");
+            m.btListRoot = EventUi.ScrollColumn((RectTransform)m.btListPanel.transform.Find("Karta"), "Lista", 110f, out _);
+            m.fpsCounter = EventUi.Text((RectTransform)hud.transform, "FpsCounter", "", 14f, HudSkin.Muted, UiRuntimeFonts.Bold,
+                                        TMPro.TextAlignmentOptions.TopRight);
+            EventUi.Place(m.fpsCounter.rectTransform, Vector2.one, Vector2.one, new Vector2(-12f, -8f), new Vector2(160f, 22f));
+            return m;
+        }
+
+        /// <summary>Ukryty panel: przyciemnione tło i karta "Karta" z tytułem.</summary>
+        static GameObject Panel(RectTransform plotno, string nazwa, string tytul)
+        {
+            RectTransform tlo = EventUi.Fill(plotno, nazwa, new Color(0f, 0f, 0f, 0.55f)).rectTransform;
+            RectTransform karta = EventUi.Card(tlo, "Karta", EventUi.CardBg).rectTransform;
+            EventUi.Place(karta, new Vector2(0.5f, 0.5f), new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(1100f, 760f));
+            EventUi.TopLeft(EventUi.Text(karta, "Tytul", tytul, 34f, HudSkin.TextHi, UiRuntimeFonts.Display).rectTransform,
+                            48f, 40f, 800f, 48f);
+            tlo.gameObject.SetActive(false);
+            return tlo.gameObject;
         }
 
         /// <summary>
