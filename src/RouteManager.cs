@@ -22,6 +22,8 @@ namespace GarvoRia
         public HudV3Controller hud;
         /// <summary>Profil pasa jazdy wczytanej trasy.</summary>
         public LaneProfile lanePass;
+        /// <summary>Boty na trasie.</summary>
+        public NpcRiders npcs;
 
         private TrasaDane[] dane;
         private RoadPath[] paths;

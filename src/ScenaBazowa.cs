@@ -44,6 +44,8 @@ namespace GarvoRia
             go.AddComponent<RouteCatalog>();
             rm.rider = rider;
             rm.cameraRig = kamera.AddComponent<CameraRig>();
+            rm.npcs = new GameObject("NpcRiders").AddComponent<NpcRiders>();
+            rm.npcs.routes = rm;
             rm.Select(Mathf.Clamp(PlayerPrefs.GetInt(RouteManager.KluczTrasy, 0), 0, rm.routeIds.Length - 1));
             return rm;
         }
