@@ -37,6 +37,9 @@ namespace GarvoRia
         /// <summary>The bridge panel runs several routes in one ride (kilka = 1 or version 1.0.25 and up).</summary>
         public bool PanelKilka { get; private set; }
 
+        /// <summary>The last devices message; null before the first.</summary>
+        public BridgeMsg Devices { get; private set; }
+
         readonly ConcurrentQueue<string> przychodzace = new ConcurrentQueue<string>();
         readonly Dictionary<int, Action<int, string>> wpCallbacks = new Dictionary<int, Action<int, string>>();
         int nextWpId;
@@ -121,6 +124,7 @@ namespace GarvoRia
             {
                 case "telemetry": OnTelemetry?.Invoke(m); break;
                 case "devices":
+                    Devices = m;
                     PanelKilka = m.kilka == 1 || (Version.TryParse(m.panelVersion, out Version v) && v >= new Version(1, 0, 25));
                     break;
                 case "wpResult": OnWpResult?.Invoke(m); break;
@@ -135,6 +139,14 @@ namespace GarvoRia
         public void MarkLocalConnected() { localConnected = true; }
 
         public void SendSimMode(bool on) { Send("{\"type\":\"sim\",\"on\":" + (on ? "true" : "false") + "}"); }
+
+        /// <summary>Starts the ride on the route with the options that reach the bridge (start, course length, difficulty, CdA, ERG, gears).</summary>
+        public void SendRideOpts(RideOptsState o, string routeId, float courseM, float startM)
+        {
+            var inv = CultureInfo.InvariantCulture;
+            Send("{\"type\":\"rideOpts\",\"route\":" + Tekst(routeId) + ",\"courseM\":" + courseM.ToString("0.#", inv) + ",\"startM\":" + startM.ToString("0.#", inv)
+                + ",\"diffPct\":" + o.DiffPct + ",\"cda\":" + o.Cda.ToString("0.###", inv) + ",\"erg\":" + (o.Erg ? "true" : "false") + ",\"gearFast\":" + o.GearFast + "}");
+        }
 
         /// <summary>Ends the ride; the bridge answers with a result.</summary>
         public void SendAbort() { Send("{\"type\":\"abort\"}"); }

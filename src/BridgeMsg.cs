@@ -31,10 +31,17 @@ namespace GarvoRia
         public float ascent;
         /// <summary>Route progress 0..1 as the bridge counts it.</summary>
         public float progress;
+        /// <summary>The bridge reached the end of the course.</summary>
+        public bool finished;
 
         // devices
         public string panelVersion;
         public int kilka;
+        /// <summary>The panel takes ride options (1).</summary>
+        public int rideOpts;
+        /// <summary>"yes"/"no": the trainer holds ERG targets; trainerKind "CPS" = a power meter only.</summary>
+        public string trainerErg;
+        public string trainerKind;
 
         // wpApi (odpowiedź)
         public int id;

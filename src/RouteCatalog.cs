@@ -31,6 +31,7 @@ namespace GarvoRia
                     maxGradePct = maxPct,
                     tylkoBieg = t.tylkoBieg,
                     mapa = Resources.Load<Texture2D>("Trasy/" + ids[i] + "_mapa"),
+                    xz = Array.ConvertAll(t.points ?? new TrasaDane.Punkt[0], p => new Vector2(p.x, p.z)),
                 };
             }
         }

@@ -1,0 +1,15 @@
+namespace GarvoRia
+{
+    /// <summary>Stan danych trasy do jazdy na kilku trasach.</summary>
+    public enum MapState
+    {
+        /// <summary>Danych trasy jeszcze nie ma.</summary>
+        Brak,
+        Downloading,
+        /// <summary>Trasa wyłączona, niedostępna.</summary>
+        Offline,
+        Error,
+        /// <summary>Dane trasy są na miejscu.</summary>
+        Pobrana,
+    }
+}
