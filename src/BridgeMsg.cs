@@ -4,7 +4,7 @@ namespace GarvoRia
 {
     /// <summary>
     /// Jedna wiadomość mostka, czytana przez JsonUtility: nazwy pól to klucze JSON. Typ wiadomości
-    /// (telemetry, devices, wpApi, wpResult) mówi, które pola niesie.
+    /// (telemetry, devices, result, wpstats, wpApi, wpResult) mówi, które pola niesie.
     /// </summary>
     [Serializable]
     public class BridgeMsg
@@ -31,6 +31,20 @@ namespace GarvoRia
         public float ascent;
         /// <summary>Route progress 0..1 as the bridge counts it.</summary>
         public float progress;
+
+        /// <summary>Instant power [W] and heart rate [bpm]; the ride report records them each second.</summary>
+        public float power;
+        public float hr;
+
+        // result (koniec jazdy)
+        public bool completed;
+        public float distanceM, timeSec, avgW, maxW, avgHr, maxHr, avgCadence, wkg, kg;
+        public string rideId;
+
+        // wpstats (statystyki konta, RideLog)
+        public int stXp, stRunXp;
+        public float stWeekDist, stRunWeekDist;
+        public RideLog.Jazda[] stRecent;
 
         // devices
         public string panelVersion;
