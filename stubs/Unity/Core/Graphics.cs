@@ -21,8 +21,13 @@ namespace UnityEngine
         public int[] triangles { get { return tris.ToArray(); } set { tris.Clear(); tris.AddRange(value); } }
         public Color[] colors { get { return cols.ToArray(); } set { cols.Clear(); cols.AddRange(value); } }
 
+        /// <summary>The engine's hint for meshes rewritten often; nothing to keep here.</summary>
+        public void MarkDynamic() { }
         public void Clear() { verts.Clear(); tris.Clear(); uv0.Clear(); cols.Clear(); declaredVertexCount = 0; }
         public void SetVertices(List<Vector3> v) { verts.Clear(); verts.AddRange(v); }
+        /// <summary>Only channel 0 is kept (the one the game writes).</summary>
+        public void SetUVs(int channel, List<Vector2> v) { if (channel == 0) { uv0.Clear(); uv0.AddRange(v); } }
+        public void SetColors(List<Color> c) { cols.Clear(); cols.AddRange(c); }
         public void SetTriangles(List<int> t, int submesh) { tris.Clear(); tris.AddRange(t); }
         public void SetTriangles(int[] t, int submesh) { tris.Clear(); tris.AddRange(t); }
 
@@ -58,6 +63,18 @@ namespace UnityEngine
 
     public sealed class Shader : Object
     {
+        private static readonly Dictionary<string, int> Ids = new Dictionary<string, int>();
+
+        /// <summary>A unique id per property name, the same for the whole run.</summary>
+        public static int PropertyToID(string name)
+        {
+            lock (Ids)
+            {
+                if (!Ids.TryGetValue(name, out int id)) Ids[name] = id = Ids.Count + 1;
+                return id;
+            }
+        }
+
         private static readonly HashSet<string> Pipeline = new HashSet<string>
         {
             "Universal Render Pipeline/Lit", "Universal Render Pipeline/Unlit", "Universal Render Pipeline/Simple Lit",
@@ -183,6 +200,30 @@ namespace UnityEngine
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
     }
 
+    public class MeshFilter : Component
+    {
+        public Mesh sharedMesh;
+    }
+
+    public class MeshRenderer : Renderer
+    {
+        public Material sharedMaterial;
+        public Rendering.ShadowCastingMode shadowCastingMode = Rendering.ShadowCastingMode.On;
+        public bool receiveShadows = true;
+        public Rendering.LightProbeUsage lightProbeUsage = Rendering.LightProbeUsage.BlendProbes;
+        public Rendering.ReflectionProbeUsage reflectionProbeUsage = Rendering.ReflectionProbeUsage.BlendProbes;
+    }
+
+    /// <summary>A shader with its property values; colours are kept by property id.</summary>
+    public sealed class Material : Object
+    {
+        private readonly Dictionary<int, Color> colors = new Dictionary<int, Color>();
+        public Shader shader { get; set; }
+
+        public Material(Shader shader) { this.shader = shader; }
+        public void SetColor(int nameID, Color value) { colors[nameID] = value; }
+    }
+
     public class SkinnedMeshRenderer : Renderer
     {
         public Mesh sharedMesh;
@@ -290,4 +331,11 @@ namespace UnityEngine
             return terrainData.GetInterpolatedHeight((worldPosition.x - o.x) / s.x, (worldPosition.z - o.z) / s.z);
         }
     }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum LightProbeUsage { Off, BlendProbes, UseProxyVolume, CustomProvided = 4 }
+    public enum ReflectionProbeUsage { Off, BlendProbes, BlendProbesAndSkybox, Simple }
 }
