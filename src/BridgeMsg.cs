@@ -41,6 +41,11 @@ namespace GarvoRia
         public int code;
         public string body;
 
+        // wpResult (jazda zapisana na koncie Ligi)
+        public bool ok;
+        /// <summary>Odcinki jazdy policzone przez Ligę: JSON SegRideResp.</summary>
+        public string segJson;
+
         /// <summary>Distance ridden in metres (JSON key rd), unlike <see cref="d"/>, the route position.</summary>
         public float RideD => rd;
     }
