@@ -24,7 +24,7 @@ namespace GarvoRia
 
         public static readonly Item[] Okulary =
         {
-            new Item("brak", "BEZ OKULARÓW", Color.clear),
+            new Item("brak", "BEZ OKULARÓW", new Color(0f, 0f, 0f, 0f)),
             new Item("sport", "SPORTOWE", new Color(0.1f, 0.1f, 0.12f)),
             new Item("lustrzane", "LUSTRZANE", new Color(0.55f, 0.75f, 0.95f)),
             new Item("oslona", "OSŁONA", new Color(0.95f, 0.45f, 0.1f)),
@@ -32,7 +32,7 @@ namespace GarvoRia
 
         public static readonly Item[] Glowa =
         {
-            new Item("brak", "NIC", Color.clear),
+            new Item("brak", "NIC", new Color(0f, 0f, 0f, 0f)),
             new Item("czapka", "CZAPKA Z DASZKIEM", new Color(0.08f, 0.12f, 0.24f)),
             new Item("opaska", "OPASKA", new Color(0.79f, 0.96f, 0.01f)),
             new Item("buff", "CHUSTA", new Color(0.18f, 0.45f, 0.96f)),

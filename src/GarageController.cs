@@ -55,7 +55,7 @@ namespace GarvoRia
             }),
             new Czesc("KOŁA", "liga.garage.kola", "", new[]
             {
-                new BiegGarderoba.Item("alu", "ALUMINIOWE", Color.gray),
+                new BiegGarderoba.Item("alu", "ALUMINIOWE", new Color(0.5f, 0.5f, 0.5f)),
                 new BiegGarderoba.Item("karbon", "KARBONOWE", HudSkin.Ink),
                 new BiegGarderoba.Item("dysk", "DYSK", Color.white),
             }),
@@ -183,8 +183,8 @@ namespace GarvoRia
             Zakladka(tab);
         }
 
-        /// <summary>Garaż na płótnie menu (schowany), dla postaci zawodnika.</summary>
-        public static GarageController Zbuduj(Transform menuCanvas, Transform rider)
+        /// <summary>Garaż na płótnie menu (schowany), dla postaci zawodnika, z przyciskiem GARAŻ w menu.</summary>
+        public static GarageController Zbuduj(Transform menuCanvas, RectTransform menuRoot, Transform rider)
         {
             RectTransform root = EventUi.Rect("Garage", menuCanvas);
             GarageController g = root.gameObject.AddComponent<GarageController>();
@@ -206,6 +206,8 @@ namespace GarvoRia
             }
             Button zamknij = EventUi.Button(panel, "Close", "ZAMKNIJ", EventUi.BtnStyle.Ghost, g.UiToggle, out _, 26f, 10f);
             EventUi.Place((RectTransform)zamknij.transform, Vector2.one, Vector2.one, new Vector2(-64f, -48f), new Vector2(240f, 60f));
+            Button otworz = EventUi.Button(menuRoot, "GarageBtn", "GARAŻ", EventUi.BtnStyle.Ghost, g.UiToggle, out _, 28f, 10f);
+            EventUi.Place((RectTransform)otworz.transform, Vector2.one, Vector2.one, new Vector2(-120f, -90f), new Vector2(300f, 70f));
             g.panel.SetActive(false);
             return g;
         }

@@ -57,7 +57,7 @@ namespace GarvoRia
             if (Okno[Zoom] > 0f) skala = mask.rect.width / Okno[Zoom];
             else
             {
-                Vector2 min = Vector2.positiveInfinity, max = Vector2.negativeInfinity;
+                Vector2 min = new Vector2(1e9f, 1e9f), max = -min;
                 foreach (Vector3 p in path.points)
                 {
                     min = Vector2.Min(min, new Vector2(p.x, p.z));

@@ -25,7 +25,11 @@ namespace GarvoRia
             RouteManager trasy = Trasy(kamera, mostek);
             PrzegladarkaTras();
             trasy.hud = PanelePrzejazdu.Zbuduj(hud, mostek);
-            Menu(menu, hud, trasy);
+            MainMenuController m = Menu(menu, hud, trasy);
+            RideReport.Zbuduj(hud, mostek);
+            RiderProfilePopup.Zbuduj(hud);
+            MinimapHud.Zbuduj(hud, trasy);
+            GarageController.Zbuduj(menu.transform, (RectTransform)m.menuRoot.transform, trasy.rider.transform);
         }
 
         /// <summary>Menu główne na MenuCanvas: korzeń menu, panele (ukryte) i lista Bluetooth; licznik klatek na HUD.</summary>
@@ -104,6 +108,7 @@ namespace GarvoRia
             r.anchorMax = Vector2.one;
             r.offsetMin = r.offsetMax = Vector2.zero;
             RouteBrowser przegladarka = go.AddComponent<RouteBrowser>();
+            go.AddComponent<RoutePresence>();
             przegladarka.catalog = katalog;
             go.SetActive(false);
             RouteGate bramka = trasy.gameObject.AddComponent<RouteGate>();
