@@ -33,6 +33,8 @@ namespace GarvoRia
         public event Action<BridgeMsg> OnTelemetry;
         /// <summary>The ride was saved to the League account.</summary>
         public event Action<BridgeMsg> OnWpResult;
+        /// <summary>The ride ended (completed) or was aborted: its result.</summary>
+        public event Action<BridgeMsg> OnResult;
         /// <summary>Every outgoing JSON, also while disconnected.</summary>
         public event Action<string> OnSend;
         /// <summary>Inni zawodnicy (world) i ich wiadomości (worldmsg).</summary>
@@ -139,6 +141,8 @@ namespace GarvoRia
                 case "wpResult": OnWpResult?.Invoke(m); break;
                 case "world":
                 case "worldmsg": OnWorld?.Invoke(m); break;
+                case "result": OnResult?.Invoke(m); break;
+                case "wpstats": RideLog.ApplyServer(m); break;
                 case "wpProfile": Debug.Log("[bridge] profil Ligi: HTTP " + m.code); break;
                 case "wpApi":
                     if (wpCallbacks.Remove(m.id, out Action<int, string> cb)) cb(m.code, m.body);

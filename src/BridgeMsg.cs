@@ -5,6 +5,7 @@ namespace GarvoRia
     /// <summary>
     /// Jedna wiadomość mostka, czytana przez JsonUtility: nazwy pól to klucze JSON. Typ wiadomości
     /// (telemetry, devices, wpApi, wpResult, world, worldmsg) mówi, które pola niesie.
+    /// (telemetry, devices, result, wpstats, wpApi, wpResult) mówi, które pola niesie.
     /// </summary>
     [Serializable]
     public class BridgeMsg
@@ -34,6 +35,20 @@ namespace GarvoRia
         /// <summary>The bridge reached the end of the course.</summary>
         public bool finished;
 
+        /// <summary>Instant power [W] and heart rate [bpm]; the ride report records them each second.</summary>
+        public float power;
+        public float hr;
+
+        // result (koniec jazdy)
+        public bool completed;
+        public float distanceM, timeSec, avgW, maxW, avgHr, maxHr, avgCadence, wkg, kg;
+        public string rideId;
+
+        // wpstats (statystyki konta, RideLog)
+        public int stXp, stRunXp;
+        public float stWeekDist, stRunWeekDist;
+        public RideLog.Jazda[] stRecent;
+
         // devices
         public string panelVersion;
         public int kilka;
@@ -61,6 +76,10 @@ namespace GarvoRia
             public string name, sport;
             public float d, v, power, wkg, cadence;
         }
+        // wpResult (jazda zapisana na koncie Ligi)
+        public bool ok;
+        /// <summary>Odcinki jazdy policzone przez Ligę: JSON SegRideResp.</summary>
+        public string segJson;
 
         /// <summary>Distance ridden in metres (JSON key rd), unlike <see cref="d"/>, the route position.</summary>
         public float RideD => rd;
