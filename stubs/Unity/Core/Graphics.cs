@@ -194,14 +194,16 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Keeps the shader, colour and main texture the game sets and reads back.</summary>
-    public class Material : Object
+    /// <summary>A shader with its property values (colours kept by property id), colour and main texture.</summary>
+    public sealed class Material : Object
     {
-        public Shader shader;
+        private readonly Dictionary<int, Color> colors = new Dictionary<int, Color>();
+        public Shader shader { get; set; }
         public Color color = Color.white;
         public Texture mainTexture;
 
         public Material(Shader shader) { this.shader = shader; }
+        public void SetColor(int nameID, Color value) { colors[nameID] = value; }
     }
 
     public class Renderer : Component
@@ -230,21 +232,10 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer
     {
-        public Material sharedMaterial;
         public Rendering.ShadowCastingMode shadowCastingMode = Rendering.ShadowCastingMode.On;
         public bool receiveShadows = true;
         public Rendering.LightProbeUsage lightProbeUsage = Rendering.LightProbeUsage.BlendProbes;
         public Rendering.ReflectionProbeUsage reflectionProbeUsage = Rendering.ReflectionProbeUsage.BlendProbes;
-    }
-
-    /// <summary>A shader with its property values; colours are kept by property id.</summary>
-    public sealed class Material : Object
-    {
-        private readonly Dictionary<int, Color> colors = new Dictionary<int, Color>();
-        public Shader shader { get; set; }
-
-        public Material(Shader shader) { this.shader = shader; }
-        public void SetColor(int nameID, Color value) { colors[nameID] = value; }
     }
 
     public class SkinnedMeshRenderer : Renderer
