@@ -30,6 +30,7 @@ namespace GarvoRia
             RiderProfilePopup.Zbuduj(hud);
             MinimapHud.Zbuduj(hud, trasy);
             GarageController.Zbuduj(menu.transform, (RectTransform)m.menuRoot.transform, trasy.rider.transform);
+            Zawodnicy(trasy, hud, mostek);
         }
 
         /// <summary>Menu główne na MenuCanvas: korzeń menu, panele (ukryte) i lista Bluetooth; licznik klatek na HUD.</summary>
@@ -118,6 +119,69 @@ namespace GarvoRia
             bramka.catalog = katalog;
             bramka.routes = trasy;
             bramka.ZastosujPonownie();
+        }
+
+        /// <summary>
+        /// Inni zawodnicy (RemoteRiders i ich lista na HUD), fotoradary i mgła na RouteManagerze, pokaz
+        /// (replay wyłączony do otwarcia, efekt kadencji na zawodniku, widok na HUD) i panel DEV z -garvoria-dev.
+        /// </summary>
+        public static void Zawodnicy(RouteManager trasy, GameObject hud, BridgeClient mostek)
+        {
+            RiderController rider = trasy.rider;
+            var go = new GameObject("RemoteRiders");
+            go.SetActive(false);
+            RemoteRiders inni = go.AddComponent<RemoteRiders>();
+            inni.bridge = mostek;
+            inni.rider = rider;
+            go.SetActive(true);
+
+            RectTransform panel = EventUi.Rect("RidersList", hud.transform);
+            EventUi.Place(panel, Vector2.one, Vector2.one, new Vector2(-24f, -110f), new Vector2(380f, 6 * 44f + 16f));
+            EventUi.Card(panel, "Tlo", EventUi.CardBg, 0f, false);
+            RidersList lista = panel.gameObject.AddComponent<RidersList>();
+            lista.remotes = inni;
+            lista.rider = rider;
+            lista.popup = hud.GetComponent<RiderProfilePopup>();
+            lista.wiersze = new TMPro.TMP_Text[6];
+            for (int i = 0; i < lista.wiersze.Length; i++)
+            {
+                int w = i;
+                Button b = EventUi.Button(panel, "Wiersz" + (i + 1), "", EventUi.BtnStyle.Ghost, () => lista.Klik(w), out lista.wiersze[i], 20f, 0f);
+                EventUi.TopLeft((RectTransform)b.transform, 8f, 8f + 44f * i, 364f, 40f);
+                lista.wiersze[i].alignment = TMPro.TextAlignmentOptions.Left;
+            }
+
+            trasy.gameObject.AddComponent<GarvoRiaMgla.Sledzenie>();
+            GarvoRiaFotoradar radar = trasy.gameObject.AddComponent<GarvoRiaFotoradar>();
+            radar.zdarzenie = Napis(hud, "FotoradarEvent", 180f);
+
+            rider.gameObject.AddComponent<TelemetryReplay>().enabled = false;
+            rider.gameObject.AddComponent<PlayCadEffect>();
+            ControllerRouter router = hud.AddComponent<ControllerRouter>();
+            router.rider = rider;
+            router.widok = Napis(hud, "PokazDebug", 240f);
+
+            if (!GarvoRiaDev.IsDev) return;
+            RectTransform gear = EventUi.Rect("GearPanel", hud.transform);
+            EventUi.Place(gear, new Vector2(1f, 0f), new Vector2(1f, 0f), new Vector2(-24f, 24f), new Vector2(380f, 112f));
+            EventUi.Card(gear, "Tlo", EventUi.CardBg, 0f, false);
+            DevDriveHud dev = hud.AddComponent<DevDriveHud>();
+            dev.rider = rider;
+            Button t = EventUi.Button(gear, "DevDriveToggle", "", EventUi.BtnStyle.Ghost, () => dev.SetActive(!rider.DevDrive), out dev.toggleLabel, 20f, 0f);
+            EventUi.TopLeft((RectTransform)t.transform, 8f, 8f, 220f, 44f);
+            EventUi.TopLeft((RectTransform)EventUi.Button(gear, "DevMinus", "−10%", EventUi.BtnStyle.Blue, () => dev.Step(-10), out _, 20f, 0f).transform, 236f, 8f, 64f, 44f);
+            EventUi.TopLeft((RectTransform)EventUi.Button(gear, "DevPlus", "+10%", EventUi.BtnStyle.Blue, () => dev.Step(10), out _, 20f, 0f).transform, 308f, 8f, 64f, 44f);
+            dev.gazLabel = EventUi.Text(gear, "DevGaz", "", 20f, HudSkin.Lime, UiRuntimeFonts.DisplaySemi);
+            EventUi.TopLeft(dev.gazLabel.rectTransform, 12f, 60f, 356f, 44f);
+        }
+
+        /// <summary>Napis HUD wyśrodkowany u góry, y px od górnej krawędzi; ukryty do pierwszego użycia.</summary>
+        static TMPro.TMP_Text Napis(GameObject hud, string nazwa, float y)
+        {
+            TMPro.TMP_Text t = EventUi.Text((RectTransform)hud.transform, nazwa, "", 30f, HudSkin.Lime, UiRuntimeFonts.Display, TMPro.TextAlignmentOptions.Center);
+            EventUi.Place(t.rectTransform, new Vector2(0.5f, 1f), new Vector2(0.5f, 1f), new Vector2(0f, -y), new Vector2(900f, 48f));
+            t.gameObject.SetActive(false);
+            return t;
         }
 
         /// <summary>Płótno nakładkowe skalowane do rozdzielczości odniesienia.</summary>
