@@ -1,5 +1,5 @@
 // Stand-in for Unity's assets and scene components that the game reads back: meshes,
-// shaders, textures, renderers, the Animator, cameras and terrains. Nothing is drawn.
+// shaders, textures, materials, renderers, fog, the Animator, cameras and terrains. Nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,8 +21,13 @@ namespace UnityEngine
         public int[] triangles { get { return tris.ToArray(); } set { tris.Clear(); tris.AddRange(value); } }
         public Color[] colors { get { return cols.ToArray(); } set { cols.Clear(); cols.AddRange(value); } }
 
+        /// <summary>The engine's hint for meshes rewritten often; nothing to keep here.</summary>
+        public void MarkDynamic() { }
         public void Clear() { verts.Clear(); tris.Clear(); uv0.Clear(); cols.Clear(); declaredVertexCount = 0; }
         public void SetVertices(List<Vector3> v) { verts.Clear(); verts.AddRange(v); }
+        /// <summary>Only channel 0 is kept (the one the game writes).</summary>
+        public void SetUVs(int channel, List<Vector2> v) { if (channel == 0) { uv0.Clear(); uv0.AddRange(v); } }
+        public void SetColors(List<Color> c) { cols.Clear(); cols.AddRange(c); }
         public void SetTriangles(List<int> t, int submesh) { tris.Clear(); tris.AddRange(t); }
         public void SetTriangles(int[] t, int submesh) { tris.Clear(); tris.AddRange(t); }
 
@@ -58,6 +63,18 @@ namespace UnityEngine
 
     public sealed class Shader : Object
     {
+        private static readonly Dictionary<string, int> Ids = new Dictionary<string, int>();
+
+        /// <summary>A unique id per property name, the same for the whole run.</summary>
+        public static int PropertyToID(string name)
+        {
+            lock (Ids)
+            {
+                if (!Ids.TryGetValue(name, out int id)) Ids[name] = id = Ids.Count + 1;
+                return id;
+            }
+        }
+
         private static readonly HashSet<string> Pipeline = new HashSet<string>
         {
             "Universal Render Pipeline/Lit", "Universal Render Pipeline/Unlit", "Universal Render Pipeline/Simple Lit",
@@ -185,10 +202,48 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>A shader with its property values (colours kept by property id), colour and main texture.</summary>
+    public sealed class Material : Object
+    {
+        private readonly Dictionary<int, Color> colors = new Dictionary<int, Color>();
+        public Shader shader { get; set; }
+        public Color color = Color.white;
+        public Texture mainTexture;
+
+        public Material(Shader shader) { this.shader = shader; }
+        public void SetColor(int nameID, Color value) { colors[nameID] = value; }
+    }
+
     public class Renderer : Component
     {
         [SerializeField] private bool m_Enabled = true;
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
+        public Material[] sharedMaterials = new Material[0];
+        public Material sharedMaterial
+        {
+            get { return sharedMaterials.Length > 0 ? sharedMaterials[0] : null; }
+            set { sharedMaterials = new[] { value }; }
+        }
+    }
+
+    /// <summary>Linear fog distances of the scene.</summary>
+    public static class RenderSettings
+    {
+        public static float fogStartDistance { get; set; }
+        public static float fogEndDistance { get; set; } = 300f;
+    }
+
+    public class MeshFilter : Component
+    {
+        public Mesh sharedMesh;
+    }
+
+    public class MeshRenderer : Renderer
+    {
+        public Rendering.ShadowCastingMode shadowCastingMode = Rendering.ShadowCastingMode.On;
+        public bool receiveShadows = true;
+        public Rendering.LightProbeUsage lightProbeUsage = Rendering.LightProbeUsage.BlendProbes;
+        public Rendering.ReflectionProbeUsage reflectionProbeUsage = Rendering.ReflectionProbeUsage.BlendProbes;
     }
 
     public class SkinnedMeshRenderer : Renderer
@@ -304,4 +359,11 @@ namespace UnityEngine
             return terrainData.GetInterpolatedHeight((worldPosition.x - o.x) / s.x, (worldPosition.z - o.z) / s.z);
         }
     }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum LightProbeUsage { Off, BlendProbes, UseProxyVolume, CustomProvided = 4 }
+    public enum ReflectionProbeUsage { Off, BlendProbes, BlendProbesAndSkybox, Simple }
 }
