@@ -210,8 +210,15 @@ namespace UnityEngine
         public Color color = Color.white;
         public Texture mainTexture;
 
+        /// <summary>Texture slots of the pipeline's lit and unlit shaders.</summary>
+        private static readonly string[] TextureSlots = { "_BaseMap", "_MainTex", "_EmissionMap" };
+        private readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
+
         public Material(Shader shader) { this.shader = shader; }
         public void SetColor(int nameID, Color value) { colors[nameID] = value; }
+        public bool HasProperty(string name) { return shader != null && Array.IndexOf(TextureSlots, name) >= 0; }
+        public Texture GetTexture(string name) { return textures.TryGetValue(name, out Texture t) ? t : null; }
+        public void SetTexture(string name, Texture value) { textures[name] = value; }
     }
 
     public class Renderer : Component
@@ -219,6 +226,34 @@ namespace UnityEngine
         [SerializeField] private bool m_Enabled = true;
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
         public Material[] sharedMaterials = new Material[0];
+        public Rendering.ShadowCastingMode shadowCastingMode = Rendering.ShadowCastingMode.On;
+
+        /// <summary>World-space box around the mesh (MeshFilter's, or the skinned renderer's own).</summary>
+        public Bounds bounds
+        {
+            get
+            {
+                Mesh mesh = this is SkinnedMeshRenderer s ? s.sharedMesh : GetComponent<MeshFilter>()?.sharedMesh;
+                if (mesh == null) return new Bounds(transform.position, Vector3.zero);
+                Bounds local = mesh.bounds, world = new Bounds(transform.TransformPoint(local.min), Vector3.zero);
+                for (int i = 0; i < 8; i++)
+                    world.Encapsulate(transform.TransformPoint(new Vector3(i % 2 == 0 ? local.min.x : local.max.x,
+                        i / 2 % 2 == 0 ? local.min.y : local.max.y, i / 4 == 0 ? local.min.z : local.max.z)));
+                return world;
+            }
+        }
+
+        /// <summary>Enabled, active and inside some enabled camera's view frustum.</summary>
+        public bool isVisible
+        {
+            get
+            {
+                if (!enabled || !gameObject.activeInHierarchy) return false;
+                foreach (Camera c in FindObjectsByType<Camera>(FindObjectsSortMode.None))
+                    if (c.enabled && GeometryUtility.TestPlanesAABB(GeometryUtility.CalculateFrustumPlanes(c), bounds)) return true;
+                return false;
+            }
+        }
         public Material sharedMaterial
         {
             get { return sharedMaterials.Length > 0 ? sharedMaterials[0] : null; }
@@ -240,7 +275,6 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer
     {
-        public Rendering.ShadowCastingMode shadowCastingMode = Rendering.ShadowCastingMode.On;
         public bool receiveShadows = true;
         public Rendering.LightProbeUsage lightProbeUsage = Rendering.LightProbeUsage.BlendProbes;
         public Rendering.ReflectionProbeUsage reflectionProbeUsage = Rendering.ReflectionProbeUsage.BlendProbes;

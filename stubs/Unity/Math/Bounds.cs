@@ -24,6 +24,8 @@ namespace UnityEngine
             m_Center = min + m_Extents;
         }
 
+        /// <summary>Squared distance from the point to the box (0 inside).</summary>
+        public float SqrDistance(Vector3 point) => (Vector3.Max(min, Vector3.Min(max, point)) - point).sqrMagnitude;
         public void Encapsulate(Vector3 point) => SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
 
         public void Encapsulate(Bounds bounds)

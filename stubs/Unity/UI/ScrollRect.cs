@@ -11,6 +11,7 @@ namespace UnityEngine.UI
         public bool vertical { get; set; } = true;
         public bool horizontal { get; set; } = true;
         public float scrollSensitivity { get; set; } = 1f;
+        public Scrollbar verticalScrollbar { get; set; }
 
         RectTransform View { get { return viewport != null ? viewport : (RectTransform)transform; } }
 
@@ -32,4 +33,7 @@ namespace UnityEngine.UI
             content.anchoredPosition = new Vector2(content.anchoredPosition.x, Mathf.Clamp(y, 0f, Range));
         }
     }
+
+    /// <summary>A scroll rect's bar; none is built unless the game makes one.</summary>
+    public class Scrollbar : Selectable { }
 }
