@@ -30,6 +30,8 @@ namespace GarvoRia
         public event Action<BridgeMsg> OnWpResult;
         /// <summary>Every outgoing JSON, also while disconnected.</summary>
         public event Action<string> OnSend;
+        /// <summary>ERG state of the trainer or treadmill (on, watts) after each target the game sends.</summary>
+        public event Action<BridgeMsg> OnErgState;
 
         /// <summary>True while the socket is open, or for good after <see cref="MarkLocalConnected"/>.</summary>
         public bool Connected => localConnected || (socket != null && socket.State == WebSocketState.Open);
@@ -128,6 +130,7 @@ namespace GarvoRia
                 case "wpApi":
                     if (wpCallbacks.Remove(m.id, out Action<int, string> cb)) cb(m.code, m.body);
                     break;
+                case "ergState": OnErgState?.Invoke(m); break;
             }
         }
 
@@ -138,6 +141,21 @@ namespace GarvoRia
 
         /// <summary>Ends the ride; the bridge answers with a result.</summary>
         public void SendAbort() { Send("{\"type\":\"abort\"}"); }
+
+        /// <summary>ERG target: watts for the trainer, or pace s/km for the treadmill on a run.</summary>
+        public void SendErg(float target, bool run)
+        {
+            Send("{\"type\":\"erg\",\"on\":true,\"" + (run ? "pace" : "watts") + "\":" + Mathf.RoundToInt(target) + "}");
+        }
+
+        /// <summary>End of the FTP test: the FTP it gave, marked on the ride.</summary>
+        public void SendFtpMark(int ftpW, bool valid)
+        {
+            Send("{\"type\":\"ftpmark\",\"ftpW\":" + ftpW + ",\"valid\":" + (valid ? "true" : "false") + "}");
+        }
+
+        /// <summary>The workout ran to its end: the bridge ends the ride with a completed result.</summary>
+        public void SendFinish() { Send("{\"type\":\"finish\"}"); }
 
         /// <summary>Sends weight (0 = unknown) and FTP to the League account through the bridge.</summary>
         public void SendWpSetProfile(float weightKg, int ftpW)

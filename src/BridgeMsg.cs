@@ -41,6 +41,11 @@ namespace GarvoRia
         public int code;
         public string body;
 
+        // ergState
+        /// <summary>ERG holds the target; watts = the target it holds.</summary>
+        public bool on;
+        public float watts;
+
         /// <summary>Distance ridden in metres (JSON key rd), unlike <see cref="d"/>, the route position.</summary>
         public float RideD => rd;
     }
