@@ -16,6 +16,9 @@ namespace UnityEngine.EventSystems
 
         public GameObject currentSelectedGameObject { get; private set; }
 
+        /// <summary>Pixels the pressed pointer moves before a drag begins.</summary>
+        public int pixelDragThreshold { get; set; } = 10;
+
         protected override void OnEnable()
         {
             base.OnEnable();

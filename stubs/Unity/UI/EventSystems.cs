@@ -23,6 +23,9 @@ namespace UnityEngine.EventSystems
     public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
     public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
     public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
+    public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
+    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
+    public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
 
     public class BaseEventData
     {
@@ -45,6 +48,12 @@ namespace UnityEngine.EventSystems
         /// <summary>The object that handled the pointer-down (or would take the click).</summary>
         public GameObject pointerPress { get; set; }
         public GameObject pointerClick { get; set; }
+        /// <summary>The object that takes the drag events of this press.</summary>
+        public GameObject pointerDrag { get; set; }
+        /// <summary>A drag is under way (the pointer moved past the drag threshold while pressed).</summary>
+        public bool dragging { get; set; }
+        /// <summary>Where the press began.</summary>
+        public Vector2 pressPosition { get; set; }
         public bool eligibleForClick { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
         /// <summary>Every object that got an enter and no exit yet.</summary>
@@ -70,6 +79,9 @@ namespace UnityEngine.EventSystems
         public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, e) => h.OnPointerClick((PointerEventData)e);
         public static EventFunction<IScrollHandler> scrollHandler { get; } = (h, e) => h.OnScroll((PointerEventData)e);
         public static EventFunction<ISubmitHandler> submitHandler { get; } = (h, e) => h.OnSubmit(e);
+        public static EventFunction<IBeginDragHandler> beginDragHandler { get; } = (h, e) => h.OnBeginDrag((PointerEventData)e);
+        public static EventFunction<IDragHandler> dragHandler { get; } = (h, e) => h.OnDrag((PointerEventData)e);
+        public static EventFunction<IEndDragHandler> endDragHandler { get; } = (h, e) => h.OnEndDrag((PointerEventData)e);
 
         /// <summary>Components of the object that take T: disabled behaviours and inactive objects take nothing.</summary>
         static List<T> Handlers<T>(GameObject target) where T : IEventSystemHandler

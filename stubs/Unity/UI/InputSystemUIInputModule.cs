@@ -46,13 +46,27 @@ namespace UnityEngine.InputSystem.UI
                 pointer.eligibleForClick = true;
                 pointer.pointerClick = ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
                 pointer.pointerPress = ExecuteEvents.ExecuteHierarchy(over, pointer, ExecuteEvents.pointerDownHandler) ?? pointer.pointerClick;
+                pointer.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(over);
+                pointer.pressPosition = position;
             }
+            // A press that moves past the event system's drag threshold begins a drag; a drag ends the click.
+            if (mouse.leftButton.isPressed && pointer.pointerDrag != null && !pointer.dragging
+                && (position - pointer.pressPosition).sqrMagnitude >= system.pixelDragThreshold * system.pixelDragThreshold)
+            {
+                pointer.dragging = true;
+                pointer.eligibleForClick = false;
+                ExecuteEvents.Execute(pointer.pointerDrag, pointer, ExecuteEvents.beginDragHandler);
+            }
+            if (pointer.dragging && pointer.delta != Vector2.zero) ExecuteEvents.Execute(pointer.pointerDrag, pointer, ExecuteEvents.dragHandler);
             if (mouse.leftButton.wasReleasedThisFrame)
             {
                 ExecuteEvents.Execute(pointer.pointerPress, pointer, ExecuteEvents.pointerUpHandler);
                 GameObject clickHandler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
                 if (pointer.eligibleForClick && clickHandler != null && clickHandler == pointer.pointerClick)
                     ExecuteEvents.Execute(clickHandler, pointer, ExecuteEvents.pointerClickHandler);
+                if (pointer.dragging) ExecuteEvents.Execute(pointer.pointerDrag, pointer, ExecuteEvents.endDragHandler);
+                pointer.dragging = false;
+                pointer.pointerDrag = null;
                 pointer.eligibleForClick = false;
                 pointer.pointerPress = null;
                 pointer.pointerClick = null;
