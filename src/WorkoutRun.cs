@@ -23,6 +23,8 @@ namespace GarvoRia
         public static bool Bieg => Pending != null && Pending.Bieg;
 
         static List<WorkoutMath.Flat> kroki = new List<WorkoutMath.Flat>();
+        /// <summary>Kroki uzbrojonego treningu.</summary>
+        public static List<WorkoutMath.Flat> Kroki => kroki;
         static float intensywnosc = 1f;
 
         /// <summary>Uzbraja trening na następną jazdę; kończy trwający test FTP.</summary>
