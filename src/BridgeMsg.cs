@@ -52,6 +52,10 @@ namespace GarvoRia
         public bool ok;
         /// <summary>Odcinki jazdy policzone przez Ligę: JSON SegRideResp.</summary>
         public string segJson;
+        // ergState
+        /// <summary>ERG holds the target; watts = the target it holds.</summary>
+        public bool on;
+        public float watts;
 
         /// <summary>Distance ridden in metres (JSON key rd), unlike <see cref="d"/>, the route position.</summary>
         public float RideD => rd;
