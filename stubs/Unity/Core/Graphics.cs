@@ -67,10 +67,13 @@ namespace UnityEngine
             "Hidden/Universal Render Pipeline/ScreenSpaceAmbientOcclusion",
         };
 
+        /// <summary>The pipeline's shaders run; a shader file runs when it has a SubShader.</summary>
+        public bool isSupported { get; private set; }
+
         /// <summary>The pipeline's shaders, or a placeholder shader file under Resources whose first line is `Shader "name"`.</summary>
         public static Shader Find(string name)
         {
-            if (Pipeline.Contains(name)) return new Shader { name = name };
+            if (Pipeline.Contains(name)) return new Shader { name = name, isSupported = true };
             if (Directory.Exists(Resources.Root))
                 foreach (string f in Directory.GetFiles(Resources.Root, "*.shader", SearchOption.AllDirectories))
                 {
@@ -83,17 +86,22 @@ namespace UnityEngine
         internal static Shader FromFile(string file)
         {
             string first = File.ReadAllText(file).Trim();
+            bool runs = first.Contains("SubShader");
             int a = first.IndexOf('"'), b = a >= 0 ? first.IndexOf('"', a + 1) : -1;
-            return new Shader { name = b > a ? first.Substring(a + 1, b - a - 1) : Path.GetFileNameWithoutExtension(file) };
+            return new Shader { name = b > a ? first.Substring(a + 1, b - a - 1) : Path.GetFileNameWithoutExtension(file), isSupported = runs };
         }
     }
 
     public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 
+    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
+
     public class Texture : Object
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
+        public TextureWrapMode wrapMode { get; set; }
+        public int anisoLevel { get; set; } = 1;
     }
 
     /// <summary>Pixels kept in memory, bottom row first as in Unity.</summary>
@@ -197,10 +205,16 @@ namespace UnityEngine
         LeftToes, RightToes, LeftEye, RightEye, Jaw, UpperChest = 54,
     }
 
-    /// <summary>Keeps the speed; human bones are the descendants named after HumanBodyBones.</summary>
+    public sealed class AnimationClip : Object { }
+    public struct AnimatorClipInfo { public AnimationClip clip; public float weight; }
+
+    /// <summary>Keeps the speed; human bones are the descendants named after HumanBodyBones. No controller plays clips.</summary>
     public class Animator : Behaviour
     {
         public float speed = 1f;
+
+        public int GetCurrentAnimatorClipInfoCount(int layerIndex) { return 0; }
+        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) { return new AnimatorClipInfo[0]; }
 
         public Transform GetBoneTransform(HumanBodyBones bone)
         {

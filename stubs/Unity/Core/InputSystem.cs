@@ -74,6 +74,9 @@ namespace UnityEngine.InputSystem
         public Vector2Control delta { get; } = new Vector2Control { name = "delta" };
         public Vector2Control scroll { get; } = new Vector2Control { name = "scroll" };
         public ButtonControl leftButton { get; } = new ButtonControl { name = "leftButton" };
+
+        /// <summary>Moves the pointer to a screen position, as a user's move does.</summary>
+        public void WarpCursorPosition(Vector2 position) { UnityEngine.StandIn.StandInInput.MouseMove(position); }
     }
 
     /// <summary>No gamepad is plugged in unless the stand-in connects one.</summary>

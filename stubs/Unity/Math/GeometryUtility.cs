@@ -15,6 +15,12 @@ namespace UnityEngine
             };
         }
 
+        /// <summary>The planes of a camera's view frustum.</summary>
+        public static Plane[] CalculateFrustumPlanes(Camera camera)
+        {
+            return CalculateFrustumPlanes(camera.projectionMatrix * camera.worldToCameraMatrix);
+        }
+
         /// <summary>False only when the box lies wholly behind one of the planes.</summary>
         public static bool TestPlanesAABB(Plane[] planes, Bounds bounds)
         {

@@ -88,6 +88,7 @@ namespace UnityEngine.StandIn
                     pendingDestroy.Remove(p);
                     p.obj.DestroyNow();
                 }
+            Rendering.RenderPipelineManager.Render();
             foreach (Coroutine co in Coroutines.ToArray()) co.Step(Phase.EndOfFrame);
             Coroutines.RemoveAll(c => c.Done);
         }

@@ -19,6 +19,9 @@ namespace UnityEngine
         }
 
         public int sortingOrder { get; set; }
+        /// <summary>A nested canvas with this set draws at its own sortingOrder instead of its parent's.</summary>
+        public bool overrideSorting { get; set; }
+        public Camera worldCamera { get; set; }
 
         /// <summary>True when no canvas sits above this one in the hierarchy.</summary>
         public bool isRootCanvas
@@ -87,6 +90,7 @@ namespace UnityEngine
             if (canvas != null)
             {
                 if (!canvas.enabled) return;
+                if (canvas.overrideSorting) order = canvas.sortingOrder;
                 raycaster = Raycaster(canvas);
             }
             foreach (CanvasGroup group in t.GetComponents<CanvasGroup>())
