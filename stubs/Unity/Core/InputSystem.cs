@@ -57,7 +57,12 @@ namespace UnityEngine.InputSystem
             }
         }
 
+        /// <summary>Text typed this frame (the stand-in's `type` action), as onTextInput would deliver it.</summary>
+        internal string typed = "";
+
         public KeyControl cKey { get { return this["c"]; } }
+        public KeyControl escapeKey { get { return this["escape"]; } }
+        public KeyControl backspaceKey { get { return this["backspace"]; } }
         public KeyControl digit1Key { get { return this["digit1"]; } }
         public KeyControl digit2Key { get { return this["digit2"]; } }
         public KeyControl digit3Key { get { return this["digit3"]; } }

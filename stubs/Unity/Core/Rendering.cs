@@ -4,11 +4,30 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    /// <summary>Kept as set; the stand-in paces frames by Application.targetFrameRate.</summary>
+    /// <summary>
+    /// Kept as set; the stand-in paces frames by Application.targetFrameRate. The project's quality
+    /// levels (its QualitySettings asset) are Low, Medium and High; High is the default.
+    /// </summary>
     public static class QualitySettings
     {
+        static readonly float[] LevelLodBias = { 0.7f, 1f, 1.5f };
+        static readonly float[] LevelShadowDistance = { 40f, 80f, 150f };
+        static int level = 2;
+
+        public static string[] names { get; } = { "Low", "Medium", "High" };
         public static int vSyncCount { get; set; } = 1;
-        public static float lodBias { get; set; } = 1f;
+        public static float lodBias { get; set; } = 1.5f;
+        public static float shadowDistance { get; set; } = 150f;
+
+        public static int GetQualityLevel() { return level; }
+
+        /// <summary>Switches to a level (clamped) and applies that level's settings.</summary>
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges)
+        {
+            level = Mathf.Clamp(index, 0, names.Length - 1);
+            lodBias = LevelLodBias[level];
+            shadowDistance = LevelShadowDistance[level];
+        }
     }
 
     public enum LightType { Spot, Directional, Point }

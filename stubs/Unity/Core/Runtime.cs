@@ -20,8 +20,16 @@ namespace UnityEngine
 
     public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
 
+    public struct Resolution
+    {
+        public int width { get; set; }
+        public int height { get; set; }
+    }
+
     public static class Screen
     {
+        /// <summary>The desktop's resolution (the stand-in's monitor is 1920×1080), whatever the window size.</summary>
+        public static Resolution currentResolution { get { return new Resolution { width = 1920, height = 1080 }; } }
         public static int width { get; internal set; } = 1920;
         public static int height { get; internal set; } = 1080;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;

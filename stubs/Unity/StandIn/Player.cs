@@ -48,6 +48,8 @@ namespace UnityEngine.StandIn
             Time.captureFramerate = 0;
             Time.timeScale = 1f;
             Screen.SetResolution(1920, 1080, FullScreenMode.Windowed);
+            QualitySettings.SetQualityLevel(QualitySettings.names.Length - 1, true);
+            QualitySettings.vSyncCount = 1;
             StandInInput.Reset();
             quitRequested = false;
             ExitCode = 0;
@@ -194,6 +196,7 @@ namespace UnityEngine.StandIn
             {
                 case "wait": waitUntil = Time.unscaledTime + float.Parse(arg, inv); break;
                 case "key": StandInInput.PressKey(arg); break;
+                case "type": StandInInput.Type(arg); break;
                 case "scroll": StandInInput.Scroll(float.Parse(arg, inv)); break;
                 case "shot": shot = arg; break;
                 case "quit": RequestQuit(0); break;
@@ -267,6 +270,13 @@ namespace UnityEngine.StandIn
             KeyControl k = Keyboard.current[KeyName(name)];
             At(0, () => k.Set(true));
             At(1, () => k.Set(false));
+        }
+
+        /// <summary>Types the text this frame into the focused input field.</summary>
+        public static void Type(string text)
+        {
+            At(0, () => Keyboard.current.typed = text);
+            At(1, () => Keyboard.current.typed = "");
         }
 
         public static void MouseMove(Vector2 screenPos) { At(0, () => Mouse.current.position.value = screenPos); }
