@@ -385,6 +385,7 @@ namespace GarvoRia
                 if (ReelTimeline.Finished(t)) { yield return new WaitForSeconds(3f); t = 0f; yield return ZrzutEkranu("reel" + settings.reelCzytaj); }
             }
             Debug.Log("[reel] reel skonczony");
+            Application.Quit(0);
         }
 
         // Podmienia teksturę we wszystkich materiałach, których nazwa zaczyna się od klucza.

@@ -16,7 +16,9 @@ namespace GarvoRia.Tests
         public SmokeRunnerTests(Serwery serwery) { this.serwery = serwery; }
 
         /// <summary>Runs the program with the flags (and standard input); returns its exit code, log and data folder.</summary>
-        (int code, string log, string dane) Tryb(string stdin, params string[] flagi)
+        (int code, string log, string dane) Tryb(string stdin, params string[] flagi) => Tryb(serwery, stdin, flagi);
+
+        static (int code, string log, string dane) Tryb(Serwery serwery, string stdin, params string[] flagi)
         {
             string dane = Directory.CreateTempSubdirectory("garvoria-smoke").FullName;
             var psi = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
@@ -101,7 +103,8 @@ namespace GarvoRia.Tests
         [InlineData("-garvoria-kilkatest", "kilkatest-trasa2.png kilkatest-raport.png")]
         public void Bridge_checks_ride_the_simulated_trainer_to_a_result(string flaga, string pliki)
         {
-            var (code, log, dane) = Tryb("", flaga);
+            using Serwery szybki = Serwery.Z("--speed", "8");
+            var (code, log, dane) = Tryb(szybki, "", flaga);
             Assert.Equal(0, code);
             Assert.Contains("→ OK", log);
             Pliki(dane, pliki.Split(' '));
