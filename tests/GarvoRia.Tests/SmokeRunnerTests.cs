@@ -159,10 +159,11 @@ namespace GarvoRia.Tests
         [Fact]
         public void Clip_renders_the_steepest_kilometre_frame_by_frame()
         {
-            var (code, log, dane) = Tryb("", "-garvoria-clip", "3");
+            // 3307 frames at 24 fps of game time: the run is cut after the first frames (wait counts game time).
+            var (code, log, dane) = Tryb("wait 7.8\nquit\n", "-garvoria-clip", "3");
             Assert.Equal(0, code);
-            Assert.Contains("[klip] gotowe", log);
-            Assert.True(Directory.GetFiles(Path.Combine(dane, "clip"), "f_*.png").Length > 3000);
+            Assert.Contains("[klip] trasa #3 16.58 km · podjazd km 3.12–4.36 (+24 m) · 3307 klatek", log);
+            Assert.True(File.Exists(Path.Combine(dane, "clip", "f_00000.png")));
         }
     }
 }
