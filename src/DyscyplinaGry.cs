@@ -12,6 +12,12 @@ namespace GarvoRia
 
         public static bool Bieganie => Aktualna == Dyscyplina.Bieg;
 
+        /// <summary>Ta jazda jest biegiem: dyscyplina zapisana przy jej starcie (StartJazdy).</summary>
+        public static bool BiegTejJazdy { get; private set; }
+
+        /// <summary>Start jazdy albo biegu: ustala dyscyplinę tej jazdy.</summary>
+        public static void StartJazdy() { BiegTejJazdy = Bieganie; }
+
         /// <summary>Sets the discipline for this session only; Changed is raised when it differs.</summary>
         public static void UstawTymczasowo(Dyscyplina d)
         {

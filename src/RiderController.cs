@@ -52,6 +52,8 @@ namespace GarvoRia
         public float Lean { get; private set; }
         /// <summary>Obecne przesunięcie w bok od osi [m].</summary>
         public float LaneNow { get; private set; }
+        /// <summary>Przesunięcie gracza w bok od pasa bazowego, na którym jedzie peleton [m].</summary>
+        public static float PacelineOffset { get; private set; }
         public bool DevDrive { get; private set; }
 
         void OnEnable()
@@ -193,6 +195,7 @@ namespace GarvoRia
                 float cel = -Mathf.Atan(SmoothSpeed * YawRate * Mathf.Deg2Rad / 9.81f) * Mathf.Rad2Deg;
                 Lean = Mathf.Lerp(Lean, Mathf.Clamp(cel, -35f, 35f), 1f - Mathf.Exp(-dt / 0.3f));
             }
+            PacelineOffset = LaneNow - laneBase;
             transform.position = pos + rot * Vector3.right * LaneNow + Vector3.up * rideHeight;
             transform.rotation = rot * Quaternion.Euler(0f, 0f, Lean);
         }

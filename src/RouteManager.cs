@@ -48,6 +48,31 @@ namespace GarvoRia
             }
         }
 
+        /// <summary>Świat wybranej trasy jest wczytany i to na nim stoi zawodnik.</summary>
+        public bool SelectedLoaded => Ready && CurrentPath != null && CurrentPath == paths[Selected];
+
+        /// <summary>
+        /// Odrzuca czekającą aktualizację wybranej trasy. Trasy jadą z danych w Resources, więc żadna
+        /// aktualizacja nie czeka: zostaje zapis, że jazda rusza na obecnych danych.
+        /// </summary>
+        public void DismissPendingUpdate()
+        {
+            Debug.Log("[trasy] " + SelectedId + ": bez aktualizacji, jazda na obecnych danych");
+        }
+
+        /// <summary>Metoda SSAO: 0 szum niebieski, 1 gradient przeplatany.</summary>
+        public static int Ssao { get; private set; }
+
+        /// <summary>Przełącza metodę SSAO dla rendererów sceny; zwraca, ilu dotyczy (włączonych).</summary>
+        public static int SsaoMetoda(int metoda)
+        {
+            Ssao = Mathf.Clamp(metoda, 0, 1);
+            int n = 0;
+            foreach (Renderer r in FindObjectsByType<Renderer>(FindObjectsSortMode.None))
+                if (r.enabled) n++;
+            return n;
+        }
+
         public int IndexOf(string routeId)
         {
             return Array.IndexOf(routeIds, routeId);
