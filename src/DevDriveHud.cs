@@ -32,7 +32,7 @@ namespace GarvoRia
         void Update()
         {
             toggleLabel.text = (rider.DevDrive ? "[X]" : "[ ]") + " DEV DRIVE";
-            gazLabel.text = "GAZ " + gaz + "% · " + (rider.SmoothSpeed * 3.6f).ToString("0.0") + " KM/H";
+            gazLabel.text = "GAZ " + gaz + "% · " + (rider.SmoothSpeed * 3.6f).ToString("0.0").Replace('.', ',') + " KM/H";
         }
     }
 }
