@@ -8,10 +8,10 @@ using UnityEngine.Networking;
 namespace GarvoRia
 {
     /// <summary>
-    /// Inni gracze na trasie z wiadomości `world` mostka: zastępcze postaci RemoteRider_&lt;id&gt; na ich
-    /// dystansach (dalej jadą swoją prędkością), najbliżej gracza co najwyżej maxRiders; kto milknie,
-    /// znika. Wygląd z `looks` (w worldmsg): skóra, kask i strój, który wolno pobrać tylko z serwerów
-    /// Ligi. Co sekundę gracz wysyła przez mostek swoją pozycję.
+    /// Inni gracze na trasie z wiadomości `world` mostka: zastępcze postaci RemoteRider_&lt;id&gt; (dzieci
+    /// tego obiektu) na ich dystansach, dalej jadące swoją prędkością; najbliżej gracza co najwyżej
+    /// maxRiders, kto milknie, znika. Wygląd z `looks` (w worldmsg): skóra, kask i strój, który wolno
+    /// pobrać tylko z serwerów Ligi. Co sekundę gracz wysyła przez mostek swoją pozycję.
     /// </summary>
     public class RemoteRiders : MonoBehaviour
     {
@@ -160,6 +160,7 @@ namespace GarvoRia
                 Widoczni.Add(z);
                 if (z.postac != null) continue;
                 z.postac = new GameObject("RemoteRider_" + z.dane.id);
+                z.postac.transform.SetParent(transform, false);
                 Transform glowa = PostacKolarza.Zbuduj(z.postac.transform).transform.Find("Male_Head");
                 glowa.GetComponent<SkinnedMeshRenderer>().sharedMaterial = Material("M_Skin");
                 var stroj = new GameObject("Stroj").AddComponent<SkinnedMeshRenderer>();
@@ -191,8 +192,13 @@ namespace GarvoRia
             using UnityWebRequest r = UnityWebRequest.Get(w.suitUrl);
             yield return r.SendWebRequest();
             var tex = new Texture2D(2, 2) { name = w.suit };
-            if (r.result == UnityWebRequest.Result.Success && tex.LoadImage(r.downloadHandler.data)) m.mainTexture = tex;
-            else Debug.LogWarning("[riders] strój " + w.suitUrl + " niedostępny: " + r.error);
+            if (r.result == UnityWebRequest.Result.Success && tex.LoadImage(r.downloadHandler.data))
+            {
+                m.mainTexture = tex;
+                yield break;
+            }
+            Destroy(tex);
+            Debug.LogWarning("[riders] strój " + w.suitUrl + " niedostępny: " + r.error);
         }
 
         void Update()

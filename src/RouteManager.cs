@@ -24,6 +24,8 @@ namespace GarvoRia
         public LaneProfile lanePass;
         /// <summary>Boty na trasie.</summary>
         public NpcRiders npcs;
+        /// <summary>Inni gracze na trasie.</summary>
+        public RemoteRiders remotes;
 
         private TrasaDane[] dane;
         private RoadPath[] paths;

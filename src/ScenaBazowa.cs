@@ -134,6 +134,7 @@ namespace GarvoRia
             inni.bridge = mostek;
             inni.rider = rider;
             go.SetActive(true);
+            trasy.remotes = inni;
 
             RectTransform panel = EventUi.Rect("RidersList", hud.transform);
             EventUi.Place(panel, Vector2.one, Vector2.one, new Vector2(-24f, -110f), new Vector2(380f, 6 * 44f + 16f));
