@@ -113,11 +113,14 @@ namespace UnityEngine
 
     public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
 
+    public enum FilterMode { Point, Bilinear, Trilinear }
+
     public class Texture : Object
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
         public TextureWrapMode wrapMode { get; set; }
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public int anisoLevel { get; set; } = 1;
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.UI.Image: fill rules shape the mesh; textures are not sampled.
+// Stand-in for Unity's UnityEngine.UI.Image and RawImage: fill and uv rules shape the mesh; textures are not sampled.
 using System.Collections.Generic;
 
 namespace UnityEngine.UI
@@ -66,6 +66,22 @@ namespace UnityEngine.UI
                 vh.AddVert(p, c, new Vector4((p.x - r.xMin) / r.width, (p.y - r.yMin) / r.height));
                 if (i > 0) vh.AddTriangle(0, i, i + 1);
             }
+        }
+    }
+
+    /// <summary>Shows a texture (or the part in uvRect).</summary>
+    public class RawImage : MaskableGraphic
+    {
+        Texture textureValue;
+        Rect uvRectValue = new Rect(0f, 0f, 1f, 1f);
+
+        public Texture texture { get { return textureValue; } set { textureValue = value; SetVerticesDirty(); } }
+        public Rect uvRect { get { return uvRectValue; } set { uvRectValue = value; SetVerticesDirty(); } }
+
+        protected override void OnPopulateMesh(VertexHelper vh)
+        {
+            vh.Clear();
+            Quad(vh, GetPixelAdjustedRect(), color, uvRect);
         }
     }
 }

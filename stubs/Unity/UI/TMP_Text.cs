@@ -1,4 +1,4 @@
-// Stand-in for Unity's TextMeshPro package (TMPro): TMP_Text, TextMeshProUGUI and the text enums; text state, no glyphs are built.
+// Stand-in for Unity's TextMeshPro package (TMPro): TMP_Text, TextMeshProUGUI and the text enums; text state and a size estimate, no glyphs are built.
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
@@ -30,6 +30,8 @@ namespace TMPro
     public abstract class TMP_Text : MaskableGraphic
     {
         static readonly Regex Tag = new Regex("<[^<>]*>");
+        /// <summary>Rough advance of an average glyph, in font sizes.</summary>
+        const float GlyphWidth = 0.55f, LineHeight = 1.2f;
 
         string textValue = "";
 
@@ -43,6 +45,9 @@ namespace TMPro
         public float characterSpacing { get; set; }
         public float lineSpacing { get; set; }
         public TMP_FontAsset font { get; set; }
+        public bool enableAutoSizing { get; set; }
+        public float fontSizeMin { get; set; } = 18f;
+        public float fontSizeMax { get; set; } = 72f;
 
         /// <summary>The text as shown: rich-text tags stripped.</summary>
         public string GetParsedText() { return Parse(text); }
@@ -50,6 +55,25 @@ namespace TMPro
         string Parse(string s)
         {
             return Tag.Replace(s ?? "", "");
+        }
+
+        /// <summary>Estimated size of the text: each visible character is 0.55 of the font size wide (plus spacing),
+        /// each line 1.2 high; with wrapping, lines longer than width break into more lines.</summary>
+        public Vector2 GetPreferredValues(string text, float width, float height)
+        {
+            float advance = fontSize * (GlyphWidth + characterSpacing / 100f);
+            bool wrap = textWrappingMode == TextWrappingModes.Normal && width > 0f && !float.IsInfinity(width);
+            float widest = 0f;
+            int lines = 0;
+            foreach (string line in Parse(text).Split('\n'))
+            {
+                float w = line.Length * advance;
+                int count = wrap && w > width ? Mathf.CeilToInt(w / width) : 1;
+                lines += count;
+                widest = Mathf.Max(widest, wrap ? Mathf.Min(w, width) : w);
+            }
+            float h = lines * fontSize * LineHeight + (lines - 1) * lineSpacing / 100f * fontSize;
+            return new Vector2(widest, h);
         }
 
         protected override void OnPopulateMesh(VertexHelper vh)
