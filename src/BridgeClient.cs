@@ -28,6 +28,8 @@ namespace GarvoRia
         public event Action<BridgeMsg> OnTelemetry;
         /// <summary>The ride was saved to the League account.</summary>
         public event Action<BridgeMsg> OnWpResult;
+        /// <summary>Devices found by a Bluetooth scan (btlist).</summary>
+        public event Action<BridgeMsg> OnBtList;
         /// <summary>Every outgoing JSON, also while disconnected.</summary>
         public event Action<string> OnSend;
 
@@ -124,6 +126,7 @@ namespace GarvoRia
                     PanelKilka = m.kilka == 1 || (Version.TryParse(m.panelVersion, out Version v) && v >= new Version(1, 0, 25));
                     break;
                 case "wpResult": OnWpResult?.Invoke(m); break;
+                case "btlist": OnBtList?.Invoke(m); break;
                 case "wpProfile": Debug.Log("[bridge] profil Ligi: HTTP " + m.code); break;
                 case "wpApi":
                     if (wpCallbacks.Remove(m.id, out Action<int, string> cb)) cb(m.code, m.body);
@@ -135,6 +138,9 @@ namespace GarvoRia
         public void MarkLocalConnected() { localConnected = true; }
 
         public void SendSimMode(bool on) { Send("{\"type\":\"sim\",\"on\":" + (on ? "true" : "false") + "}"); }
+
+        /// <summary>Bluetooth on the bridge: "scan" (trainers), "all" (every device), "connect" (id), "cancel"; scans answer with btlist.</summary>
+        public void SendBt(string action, string id) { Send("{\"type\":\"bt\",\"action\":" + Tekst(action) + ",\"id\":" + Tekst(id) + "}"); }
 
         /// <summary>Ends the ride; the bridge answers with a result.</summary>
         public void SendAbort() { Send("{\"type\":\"abort\"}"); }

@@ -36,6 +36,16 @@ namespace GarvoRia
         public string panelVersion;
         public int kilka;
 
+        // btlist: urządzenia znalezione przez skan Bluetooth mostka
+        public BtDevice[] devices;
+
+        [Serializable]
+        public class BtDevice
+        {
+            public string deviceId;
+            public string deviceName;
+        }
+
         // wpApi (odpowiedź)
         public int id;
         public int code;

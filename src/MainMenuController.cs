@@ -1,14 +1,22 @@
+using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.Universal;
+using UnityEngine.UI;
 
 namespace GarvoRia
 {
     /// <summary>
     /// Menu główne na MenuCanvas i przełącznik menu/HUD: panele czujników, konta, opcji, profilu,
-    /// treningów i lista urządzeń Bluetooth.
+    /// treningów i lista urządzeń Bluetooth z mostka. Opcje zmieniają rozdzielczość i jakość grafiki
+    /// (zapamiętane w PlayerPrefs).
     /// </summary>
     public class MainMenuController : MonoBehaviour
     {
+        const string KluczRozdzielczosci = "liga.res", KluczJakosci = "liga.quality";
+
         public GameObject menuRoot;
         public GameObject hudCanvas;
         public GameObject sensorsPanel;
@@ -22,9 +30,61 @@ namespace GarvoRia
         public CameraRig cameraRig;
         /// <summary>Licznik klatek na HUD.</summary>
         public TMP_Text fpsCounter;
+        public BridgeClient bridge;
+        public GameObject routeBrowser;
 
         float fpsCzas;
         int fpsKlatki;
+        TMP_Text btStatus, opcjeOpis, kontoOpis;
+        readonly List<Button> jakosci = new List<Button>();
+
+        void Start()
+        {
+            if (PlayerPrefs.HasKey(KluczJakosci)) ApplyQualityChip(PlayerPrefs.GetInt(KluczJakosci));
+            List<Vector2Int> res = ResOptions();
+            if (PlayerPrefs.HasKey(KluczRozdzielczosci)) Rozdzielczosc(Mathf.Clamp(PlayerPrefs.GetInt(KluczRozdzielczosci), 0, res.Count - 1));
+            if (PlayerPrefs.HasKey(DyscyplinaStart.Klucz)) DyscyplinaGry.UstawTymczasowo((Dyscyplina)PlayerPrefs.GetInt(DyscyplinaStart.Klucz));
+            if (bridge != null) bridge.OnBtList += ListaBt;
+
+            RectTransform m = (RectTransform)menuRoot.transform;
+            (string, UnityAction)[] pozycje =
+            {
+                ("JAZDA SWOBODNA", UiFreeRide), ("TRASY", () => { ZamknijPanele(); routeBrowser.SetActive(true); }),
+                ("TRENINGI", UiToggleWorkouts), ("PROFIL", UiToggleProfile), ("CZUJNIKI", () => Przelacz(sensorsPanel)),
+                ("OPCJE", UiToggleOptions), ("KONTO", UiToggleAccount), ("DYSCYPLINA", () => DyscyplinaStart.Pokaz(this, false)),
+                ("WYJŚCIE", () => Application.Quit(0)),
+            };
+            for (int i = 0; i < pozycje.Length; i++)
+                Przycisk(m, "Btn" + i, pozycje[i].Item1, i == 0 ? EventUi.BtnStyle.Primary : EventUi.BtnStyle.Ghost, pozycje[i].Item2, 120f, 200f + i * 84f, 460f);
+
+            Przycisk(Karta(sensorsPanel), "Paruj", "SZUKAJ TRENAŻERA", EventUi.BtnStyle.Primary, UiPairTrainer, 48f, 120f, 460f);
+            RectTransform bt = Karta(btListPanel);
+            btStatus = Opis(bt, 20f);
+            Przycisk(bt, "Anuluj", "ANULUJ SKANOWANIE", EventUi.BtnStyle.Ghost, UiBtCancel, 1100f - 48f - 360f, 660f, 360f);
+            kontoOpis = Opis(Karta(accountPanel), 0f);
+
+            RectTransform o = Karta(optionsPanel);
+            opcjeOpis = Opis(o, 0f);
+            for (int i = 0; i < res.Count; i++)
+            {
+                int k = i;
+                string napis = i == 0 ? "NATYWNA " + res[0].x + "×" + res[0].y : res[i].x + "×" + res[i].y;
+                Przycisk(o, "Res" + i, napis, EventUi.BtnStyle.Ghost, () => { PlayerPrefs.SetInt(KluczRozdzielczosci, k); Rozdzielczosc(k); Odswiez(); },
+                         48f + (i % 2) * 510f, 200f + (i / 2) * 80f, 490f);
+            }
+            for (int i = 0; i < QualitySettings.names.Length; i++)
+            {
+                int k = i;
+                jakosci.Add(Przycisk(o, "Jakosc" + i, QualitySettings.names[i].ToUpperInvariant(), EventUi.BtnStyle.Ghost,
+                                     () => { PlayerPrefs.SetInt(KluczJakosci, k); ApplyQualityChip(k); Odswiez(); }, 48f + i * 340f, 560f, 320f));
+            }
+            Odswiez();
+        }
+
+        void OnDestroy()
+        {
+            if (bridge != null) bridge.OnBtList -= ListaBt;
+        }
 
         void Update()
         {
@@ -35,6 +95,175 @@ namespace GarvoRia
             fpsCounter.text = Mathf.RoundToInt(fpsKlatki / fpsCzas) + " FPS";
             fpsKlatki = 0;
             fpsCzas = 0f;
+        }
+
+        /// <summary>JAZDA SWOBODNA: bez logowania, od razu HUD jazdy zamiast menu; kolejne wywołanie nic nie psuje.</summary>
+        public void UiFreeRide()
+        {
+            LoginGate bramka = FindFirstObjectByType<LoginGate>(FindObjectsInactive.Include);
+            if (bramka != null) bramka.loginRoot.SetActive(false);
+            ZamknijPanele();
+            menuRoot.SetActive(false);
+            hudCanvas.SetActive(true);
+        }
+
+        /// <summary>Powrót z jazdy do menu; bez logowania wraca bramka.</summary>
+        public void PokazMenu()
+        {
+            HudV3Controller hud = hudCanvas.GetComponent<HudV3Controller>();
+            if (hud != null && hud.menuPanel != null) hud.menuPanel.SetActive(false);
+            hudCanvas.SetActive(false);
+            menuRoot.SetActive(true);
+            LoginGate bramka = FindFirstObjectByType<LoginGate>(FindObjectsInactive.Include);
+            if (bramka != null) bramka.PokazJesliZablokowana();
+        }
+
+        /// <summary>Skan trenażerów w mostku; wyniki przychodzą jako btlist.</summary>
+        public void UiPairTrainer()
+        {
+            Wyczysc();
+            btStatus.text = "Szukam trenażerów…";
+            btListPanel.SetActive(true);
+            bridge.SendBt("scan", "");
+        }
+
+        public void UiBtCancel()
+        {
+            bridge.SendBt("cancel", "");
+            btListPanel.SetActive(false);
+        }
+
+        public void UiToggleOptions() { Przelacz(optionsPanel); Odswiez(); }
+        public void UiToggleProfile() { Przelacz(profilePanel); }
+        public void UiToggleWorkouts() { Przelacz(workoutsPanel); }
+
+        void UiToggleAccount()
+        {
+            string imie = PlayerPrefs.GetString("liga.playerName", "");
+            kontoOpis.text = imie.Length > 0 ? "Zalogowano jako " + imie + "." : "Nie zalogowano.";
+            Przelacz(accountPanel);
+        }
+
+        /// <summary>Panele menu w kolejności od spodu; UiEscapeRouter zamyka najwyższy otwarty.</summary>
+        internal GameObject[] Panele()
+        {
+            return new[] { routeBrowser, sensorsPanel, accountPanel, optionsPanel, profilePanel, workoutsPanel, btListPanel };
+        }
+
+        /// <summary>Lista z mostka: wiersz na urządzenie; „Pokaż wszystkie” prosi o pełną listę, reszta łączy.</summary>
+        void ListaBt(BridgeMsg m)
+        {
+            Wyczysc();
+            BridgeMsg.BtDevice[] lista = m.devices ?? new BridgeMsg.BtDevice[0];
+            btStatus.text = lista.Length == 0 ? "Nie znaleziono urządzeń." : "Wybierz urządzenie:";
+            for (int i = 0; i < lista.Length; i++)
+            {
+                BridgeMsg.BtDevice d = lista[i];
+                bool wszystkie = d.deviceId == "list:all";
+                TMP_Text napis = null;
+                Button w = Przycisk(btListRoot, "Wiersz" + i, d.deviceName, EventUi.BtnStyle.Ghost, () =>
+                {
+                    if (wszystkie) { btStatus.text = "Szukam wszystkich urządzeń…"; bridge.SendBt("all", ""); return; }
+                    napis.text = "ŁĄCZĘ · " + d.deviceName;
+                    bridge.SendBt("connect", d.deviceId);
+                }, 0f, i * 76f, 0f);
+                RectTransform r = (RectTransform)w.transform;
+                r.anchorMax = Vector2.one;
+                napis = w.GetComponentInChildren<TMP_Text>();
+                napis.alignment = TextAlignmentOptions.MidlineLeft;
+                EventUi.Stretch(napis.rectTransform, 24f, 0f, 220f, 0f);
+                TMP_Text akcja = EventUi.Text(r, "Act", wszystkie ? "POKAŻ" : "POŁĄCZ", 18f, HudSkin.Lime, UiRuntimeFonts.Bold, TextAlignmentOptions.MidlineRight);
+                EventUi.Stretch(akcja.rectTransform, 0f, 0f, 24f, 0f);
+            }
+            btListRoot.sizeDelta = new Vector2(0f, lista.Length * 76f);
+        }
+
+        void Wyczysc()
+        {
+            // Hidden at once, so the active rows are right before the end-of-frame destroy.
+            foreach (Transform w in btListRoot)
+            {
+                w.gameObject.SetActive(false);
+                Destroy(w.gameObject);
+            }
+            btListRoot.anchoredPosition = new Vector2(btListRoot.anchoredPosition.x, 0f);
+        }
+
+        void Przelacz(GameObject panel)
+        {
+            bool otworz = !panel.activeSelf;
+            ZamknijPanele();
+            panel.SetActive(otworz);
+        }
+
+        void ZamknijPanele()
+        {
+            foreach (GameObject p in Panele()) if (p != null) p.SetActive(false);
+        }
+
+        void Odswiez()
+        {
+            if (opcjeOpis == null) return;
+            opcjeOpis.text = Screen.width + "×" + Screen.height + " · " + GraphicsSummary();
+            for (int i = 0; i < jakosci.Count; i++)
+                EventUi.Restyle(jakosci[i], i == QualitySettings.GetQualityLevel() ? EventUi.BtnStyle.Primary : EventUi.BtnStyle.Ghost, true);
+        }
+
+        static void Rozdzielczosc(int i)
+        {
+            Vector2Int r = ResOptions()[i];
+            Screen.SetResolution(r.x, r.y, i == 0 ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
+        }
+
+        /// <summary>Rozdzielczości: [0] natywna pełnoekranowa, potem mniejsze okna 16:9.</summary>
+        public static List<Vector2Int> ResOptions()
+        {
+            Resolution n = Screen.currentResolution;
+            var lista = new List<Vector2Int> { new Vector2Int(n.width, n.height) };
+            foreach (int h in new[] { 1440, 1080, 900, 720 })
+                if (h < n.height) lista.Add(new Vector2Int(h * 16 / 9, h));
+            return lista;
+        }
+
+        /// <summary>Poziom jakości (0 niska … 2 wysoka) z dopasowaną skalą renderu URP.</summary>
+        public static void ApplyQualityChip(int level)
+        {
+            QualitySettings.SetQualityLevel(level, true);
+            if (GraphicsSettings.currentRenderPipeline is UniversalRenderPipelineAsset urp)
+                urp.renderScale = QualitySettings.GetQualityLevel() == 0 ? 0.8f : 1f;
+        }
+
+        /// <summary>Stały zestaw do pomiarów: najwyższa jakość, bez vSync, pełna skala renderu.</summary>
+        public static void ApplyBenchmarkGraphics()
+        {
+            ApplyQualityChip(QualitySettings.names.Length - 1);
+            QualitySettings.vSyncCount = 0;
+        }
+
+        /// <summary>Ustawienia grafiki w jednej linii.</summary>
+        public static string GraphicsSummary()
+        {
+            float skala = GraphicsSettings.currentRenderPipeline is UniversalRenderPipelineAsset urp ? urp.renderScale : 1f;
+            return string.Format(System.Globalization.CultureInfo.InvariantCulture,
+                "jakość {0}, lodBias {1:0.##}, cienie {2:0} m, vSync {3}, skala renderu {4:0.##}, {5}",
+                QualitySettings.names[QualitySettings.GetQualityLevel()], QualitySettings.lodBias, QualitySettings.shadowDistance,
+                QualitySettings.vSyncCount, skala, Screen.fullScreenMode == FullScreenMode.Windowed ? "okno" : "pełny ekran");
+        }
+
+        static RectTransform Karta(GameObject panel) { return (RectTransform)panel.transform.Find("Karta"); }
+
+        static TMP_Text Opis(RectTransform karta, float y)
+        {
+            TMP_Text t = EventUi.Text(karta, "Opis", "", 20f, HudSkin.Text2, UiRuntimeFonts.Body, TextAlignmentOptions.TopLeft, true);
+            EventUi.TopLeft(t.rectTransform, 48f, 110f + y, 700f, 60f);
+            return t;
+        }
+
+        static Button Przycisk(RectTransform rodzic, string nazwa, string napis, EventUi.BtnStyle styl, UnityAction akcja, float x, float y, float w)
+        {
+            Button b = EventUi.Button(rodzic, nazwa, napis, styl, akcja, out _, 22f, 12f);
+            EventUi.TopLeft((RectTransform)b.transform, x, y, w, 68f);
+            return b;
         }
     }
 }

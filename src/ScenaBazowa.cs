@@ -28,13 +28,18 @@ namespace GarvoRia
             Menu(menu, hud, trasy);
         }
 
-        /// <summary>Menu główne na MenuCanvas: korzeń menu, panele (ukryte) i lista Bluetooth; licznik klatek na HUD.</summary>
+        /// <summary>
+        /// Menu główne na MenuCanvas: korzeń menu, panele (ukryte), lista Bluetooth, bramka logowania
+        /// i Escape; na HUD licznik klatek i menu pauzy. Program startuje w menu: HUD jest ukryty.
+        /// </summary>
         public static MainMenuController Menu(GameObject menuCanvas, GameObject hud, RouteManager trasy)
         {
             MainMenuController m = menuCanvas.AddComponent<MainMenuController>();
             RectTransform plotno = (RectTransform)menuCanvas.transform;
             m.hudCanvas = hud;
             m.cameraRig = trasy.cameraRig;
+            m.bridge = Object.FindFirstObjectByType<BridgeClient>();
+            m.routeBrowser = Object.FindFirstObjectByType<RouteBrowser>(FindObjectsInactive.Include).gameObject;
             m.menuRoot = EventUi.Fill(plotno, "MenuRoot", HudSkin.Navy).gameObject;
             m.menuRoot.transform.SetSiblingIndex(0);
             EventUi.TopLeft(EventUi.Text((RectTransform)m.menuRoot.transform, "Tytul", "GARVORIA", 64f, HudSkin.Lime,
@@ -45,21 +50,53 @@ namespace GarvoRia
             m.profilePanel = Panel(plotno, "ProfilePanel", "PROFIL");
             m.workoutsPanel = Panel(plotno, "WorkoutsPanel", "TRENINGI");
             m.btListPanel = Panel(plotno, "BtListPanel", "URZĄDZENIA BLUETOOTH");
-            m.btListRoot = EventUi.ScrollColumn((RectTransform)m.btListPanel.transform.Find("Karta"), "Lista", 110f, out _);
+            m.btListRoot = EventUi.ScrollColumn((RectTransform)m.btListPanel.transform.Find("Karta"), "Lista", 180f, out _);
+            EventUi.Stretch((RectTransform)m.btListRoot.parent, 48f, 180f, 48f, 120f);
             m.fpsCounter = EventUi.Text((RectTransform)hud.transform, "FpsCounter", "", 14f, HudSkin.Muted, UiRuntimeFonts.Bold,
                                         TMPro.TextAlignmentOptions.TopRight);
             EventUi.Place(m.fpsCounter.rectTransform, Vector2.one, Vector2.one, new Vector2(-12f, -8f), new Vector2(160f, 22f));
+            var bramka = new GameObject("LoginGate", typeof(RectTransform));
+            bramka.transform.SetParent(plotno, false);
+            // Just above the menu: the rest of MenuCanvas opens only from the menu buttons under the gate.
+            bramka.transform.SetSiblingIndex(1);
+            EventUi.Stretch((RectTransform)bramka.transform, 0f, 0f, 0f, 0f);
+            LoginGate gate = bramka.AddComponent<LoginGate>();
+            gate.bridge = m.bridge;
+            gate.menu = m;
+            menuCanvas.AddComponent<UiEscapeRouter>().menu = m;
+            MenuPauzy(hud.GetComponent<HudV3Controller>(), m);
+            hud.SetActive(false);
             return m;
         }
 
-        /// <summary>Ukryty panel: przyciemnione tło i karta "Karta" z tytułem.</summary>
+        /// <summary>Menu pauzy na HUD (przycisk MENU albo Escape): wznów, opcje grafiki, koniec jazdy, menu główne.</summary>
+        static void MenuPauzy(HudV3Controller hud, MainMenuController m)
+        {
+            RectTransform h = (RectTransform)hud.transform;
+            EventUi.TopLeft((RectTransform)EventUi.Button(h, "MenuBtn", "MENU", EventUi.BtnStyle.Ghost, hud.UiToggleMenu, out _, 20f, 10f).transform,
+                            24f, 24f, 160f, 56f);
+            hud.menuPanel = Panel(h, "PauseMenu", "PAUZA");
+            RectTransform karta = (RectTransform)hud.menuPanel.transform.Find("Karta");
+            (string, UnityEngine.Events.UnityAction)[] pozycje =
+            {
+                ("WZNÓW", hud.UiToggleMenu), ("OPCJE GRAFIKI", hud.UiGraphicsOptions),
+                ("ZAKOŃCZ JAZDĘ", () => { m.bridge.SendAbort(); hud.UiToggleMenu(); }), ("MENU GŁÓWNE", m.PokazMenu),
+            };
+            for (int i = 0; i < pozycje.Length; i++)
+                EventUi.TopLeft((RectTransform)EventUi.Button(karta, "Btn" + i, pozycje[i].Item1, i == 0 ? EventUi.BtnStyle.Primary : EventUi.BtnStyle.Ghost,
+                                pozycje[i].Item2, out _, 24f, 12f).transform, 48f, 140f + i * 90f, 520f, 72f);
+        }
+
+        /// <summary>Ukryty panel: przyciemnione tło i karta "Karta" z tytułem i przyciskiem ZAMKNIJ.</summary>
         static GameObject Panel(RectTransform plotno, string nazwa, string tytul)
         {
             RectTransform tlo = EventUi.Fill(plotno, nazwa, new Color(0f, 0f, 0f, 0.55f)).rectTransform;
             RectTransform karta = EventUi.Card(tlo, "Karta", EventUi.CardBg).rectTransform;
             EventUi.Place(karta, new Vector2(0.5f, 0.5f), new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(1100f, 760f));
             EventUi.TopLeft(EventUi.Text(karta, "Tytul", tytul, 34f, HudSkin.TextHi, UiRuntimeFonts.Display).rectTransform,
-                            48f, 40f, 800f, 48f);
+                            48f, 40f, 760f, 48f);
+            EventUi.Place((RectTransform)EventUi.Button(karta, "Zamknij", "ZAMKNIJ", EventUi.BtnStyle.Ghost, () => tlo.gameObject.SetActive(false),
+                          out _, 20f, 10f).transform, Vector2.one, Vector2.one, new Vector2(-40f, -32f), new Vector2(220f, 60f));
             tlo.gameObject.SetActive(false);
             return tlo.gameObject;
         }

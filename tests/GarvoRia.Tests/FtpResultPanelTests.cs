@@ -20,6 +20,7 @@ namespace GarvoRia.Tests
             System.Environment.SetEnvironmentVariable("STANDIN_DATA", Directory.CreateTempSubdirectory("garvoria").FullName);
             Player.Reset();
             ScenaBazowa.Zbuduj();
+            Object.FindAnyObjectByType<MainMenuController>().UiFreeRide();
             wynik = GameObject.Find("HudCanvas").GetComponent<FtpResultPanel>();
         }
 

@@ -26,7 +26,7 @@ namespace GarvoRia.Tests
         public void ProgramWykonujeAkcjeZWejsciaIKonczySieNaQuitZKodem0()
         {
             string shot = Path.Combine(Directory.CreateTempSubdirectory("garvoria-shot").FullName, "a.png");
-            var (code, log) = Uruchom("wait 1\nkey c\nkey 2\nscroll 1\nmove 900 500\nclick 960 540\nshot " + shot + "\nquit\n");
+            var (code, log) = Uruchom("wait 1\nclick JazdaBezLogowania\nkey c\nkey 2\nscroll 1\nmove 900 500\nclick 960 540\nshot " + shot + "\nquit\n");
             Assert.Equal(0, code);
             Assert.DoesNotContain("[exception]", log);
             Assert.Contains("[trasy] Wulkan", log);

@@ -1,0 +1,141 @@
+using System.Linq;
+using GarvoRia;
+using TMPro;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace GarvoRia.Tests
+{
+    /// <summary>The menu, the sign-in gate, FREE RIDE, Escape, options and the Bluetooth list, on the base scene with both stand-ins.</summary>
+    public class MenuTests : IClassFixture<Serwery>
+    {
+        readonly MainMenuController menu;
+        readonly LoginGate bramka;
+        readonly BridgeClient mostek;
+
+        public MenuTests(Serwery serwery)
+        {
+            Player.Reset();
+            ScenaBazowa.Zbuduj();
+            menu = Object.FindAnyObjectByType<MainMenuController>();
+            bramka = Object.FindAnyObjectByType<LoginGate>();
+            mostek = Object.FindAnyObjectByType<BridgeClient>();
+            mostek.url = serwery.BridgeUrl;
+            Assert.True(Serwery.Czekaj(() => mostek.Connected));
+        }
+
+        static void Klik(string nazwa)
+        {
+            Assert.True(StandInInput.CentreOf(nazwa, out Vector2 p), nazwa + " is not visible");
+            StandInInput.Click(p);
+            Player.Frame();
+            Player.Frame();
+        }
+
+        static void Escape()
+        {
+            StandInInput.PressKey("esc");
+            Player.Frame();
+            Player.Frame();
+        }
+
+        static string Tekst(string nazwa) => GameObject.Find(nazwa).GetComponent<TMP_Text>().text;
+
+        void Zaloguj(string email, string haslo)
+        {
+            GameObject.Find("Email").GetComponent<TMP_InputField>().text = email;
+            GameObject.Find("Haslo").GetComponent<TMP_InputField>().text = haslo;
+            Klik("Zaloguj");
+        }
+
+        [Fact]
+        public void Signing_in_through_the_league_opens_the_menu()
+        {
+            Assert.True(bramka.loginRoot.activeInHierarchy);
+            Zaloguj("rider@league.example", "garvoria");
+            Assert.True(Serwery.Czekaj(() => !bramka.loginRoot.activeSelf));
+            Assert.True(menu.menuRoot.activeInHierarchy);
+            Assert.Equal("Jan Testowy", PlayerPrefs.GetString("liga.playerName"));
+        }
+
+        [Fact]
+        public void An_empty_or_wrong_sign_in_shows_the_error_and_the_gate_stays()
+        {
+            Zaloguj("rider@league.example", "");
+            Assert.Equal("Podaj e-mail i hasło.", Tekst("Blad"));
+            Zaloguj("rider@league.example", "zle-haslo");
+            Assert.True(Serwery.Czekaj(() => Tekst("Blad") == "Nieprawidłowy e-mail lub hasło."));
+            Assert.True(bramka.loginRoot.activeInHierarchy);
+        }
+
+        [Fact]
+        public void The_gate_covers_the_menu_until_sign_in_and_returns_after_a_ride_without_it()
+        {
+            Klik("Btn5");   // OPCJE lies under the gate
+            Assert.False(menu.optionsPanel.activeSelf);
+            menu.UiFreeRide();
+            menu.PokazMenu();
+            Assert.True(bramka.loginRoot.activeInHierarchy);
+        }
+
+        [Fact]
+        public void Free_ride_starts_without_sign_in_and_the_hud_shows_the_ride()
+        {
+            Klik("JazdaBezLogowania");
+            Assert.True(menu.hudCanvas.activeInHierarchy);
+            Assert.False(menu.menuRoot.activeInHierarchy);
+            Assert.False(bramka.loginRoot.activeInHierarchy);
+            mostek.SendSimMode(true);
+            Assert.True(Serwery.Czekaj(() => Tekst("Dist") != "0,00 KM"));
+        }
+
+        [Fact]
+        public void Escape_closes_the_top_window_first_then_toggles_the_pause_menu()
+        {
+            menu.UiFreeRide();
+            HudV3Controller hud = menu.hudCanvas.GetComponent<HudV3Controller>();
+            hud.UiGraphicsOptions();
+            InfoModal.Show("Tytuł", "Treść", null, null, "OK", null, null, null, null, null, 0f, false, null, null, false, false);
+            Escape();
+            Assert.False(InfoModal.AnyOpen);
+            Assert.True(menu.optionsPanel.activeSelf);
+            Escape();
+            Assert.False(menu.optionsPanel.activeSelf);
+            Assert.False(hud.menuPanel.activeSelf);
+            Escape();
+            Assert.True(hud.menuPanel.activeSelf);
+            Escape();
+            Assert.False(hud.menuPanel.activeSelf);
+        }
+
+        [Fact]
+        public void Options_change_the_resolution_and_the_quality()
+        {
+            menu.UiFreeRide();
+            menu.UiToggleOptions();
+            Klik("Res2");
+            Klik("Jakosc0");
+            Assert.Equal(new Vector2Int(Screen.width, Screen.height), MainMenuController.ResOptions()[2]);
+            Assert.Equal(0, QualitySettings.GetQualityLevel());
+            Assert.Equal(0.7f, QualitySettings.lodBias);
+            Assert.StartsWith("1280×720 · jakość Low", Tekst("MenuCanvas/OptionsPanel/Karta/Opis"));
+        }
+
+        [Fact]
+        public void The_sensors_list_shows_the_bridge_devices_and_cancels()
+        {
+            menu.UiFreeRide();
+            menu.UiPairTrainer();
+            string[] Wiersze() => menu.btListRoot.Cast<Transform>().Where(w => w.gameObject.activeSelf)
+                                      .Select(w => w.GetComponentInChildren<TMP_Text>().text).ToArray();
+            Assert.True(Serwery.Czekaj(() => Wiersze().Length > 0));
+            Assert.Equal(new[] { "SYMULATOR", "SYMULATOR BIEZNI", "Nie widzisz trenażera? Pokaż wszystkie" }, Wiersze());
+            Klik("Wiersz2");
+            Assert.True(Serwery.Czekaj(() => Wiersze().Contains("SYMULATOR HR")));
+            Assert.True(menu.btListPanel.activeSelf);
+            menu.UiBtCancel();
+            Assert.False(menu.btListPanel.activeSelf);
+        }
+    }
+}
