@@ -30,6 +30,8 @@ namespace GarvoRia
         public event Action<BridgeMsg> OnWpResult;
         /// <summary>The ride ended (completed) or was aborted: its result.</summary>
         public event Action<BridgeMsg> OnResult;
+        /// <summary>Devices found by a Bluetooth scan (btlist).</summary>
+        public event Action<BridgeMsg> OnBtList;
         /// <summary>Every outgoing JSON, also while disconnected.</summary>
         public event Action<string> OnSend;
         /// <summary>ERG state of the trainer or treadmill (on, watts) after each target the game sends.</summary>
@@ -134,6 +136,7 @@ namespace GarvoRia
                 case "wpResult": OnWpResult?.Invoke(m); break;
                 case "result": OnResult?.Invoke(m); break;
                 case "wpstats": RideLog.ApplyServer(m); break;
+                case "btlist": OnBtList?.Invoke(m); break;
                 case "wpProfile": Debug.Log("[bridge] profil Ligi: HTTP " + m.code); break;
                 case "wpApi":
                     if (wpCallbacks.Remove(m.id, out Action<int, string> cb)) cb(m.code, m.body);
@@ -154,6 +157,8 @@ namespace GarvoRia
             Send("{\"type\":\"rideOpts\",\"route\":" + Tekst(routeId) + ",\"courseM\":" + courseM.ToString("0.#", inv) + ",\"startM\":" + startM.ToString("0.#", inv)
                 + ",\"diffPct\":" + o.DiffPct + ",\"cda\":" + o.Cda.ToString("0.###", inv) + ",\"erg\":" + (o.Erg ? "true" : "false") + ",\"gearFast\":" + o.GearFast + "}");
         }
+        /// <summary>Bluetooth on the bridge: "scan" (trainers), "all" (every device), "connect" (id), "cancel"; scans answer with btlist.</summary>
+        public void SendBt(string action, string id) { Send("{\"type\":\"bt\",\"action\":" + Tekst(action) + ",\"id\":" + Tekst(id) + "}"); }
 
         /// <summary>Ends the ride; the bridge answers with a result.</summary>
         public void SendAbort() { Send("{\"type\":\"abort\"}"); }
