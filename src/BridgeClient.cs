@@ -146,6 +146,9 @@ namespace GarvoRia
         /// <summary>Ends the ride; the bridge answers with a result.</summary>
         public void SendAbort() { Send("{\"type\":\"abort\"}"); }
 
+        /// <summary>Starts a new ride on the bridge, its clock from zero (a workout's ride).</summary>
+        public void SendRideStart() { Send("{\"type\":\"start\"}"); }
+
         /// <summary>ERG target: watts for the trainer, or pace s/km for the treadmill on a run.</summary>
         public void SendErg(float target, bool run)
         {

@@ -45,13 +45,13 @@ namespace GarvoRia
             return h;
         }
 
-        void OnEnable()
+        void Start()
         {
             bridge.OnTelemetry += Telemetria;
             bridge.OnResult += Wynik;
         }
 
-        void OnDisable()
+        void OnDestroy()
         {
             bridge.OnTelemetry -= Telemetria;
             bridge.OnResult -= Wynik;

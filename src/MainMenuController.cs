@@ -22,6 +22,9 @@ namespace GarvoRia
         public CameraRig cameraRig;
         /// <summary>Licznik klatek na HUD.</summary>
         public TMP_Text fpsCounter;
+        public BridgeClient bridge; // TEMP
+        public void UiFreeRide() { menuRoot.SetActive(false); hudCanvas.SetActive(true); } // TEMP
+        public void UiToggleWorkouts() { workoutsPanel.SetActive(!workoutsPanel.activeSelf); } // TEMP
 
         float fpsCzas;
         int fpsKlatki;
@@ -35,6 +38,14 @@ namespace GarvoRia
             fpsCounter.text = Mathf.RoundToInt(fpsKlatki / fpsCzas) + " FPS";
             fpsKlatki = 0;
             fpsCzas = 0f;
+        }
+
+        /// <summary>Jazda z uzbrojonym treningiem (albo testem FTP): HUD jak w jeździe swobodnej, a mostek zaczyna jazdę od zera.</summary>
+        public void UiStartWorkoutRide()
+        {
+            if (!WorkoutRun.Active) return;
+            UiFreeRide();
+            bridge.SendRideStart();
         }
     }
 }

@@ -30,6 +30,10 @@ namespace GarvoRia
             RiderProfilePopup.Zbuduj(hud);
             MinimapHud.Zbuduj(hud, trasy);
             GarageController.Zbuduj(menu.transform, (RectTransform)m.menuRoot.transform, trasy.rider.transform);
+            WorkoutHud.Zbuduj(hud, mostek);
+            FtpTestHud.Zbuduj(hud, mostek);
+            WorkoutsScreen.Zbuduj(m, trasy);
+            m.bridge = mostek; // TEMP
         }
 
         /// <summary>Menu główne na MenuCanvas: korzeń menu, panele (ukryte) i lista Bluetooth; licznik klatek na HUD.</summary>

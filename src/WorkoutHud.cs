@@ -57,14 +57,14 @@ namespace GarvoRia
             EventUi.TopLeft((RectTransform)EventUi.Button(p, nazwa, napis, EventUi.BtnStyle.Ghost, akcja, out _, 22f, 8f).transform, x, 146f, szer, 44f);
         }
 
-        void OnEnable()
+        void Start()
         {
             bridge.OnTelemetry += Telemetria;
             bridge.OnErgState += StanErg;
             bridge.OnResult += Wynik;
         }
 
-        void OnDisable()
+        void OnDestroy()
         {
             bridge.OnTelemetry -= Telemetria;
             bridge.OnErgState -= StanErg;
