@@ -112,7 +112,6 @@ namespace GarvoRia
             if (!FtpTestRun.Active) return;
             if (FtpTestRun.EndSec < 0f) Koniec(ostatnieT);
             FtpTestRun.Active = false;
-            WorkoutRun.Rozbroj();
             panel.SetActive(false);
             result.ShowOutcome(FtpTestRun.LastOutcome);
         }

@@ -96,7 +96,7 @@ namespace GarvoRia
 
         void Wynik(BridgeMsg m)
         {
-            if (!WorkoutRun.Active || FtpTestRun.Active) return;
+            if (!WorkoutRun.Active) return;
             WorkoutRun.Rozbroj();
             Schowaj();
         }

@@ -9,8 +9,15 @@ using Xunit;
 
 namespace GarvoRia.Tests
 {
-    public class WorkoutJobsTests
+    public class WorkoutJobsTests : System.IDisposable
     {
+        /// <summary>No armed workout or FTP test is left for the other tests.</summary>
+        public void Dispose()
+        {
+            WorkoutRun.Rozbroj();
+            FtpTestRun.Active = false;
+        }
+
         MainMenuController menu;
         BridgeClient mostek;
 

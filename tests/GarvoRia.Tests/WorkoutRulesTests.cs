@@ -7,8 +7,15 @@ using Xunit;
 
 namespace GarvoRia.Tests
 {
-    public class WorkoutRulesTests
+    public class WorkoutRulesTests : System.IDisposable
     {
+        /// <summary>No armed workout or FTP test is left for the other tests.</summary>
+        public void Dispose()
+        {
+            WorkoutRun.Rozbroj();
+            FtpTestRun.Active = false;
+        }
+
         static WorkoutSeg S(int dur, int w, int w2 = 0) => new WorkoutSeg { dur = dur, w = w, w2 = w2 };
 
         /// <summary>60 s at 150 W, a 100 s ramp 100→200 W, 2 × (30 s at 300 W, 30 s at 100 W).</summary>
