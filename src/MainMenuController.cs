@@ -22,9 +22,6 @@ namespace GarvoRia
         public CameraRig cameraRig;
         /// <summary>Licznik klatek na HUD.</summary>
         public TMP_Text fpsCounter;
-        public BridgeClient bridge; // TEMP
-        public void UiFreeRide() { menuRoot.SetActive(false); hudCanvas.SetActive(true); } // TEMP
-        public void UiToggleWorkouts() { workoutsPanel.SetActive(!workoutsPanel.activeSelf); } // TEMP
 
         float fpsCzas;
         int fpsKlatki;

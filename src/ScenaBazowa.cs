@@ -33,7 +33,6 @@ namespace GarvoRia
             WorkoutHud.Zbuduj(hud, mostek);
             FtpTestHud.Zbuduj(hud, mostek);
             WorkoutsScreen.Zbuduj(m, trasy);
-            m.bridge = mostek; // TEMP
         }
 
         /// <summary>Menu główne na MenuCanvas: korzeń menu, panele (ukryte) i lista Bluetooth; licznik klatek na HUD.</summary>
