@@ -150,7 +150,7 @@ namespace GarvoRia
 
         public void SendSimMode(bool on) { Send("{\"type\":\"sim\",\"on\":" + (on ? "true" : "false") + "}"); }
 
-        /// <summary>Starts the ride on the route with the options that reach the bridge (start, course length, difficulty, CdA, ERG, gears).</summary>
+        /// <summary>Options of the rides the bridge starts next: route, course length, start, difficulty, CdA, ERG, gears.</summary>
         public void SendRideOpts(RideOptsState o, string routeId, float courseM, float startM)
         {
             var inv = CultureInfo.InvariantCulture;
@@ -162,6 +162,9 @@ namespace GarvoRia
 
         /// <summary>Ends the ride; the bridge answers with a result.</summary>
         public void SendAbort() { Send("{\"type\":\"abort\"}"); }
+
+        /// <summary>Starts a new ride on the bridge, its clock from zero (a workout's ride).</summary>
+        public void SendRideStart() { Send("{\"type\":\"start\"}"); }
 
         /// <summary>ERG target: watts for the trainer, or pace s/km for the treadmill on a run.</summary>
         public void SendErg(float target, bool run)

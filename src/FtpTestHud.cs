@@ -45,13 +45,13 @@ namespace GarvoRia
             return h;
         }
 
-        void OnEnable()
+        void Start()
         {
             bridge.OnTelemetry += Telemetria;
             bridge.OnResult += Wynik;
         }
 
-        void OnDisable()
+        void OnDestroy()
         {
             bridge.OnTelemetry -= Telemetria;
             bridge.OnResult -= Wynik;
@@ -112,7 +112,6 @@ namespace GarvoRia
             if (!FtpTestRun.Active) return;
             if (FtpTestRun.EndSec < 0f) Koniec(ostatnieT);
             FtpTestRun.Active = false;
-            WorkoutRun.Rozbroj();
             panel.SetActive(false);
             result.ShowOutcome(FtpTestRun.LastOutcome);
         }

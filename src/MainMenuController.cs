@@ -265,5 +265,13 @@ namespace GarvoRia
             EventUi.TopLeft((RectTransform)b.transform, x, y, w, 68f);
             return b;
         }
+
+        /// <summary>Jazda z uzbrojonym treningiem (albo testem FTP): HUD jak w jeździe swobodnej, a mostek zaczyna jazdę od zera.</summary>
+        public void UiStartWorkoutRide()
+        {
+            if (!WorkoutRun.Active) return;
+            UiFreeRide();
+            bridge.SendRideStart();
+        }
     }
 }

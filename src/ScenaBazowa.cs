@@ -30,6 +30,9 @@ namespace GarvoRia
             RiderProfilePopup.Zbuduj(hud);
             MinimapHud.Zbuduj(hud, trasy);
             GarageController.Zbuduj(menu.transform, (RectTransform)m.menuRoot.transform, trasy.rider.transform);
+            WorkoutHud.Zbuduj(hud, mostek);
+            FtpTestHud.Zbuduj(hud, mostek);
+            WorkoutsScreen.Zbuduj(m, trasy);
         }
 
         /// <summary>
