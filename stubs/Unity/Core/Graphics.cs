@@ -113,15 +113,21 @@ namespace UnityEngine
 
     public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
 
+    public enum FilterMode { Point, Bilinear, Trilinear }
+
     public class Texture : Object
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
         public TextureWrapMode wrapMode { get; set; }
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public int anisoLevel { get; set; } = 1;
     }
 
     /// <summary>Pixels kept in memory, bottom row first as in Unity.</summary>
+    /// <summary>A sprite asset; nothing is drawn from it.</summary>
+    public sealed class Sprite : Object { }
+
     public sealed class Texture2D : Texture
     {
         internal Color32[] pixels;

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.UI.Image: fill rules shape the mesh; textures are not sampled.
+// Stand-in for Unity's UnityEngine.UI.Image and RawImage: fill and uv rules shape the mesh; textures are not sampled.
 using System.Collections.Generic;
 
 namespace UnityEngine.UI
@@ -13,6 +13,9 @@ namespace UnityEngine.UI
         FillMethod fillMethodValue = FillMethod.Radial360;
         int fillOriginValue;
 
+        /// <summary>The sprite shown; the stand-in draws the colour only.</summary>
+        public Sprite sprite { get; set; }
+        public float pixelsPerUnitMultiplier { get; set; } = 1f;
         public Type type { get { return typeValue; } set { typeValue = value; SetVerticesDirty(); } }
         /// <summary>Share of the image shown when type is Filled, clamped to 0..1.</summary>
         public float fillAmount { get { return fillAmountValue; } set { fillAmountValue = Mathf.Clamp01(value); SetVerticesDirty(); } }
@@ -63,6 +66,22 @@ namespace UnityEngine.UI
                 vh.AddVert(p, c, new Vector4((p.x - r.xMin) / r.width, (p.y - r.yMin) / r.height));
                 if (i > 0) vh.AddTriangle(0, i, i + 1);
             }
+        }
+    }
+
+    /// <summary>Shows a texture (or the part in uvRect).</summary>
+    public class RawImage : MaskableGraphic
+    {
+        Texture textureValue;
+        Rect uvRectValue = new Rect(0f, 0f, 1f, 1f);
+
+        public Texture texture { get { return textureValue; } set { textureValue = value; SetVerticesDirty(); } }
+        public Rect uvRect { get { return uvRectValue; } set { uvRectValue = value; SetVerticesDirty(); } }
+
+        protected override void OnPopulateMesh(VertexHelper vh)
+        {
+            vh.Clear();
+            Quad(vh, GetPixelAdjustedRect(), color, uvRect);
         }
     }
 }
