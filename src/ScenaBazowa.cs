@@ -177,7 +177,7 @@ namespace GarvoRia
             trasy.remotes = inni;
 
             RectTransform panel = EventUi.Rect("RidersList", hud.transform);
-            EventUi.Place(panel, Vector2.one, Vector2.one, new Vector2(-24f, -110f), new Vector2(380f, 6 * 44f + 16f));
+            EventUi.Place(panel, Vector2.one, Vector2.one, new Vector2(-24f, -400f), new Vector2(360f, 6 * 44f + 16f));
             EventUi.Card(panel, "Tlo", EventUi.CardBg, 0f, false);
             RidersList lista = panel.gameObject.AddComponent<RidersList>();
             lista.remotes = inni;
@@ -188,7 +188,7 @@ namespace GarvoRia
             {
                 int w = i;
                 Button b = EventUi.Button(panel, "Wiersz" + (i + 1), "", EventUi.BtnStyle.Ghost, () => lista.Klik(w), out lista.wiersze[i], 20f, 0f);
-                EventUi.TopLeft((RectTransform)b.transform, 8f, 8f + 44f * i, 364f, 40f);
+                EventUi.TopLeft((RectTransform)b.transform, 8f, 8f + 44f * i, 344f, 40f);
                 lista.wiersze[i].alignment = TMPro.TextAlignmentOptions.Left;
             }
 

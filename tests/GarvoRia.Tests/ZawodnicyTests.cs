@@ -30,7 +30,8 @@ namespace GarvoRia.Tests
             mostek = Object.FindAnyObjectByType<BridgeClient>();
             mostek.url = serwery.BridgeUrl;
             rm = Object.FindAnyObjectByType<RouteManager>();
-            hud = GameObject.Find("HudCanvas").transform;
+            Object.FindAnyObjectByType<MainMenuController>().UiFreeRide();
+            hud = rm.hud.transform;
             Assert.True(Serwery.Czekaj(() => rm.Ready && mostek.Connected));
         }
 
@@ -187,7 +188,7 @@ namespace GarvoRia.Tests
         public void Dev_flag_shows_the_drive_panel_whose_steps_set_the_speed()
         {
             string shot = Path.Combine(Directory.CreateTempSubdirectory("garvoria-dev").FullName, "dev.png");
-            var (code, _) = StartTests.Uruchom("wait 2\nclick DevDriveToggle\nclick DevPlus\nclick DevPlus\nclick DevPlus\nwait 4\nshot " + shot + "\nquit\n", "-garvoria-dev");
+            var (code, _) = StartTests.Uruchom("wait 2\nclick JazdaBezLogowania\nclick DevDriveToggle\nclick DevPlus\nclick DevPlus\nclick DevPlus\nwait 4\nshot " + shot + "\nquit\n", "-garvoria-dev");
             Assert.Equal(0, code);
             string widac = File.ReadAllText(shot + ".txt");
             Assert.Contains("GearPanel/DevDriveToggle/Label: [X] DEV DRIVE", widac);
