@@ -280,7 +280,7 @@ namespace GarvoRia
         }
 
         /// <summary>FIT CRC-16 (wielomian 0xA001, odbity) bajtów od początku, zaczynając od crc.</summary>
-        public static ushort Crc(byte[] b, ushort crc)
+        static ushort Crc(byte[] b, ushort crc)
         {
             foreach (byte x in b)
             {
