@@ -106,7 +106,7 @@ namespace GarvoRia
                 if (!k.Key.gameObject.activeSelf) continue;
                 if (Vector2.Distance(RectTransformUtility.WorldToScreenPoint(null, k.Key.position), mysz) > PromienKursora) continue;
                 tooltip.localPosition = k.Key.localPosition + new Vector3(0f, 28f, 0f);
-                tooltip.GetComponentInChildren<TMP_Text>().text = k.Value;
+                tooltip.GetComponentInChildren<TMP_Text>(true).text = k.Value;
                 tooltip.gameObject.SetActive(true);
                 return;
             }

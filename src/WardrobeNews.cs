@@ -21,7 +21,8 @@ namespace GarvoRia
             UnityEngine.PlayerPrefs.Save();
             GarageController g = GarageController.Current;
             if (g == null) return;
-            if (!g.panel.activeSelf) g.UiToggle();
+            if (g.panel.activeSelf) g.OdswiezGracza();
+            else g.UiToggle();
             if (bieg) g.UiTabKola();
             else g.UiTabKask();
         }

@@ -58,6 +58,7 @@ namespace GarvoRia.Tests
             Assert.Equal(rekordy.Count - 1, rekordy[^1][253] - rekordy[0][253]);
             Assert.InRange(rekordy[^1][7], 100, 260);
             Assert.Equal(2, fit.Find(m => m.glob == 18).pola[5]);
+            Assert.Empty(Player.Exceptions);
         }
 
         [Fact]
