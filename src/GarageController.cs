@@ -24,41 +24,15 @@ namespace GarvoRia
             }
         }
 
-        static readonly Czesc Stroj = new Czesc("STRÓJ", "liga.garage.stroj", Klatka, new[]
-        {
-            new BiegGarderoba.Item("liga", "LIGA", HudSkin.Lime),
-            new BiegGarderoba.Item("granat", "GRANAT", HudSkin.Navy2),
-            new BiegGarderoba.Item("czerwien", "CZERWIEŃ", new Color(0.8f, 0.1f, 0.15f)),
-            new BiegGarderoba.Item("biel", "BIEL", Color.white),
-        });
-        static readonly Czesc Skora = new Czesc("SKÓRA", "liga.garage.skora", Glowa, new[]
-        {
-            new BiegGarderoba.Item("jasna", "JASNA", new Color(0.96f, 0.82f, 0.7f)),
-            new BiegGarderoba.Item("srednia", "ŚREDNIA", new Color(0.8f, 0.6f, 0.45f)),
-            new BiegGarderoba.Item("ciemna", "CIEMNA", new Color(0.45f, 0.3f, 0.2f)),
-        });
+        static readonly Czesc Stroj = new Czesc("STRÓJ", "liga.garage.stroj", Klatka, Lista("liga", "LIGA", "granat", "GRANAT", "czerwien", "CZERWIEŃ", "biel", "BIEL"));
+        static readonly Czesc Skora = new Czesc("SKÓRA", "liga.garage.skora", Glowa, Lista("jasna", "JASNA", "srednia", "ŚREDNIA", "ciemna", "CIEMNA"));
         /// <summary>Zakładki roweru i biegu: strój, skóra, kask/głowa, rama/okulary, koła/buty.</summary>
         static readonly Czesc[] Rower =
         {
             Stroj, Skora,
-            new Czesc("KASK", "liga.garage.kaskKsztalt", Glowa, new[]
-            {
-                new BiegGarderoba.Item("szosowy", "SZOSOWY", Color.white),
-                new BiegGarderoba.Item("aero", "AERO", HudSkin.Lime),
-                new BiegGarderoba.Item("czasowy", "CZASOWY", HudSkin.Blue),
-            }),
-            new Czesc("RAMA", RiderFit.Klucz, "", new[]
-            {
-                new BiegGarderoba.Item("szosa", "SZOSA", HudSkin.Blue),
-                new BiegGarderoba.Item("czasowka", "CZASÓWKA", HudSkin.Ink),
-                new BiegGarderoba.Item("gravel", "GRAVEL", new Color(0.45f, 0.5f, 0.3f)),
-            }),
-            new Czesc("KOŁA", "liga.garage.kola", "", new[]
-            {
-                new BiegGarderoba.Item("alu", "ALUMINIOWE", new Color(0.5f, 0.5f, 0.5f)),
-                new BiegGarderoba.Item("karbon", "KARBONOWE", HudSkin.Ink),
-                new BiegGarderoba.Item("dysk", "DYSK", Color.white),
-            }),
+            new Czesc("KASK", "liga.garage.kaskKsztalt", Glowa, Lista("szosowy", "SZOSOWY", "aero", "AERO", "czasowy", "CZASOWY")),
+            new Czesc("RAMA", RiderFit.Klucz, "", Lista("szosa", "SZOSA", "czasowka", "CZASÓWKA", "gravel", "GRAVEL")),
+            new Czesc("KOŁA", "liga.garage.kola", "", Lista("alu", "ALUMINIOWE", "karbon", "KARBONOWE", "dysk", "DYSK")),
         };
         static readonly Czesc[] Bieg =
         {
@@ -67,6 +41,13 @@ namespace GarvoRia
             new Czesc("OKULARY", "liga.garage.okularyKsztalt", Glowa, BiegGarderoba.Okulary),
             new Czesc("BUTY", "liga.garage.buty", "Postac/Hips", BiegGarderoba.Buty),
         };
+
+        static BiegGarderoba.Item[] Lista(params string[] idNazwa)
+        {
+            var l = new BiegGarderoba.Item[idNazwa.Length / 2];
+            for (int i = 0; i < l.Length; i++) l[i] = new BiegGarderoba.Item(idNazwa[2 * i], idNazwa[2 * i + 1]);
+            return l;
+        }
 
         /// <summary>The garage in the scene, or null.</summary>
         public static GarageController Current { get; private set; }

@@ -40,8 +40,8 @@ namespace GarvoRia
         /// <summary>The report is of a run.</summary>
         public bool Bieg { get; private set; }
 
-        readonly List<float> zapMoc = new List<float>(), zapKad = new List<float>(), zapCzas = new List<float>();
-        readonly List<float[]> zapFit = new List<float[]>();
+        /// <summary>Rekordy FIT zapisywanej jazdy, jeden na sekundę.</summary>
+        readonly List<float[]> zapis = new List<float[]>();
         DateTime zapStart, start;
         float ostatniT;
         bool zapBieg;
@@ -62,21 +62,16 @@ namespace GarvoRia
         /// <summary>Jedna próbka na sekundę zegara jazdy; zegar cofnięty o więcej niż sekundę to nowa jazda.</summary>
         void Telemetria(BridgeMsg m)
         {
-            if (zapCzas.Count == 0 || m.t + 1f < ostatniT)
+            if (zapis.Count == 0 || m.t + 1f < ostatniT)
             {
-                zapMoc.Clear(); zapKad.Clear(); zapCzas.Clear(); zapFit.Clear();
+                zapis.Clear();
                 zapStart = DateTime.UtcNow.AddSeconds(-m.t);
                 wynikow = 0;
             }
             ostatniT = m.t;
             zapBieg = DyscyplinaGry.TrybBiegu(m.sport);
             float s = Mathf.Floor(m.t);
-            if (zapCzas.Count > 0 && s <= zapCzas[zapCzas.Count - 1]) return;
-            float w = Mathf.Max(0f, m.power);
-            zapCzas.Add(s);
-            zapMoc.Add(w);
-            zapKad.Add(m.cadence);
-            zapFit.Add(new[] { s, m.rd, m.v, m.hr, m.cadence, w });
+            if (zapis.Count == 0 || s > zapis[zapis.Count - 1][0]) zapis.Add(new[] { s, m.rd, m.v, m.hr, m.cadence, Mathf.Max(0f, m.power) });
         }
 
         /// <summary>Wynik mostka: raport z zapisanej telemetrii i liczb wyniku.</summary>
@@ -84,11 +79,18 @@ namespace GarvoRia
         {
             wynikow++;
             wynik = m;
-            fit = zapFit.ToArray();
+            fit = zapis.ToArray();
             start = zapStart;
             Bieg = zapBieg || DyscyplinaGry.TrybBiegu(m.sport);
-            Show(zapMoc.ToArray(), zapKad.ToArray(), zapCzas.ToArray());
-            SetUpload(zapCzas.Count > 0 ? "ZAPISYWANIE W LIDZE…" : "BRAK DANYCH DO ZAPISU");
+            Show(Kolumna(5), Kolumna(4), Kolumna(0));
+            SetUpload("ZAPISYWANIE W LIDZE…");
+        }
+
+        float[] Kolumna(int k)
+        {
+            var a = new float[zapis.Count];
+            for (int i = 0; i < a.Length; i++) a[i] = zapis[i][k];
+            return a;
         }
 
         void Zapisano(BridgeMsg m)

@@ -7,7 +7,7 @@ namespace GarvoRia
         public static void ShowDemo()
         {
             bool bieg = DyscyplinaGry.Bieganie;
-            BiegGarderoba.Item nowy = bieg ? BiegGarderoba.Buty[BiegGarderoba.Buty.Length - 1] : new BiegGarderoba.Item("czasowy", "KASK CZASOWY", HudSkin.Blue);
+            BiegGarderoba.Item nowy = bieg ? BiegGarderoba.Buty[BiegGarderoba.Buty.Length - 1] : new BiegGarderoba.Item("czasowy", "KASK CZASOWY");
             string klucz = bieg ? "liga.garage.buty" : "liga.garage.kaskKsztalt";
             InfoModal.Show("NOWOŚĆ: " + nowy.nazwa, "W " + (bieg ? "GARDEROBIE" : "GARAŻU") + " CZEKA NOWA POZYCJA. PRZYMIERZ JĄ TERAZ.",
                 "NOWY STRÓJ", null, "PRZYMIERZ", () => Przymierz(klucz, nowy.id, bieg), null, "PÓŹNIEJ", null, null,
