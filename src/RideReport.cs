@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -143,11 +144,9 @@ namespace GarvoRia
         {
             IReadOnlyList<float[]> r = Rekordy();
             float sek = czas.Length > 0 ? czas[czas.Length - 1] : 0f, dyst = r.Count > 0 ? r[r.Count - 1][1] : 0f;
-            float srW = Srednia(moc), maxW = Maks(moc), srKad = Srednia(kad), srHr = 0f, maxHr = 0f, wkg = 0f;
-            int nHr = 0;
-            foreach (float[] x in r)
-                if (x[3] > 0f) { srHr += x[3]; nHr++; maxHr = Mathf.Max(maxHr, x[3]); }
-            srHr = nHr > 0 ? srHr / nHr : 0f;
+            float[] hr = r.Select(x => x[3]).Where(h => h > 0f).DefaultIfEmpty().ToArray();
+            float srW = moc.DefaultIfEmpty().Average(), maxW = moc.DefaultIfEmpty().Max(), srKad = kad.DefaultIfEmpty().Average();
+            float srHr = hr.Average(), maxHr = hr.Max(), wkg = 0f;
             if (wynik != null)
             {
                 sek = wynik.timeSec; dyst = wynik.distanceM; srW = wynik.avgW; maxW = wynik.maxW;
@@ -170,20 +169,6 @@ namespace GarvoRia
         }
 
         static string Liczba(float x, string format) => x.ToString(format, CultureInfo.InvariantCulture).Replace('.', ',');
-
-        static float Srednia(float[] a)
-        {
-            float s = 0f;
-            foreach (float x in a) s += x;
-            return a.Length > 0 ? s / a.Length : 0f;
-        }
-
-        static float Maks(float[] a)
-        {
-            float m = 0f;
-            foreach (float x in a) m = Mathf.Max(m, x);
-            return m;
-        }
 
         /// <summary>Słupek i = średnia moc (bieg: kadencja) jego części próbek; wysokość względem najwyższego.</summary>
         void Wykres()

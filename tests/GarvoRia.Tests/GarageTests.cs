@@ -124,13 +124,10 @@ namespace GarvoRia.Tests
             b.gameObject.SetActive(true);
             RoutePresence.Parsuj("{\"rooms\":{\"malbork\":3,\"wulkan\":0,\"nieznana\":5}}");
             b.GetComponent<RoutePresence>().Maluj();
-            Transform wiersz = null;
-            foreach (GameObject lista in b.routeLists) wiersz ??= lista.transform.Find("Row_malbork");
-            Assert.Equal("● 3", wiersz.Find("Obecni").GetComponent<TMP_Text>().text);
-            Transform kafel = b.cyclesRow.GetChild(0);
+            int cykl = b.catalog.Cycles().IndexOf(System.Array.Find(b.catalog.entries, e => e?.routeId == "malbork").cykl);
+            Assert.Equal("● 3", b.routeLists[cykl].transform.Find("Row_malbork/Obecni").GetComponent<TMP_Text>().text);
             foreach (Transform k in b.cyclesRow)
-                if (k.GetComponent<RouteClick>().index == System.Array.IndexOf(b.routeLists, wiersz.parent.gameObject)) kafel = k;
-            Assert.Equal("● 3", kafel.Find("Obecni").GetComponent<TMP_Text>().text);
+                if (k.GetComponent<RouteClick>().index == cykl) Assert.Equal("● 3", k.Find("Obecni").GetComponent<TMP_Text>().text);
             foreach (GameObject lista in b.routeLists)
                 if (lista.transform.Find("Row_wulkan") is Transform w) Assert.False(w.Find("Obecni").gameObject.activeSelf);
         }
