@@ -122,6 +122,7 @@ namespace GarvoRia
             moc = power; kad = cadence; czas = startEpoch;
             gameObject.SetActive(true);
             panel.SetActive(true);
+            panel.transform.SetAsLastSibling();
             Current = this;
             title.text = Bieg ? "RAPORT BIEGU" : "RAPORT JAZDY";
             string stan = wynikow > 1 ? wynikow + (wynikow < 5 ? " TRASY" : " TRAS")
@@ -178,7 +179,7 @@ namespace GarvoRia
             float najw = 0f;
             for (int i = 0; i < Slupki; i++)
             {
-                int a = i * seria.Length / Slupki, b = (i + 1) * seria.Length / Slupki;
+                int a = i * seria.Length / Slupki, b = Mathf.Min(seria.Length, Mathf.Max(a + 1, (i + 1) * seria.Length / Slupki));
                 for (int k = a; k < b; k++) h[i] += seria[k] / (b - a);
                 najw = Mathf.Max(najw, h[i]);
             }
