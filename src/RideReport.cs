@@ -138,34 +138,36 @@ namespace GarvoRia
         }
 
         /// <summary>
-        /// Liczby raportu: z wyniku mostka, gdy jest, inaczej z serii (średnie i maksima próbek,
-        /// dystans i tętno z rekordów FIT). Bieg podaje tempo i nie ma mocy.
+        /// Liczby przejazdu {czas s, dystans m, śr. i maks. moc, śr. i maks. tętno, śr. kadencja, W/kg}:
+        /// z wyniku mostka, gdy jest, inaczej z serii i rekordów (tętno z odczytów &gt; 0).
         /// </summary>
+        float[] Liczby()
+        {
+            if (wynik != null) return new[] { wynik.timeSec, wynik.distanceM, wynik.avgW, wynik.maxW, wynik.avgHr, wynik.maxHr, wynik.avgCadence, wynik.wkg };
+            IReadOnlyList<float[]> r = Rekordy();
+            float[] hr = r.Select(x => x[3]).Where(h => h > 0f).DefaultIfEmpty().ToArray();
+            return new[] { r.Count > 0 ? r[r.Count - 1][0] : 0f, r.Count > 0 ? r[r.Count - 1][1] : 0f, moc.DefaultIfEmpty().Average(), moc.DefaultIfEmpty().Max(),
+                hr.Average(), hr.Max(), kad.DefaultIfEmpty().Average(), 0f };
+        }
+
+        /// <summary>Teksty liczb raportu; bieg podaje tempo i nie ma mocy, brak danych to „—”.</summary>
         string[] Figury()
         {
-            IReadOnlyList<float[]> r = Rekordy();
-            float sek = czas.Length > 0 ? czas[czas.Length - 1] : 0f, dyst = r.Count > 0 ? r[r.Count - 1][1] : 0f;
-            float[] hr = r.Select(x => x[3]).Where(h => h > 0f).DefaultIfEmpty().ToArray();
-            float srW = moc.DefaultIfEmpty().Average(), maxW = moc.DefaultIfEmpty().Max(), srKad = kad.DefaultIfEmpty().Average();
-            float srHr = hr.Average(), maxHr = hr.Max(), wkg = 0f;
-            if (wynik != null)
-            {
-                sek = wynik.timeSec; dyst = wynik.distanceM; srW = wynik.avgW; maxW = wynik.maxW;
-                srHr = wynik.avgHr; maxHr = wynik.maxHr; srKad = wynik.avgCadence; wkg = wynik.wkg;
-            }
-            float v = sek > 0f ? dyst / sek : 0f;
-            int s = Mathf.RoundToInt(sek);
+            float[] l = Liczby();
+            float v = l[0] > 0f ? l[1] / l[0] : 0f;
+            int s = Mathf.RoundToInt(l[0]);
+            string Albo(float x, string tekst) => x > 0f ? tekst : "—";
             return new[]
             {
                 $"{s / 3600:00}:{s / 60 % 60:00}:{s % 60:00}",
-                Liczba(dyst / 1000f, "0.00") + " KM",
+                Liczba(l[1] / 1000f, "0.00") + " KM",
                 Bieg ? HudV3Controller.Tempo(v) + " /KM" : Liczba(v * 3.6f, "0.0") + " KM/H",
-                Bieg || srW <= 0f ? "—" : Mathf.RoundToInt(srW) + " W",
-                Bieg || maxW <= 0f ? "—" : Mathf.RoundToInt(maxW) + " W",
-                Bieg || wkg <= 0f ? "—" : Liczba(wkg, "0.00"),
-                srHr > 0f ? Mathf.RoundToInt(srHr) + " BPM" : "—",
-                maxHr > 0f ? Mathf.RoundToInt(maxHr) + " BPM" : "—",
-                srKad > 0f ? Mathf.RoundToInt(srKad) + (Bieg ? " SPM" : " RPM") : "—",
+                Albo(Bieg ? 0f : l[2], Mathf.RoundToInt(l[2]) + " W"),
+                Albo(Bieg ? 0f : l[3], Mathf.RoundToInt(l[3]) + " W"),
+                Albo(Bieg ? 0f : l[7], Liczba(l[7], "0.00")),
+                Albo(l[4], Mathf.RoundToInt(l[4]) + " BPM"),
+                Albo(l[5], Mathf.RoundToInt(l[5]) + " BPM"),
+                Albo(l[6], Mathf.RoundToInt(l[6]) + (Bieg ? " SPM" : " RPM")),
             };
         }
 
@@ -226,21 +228,18 @@ namespace GarvoRia
             Definicja(w, 0, 0, 0, 0x00, 1, 0x84, 2, 0x84, 4, 0x86);
             w.Write((byte)0); w.Write((byte)4); w.Write((ushort)255); w.Write((ushort)1); w.Write(t0);
             Definicja(w, 1, 20, 253, 0x86, 5, 0x86, 6, 0x84, 3, 0x02, 4, 0x02, 7, 0x84);
-            float maxHr = 0f, sumHr = 0f, sumKad = 0f, sumW = 0f, maxW = 0f;
             foreach (float[] r in rek)
             {
                 w.Write((byte)1); w.Write(t0 + (uint)r[0]); w.Write((uint)Mathf.RoundToInt(r[1] * 100f));
-                w.Write((ushort)Mathf.RoundToInt(r[2] * 1000f)); w.Write(r[3] > 0f ? (byte)Mathf.RoundToInt(r[3]) : (byte)0xFF);
+                w.Write((ushort)Mathf.RoundToInt(r[2] * 1000f)); w.Write(Bajt(r[3]));
                 w.Write((byte)Mathf.RoundToInt(r[4])); w.Write((ushort)Mathf.RoundToInt(r[5]));
-                maxHr = Mathf.Max(maxHr, r[3]); sumHr += r[3]; sumKad += r[4]; sumW += r[5]; maxW = Mathf.Max(maxW, r[5]);
             }
-            int n = rek.Count;
-            uint ms = (koniec - t0) * 1000u;
+            float[] l = Liczby();
+            uint ms = (uint)Mathf.RoundToInt(l[0] * 1000f);
             Definicja(w, 2, 18, 253, 0x86, 2, 0x86, 7, 0x86, 8, 0x86, 9, 0x86, 5, 0x00, 20, 0x84, 21, 0x84, 16, 0x02, 17, 0x02, 18, 0x02);
-            w.Write((byte)2); w.Write(koniec); w.Write(t0); w.Write(ms); w.Write(ms); w.Write((uint)Mathf.RoundToInt(rek[n - 1][1] * 100f));
-            w.Write(Bieg ? (byte)1 : (byte)2); w.Write((ushort)Mathf.RoundToInt(sumW / n)); w.Write((ushort)Mathf.RoundToInt(maxW));
-            w.Write(maxHr > 0f ? (byte)Mathf.RoundToInt(sumHr / n) : (byte)0xFF); w.Write(maxHr > 0f ? (byte)Mathf.RoundToInt(maxHr) : (byte)0xFF);
-            w.Write((byte)Mathf.RoundToInt(sumKad / n));
+            w.Write((byte)2); w.Write(koniec); w.Write(t0); w.Write(ms); w.Write(ms); w.Write((uint)Mathf.RoundToInt(l[1] * 100f));
+            w.Write(Bieg ? (byte)1 : (byte)2); w.Write((ushort)Mathf.RoundToInt(l[2])); w.Write((ushort)Mathf.RoundToInt(l[3]));
+            w.Write(Bajt(l[4])); w.Write(Bajt(l[5])); w.Write((byte)Mathf.RoundToInt(l[6]));
             Definicja(w, 3, 34, 253, 0x86, 0, 0x86, 1, 0x84, 2, 0x00, 3, 0x00, 4, 0x00);
             w.Write((byte)3); w.Write(koniec); w.Write(ms); w.Write((ushort)1); w.Write((byte)0); w.Write((byte)26); w.Write((byte)1);
             w.Flush();
@@ -254,6 +253,9 @@ namespace GarvoRia
             p.Flush();
             File.WriteAllBytes(path, plik.ToArray());
         }
+
+        /// <summary>Pole uint8 FIT; brak odczytu (0) to wartość nieważna 0xFF.</summary>
+        static byte Bajt(float x) => x > 0f ? (byte)Mathf.RoundToInt(x) : (byte)0xFF;
 
         /// <summary>Komunikat definicji: lokalny typ, numer globalny, pary (numer pola, typ bazowy); rozmiar z typu.</summary>
         static void Definicja(BinaryWriter w, byte lokalny, ushort globalny, params int[] pola)

@@ -125,7 +125,7 @@ namespace GarvoRia.Tests
             Assert.Equal(4, m[0].pola[0]);
             Assert.Equal(new long[] { 1, 850, 8250, 120, 90, 250 }, new[] { m[2].pola[253] - m[1].pola[253], m[2].pola[5], m[2].pola[6], m[2].pola[3], m[2].pola[4], m[2].pola[7] });
             Assert.Equal(0xFF, m[1].pola[3]);
-            Assert.Equal(new long[] { 1000, 850, 200, 250, 120 }, new[] { m[3].pola[7], m[3].pola[9], m[3].pola[20], m[3].pola[21], m[3].pola[17] });
+            Assert.Equal(new long[] { 1000, 850, 200, 250, 120, 120 }, new[] { m[3].pola[7], m[3].pola[9], m[3].pola[20], m[3].pola[21], m[3].pola[16], m[3].pola[17] });
             Assert.Equal(1, m[4].pola[1]);
         }
 
