@@ -7,16 +7,7 @@ namespace GarvoRia
     public static class BiegGarderoba
     {
         /// <summary>Pozycja garderoby: id (zapisywane) i nazwa na przycisku.</summary>
-        public sealed class Item
-        {
-            public readonly string id, nazwa;
-
-            public Item(string id, string nazwa)
-            {
-                this.id = id;
-                this.nazwa = nazwa;
-            }
-        }
+        public sealed record Item(string id, string nazwa);
 
         public static readonly Item[] Okulary =
         {

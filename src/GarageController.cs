@@ -14,15 +14,7 @@ namespace GarvoRia
         const string Klatka = "Postac/Hips/Spine/Chest", Glowa = Klatka + "/Neck/Head";
 
         /// <summary>Część wyglądu: węzeł pod kością (ścieżka od zawodnika), klucz PlayerPrefs, pozycje.</summary>
-        sealed class Czesc
-        {
-            public string nazwa, klucz, kosc;
-            public BiegGarderoba.Item[] items;
-            public Czesc(string nazwa, string klucz, string kosc, BiegGarderoba.Item[] items)
-            {
-                this.nazwa = nazwa; this.klucz = klucz; this.kosc = kosc; this.items = items;
-            }
-        }
+        sealed record Czesc(string nazwa, string klucz, string kosc, BiegGarderoba.Item[] items);
 
         static readonly Czesc Stroj = new Czesc("STRÓJ", "liga.garage.stroj", Klatka, Lista("liga", "LIGA", "granat", "GRANAT", "czerwien", "CZERWIEŃ", "biel", "BIEL"));
         static readonly Czesc Skora = new Czesc("SKÓRA", "liga.garage.skora", Glowa, Lista("jasna", "JASNA", "srednia", "ŚREDNIA", "ciemna", "CIEMNA"));

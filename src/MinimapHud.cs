@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -27,8 +26,6 @@ namespace GarvoRia
         public RectTransform trasa;
         public TMP_Text zoomLabel;
 
-        /// <summary>Kropki z nazwami do dymka (bez wzorca DotTemplate).</summary>
-        readonly Dictionary<Transform, string> kropki = new Dictionary<Transform, string>();
         Transform ja;
         float nastepnyTick;
 
@@ -87,13 +84,12 @@ namespace GarvoRia
             t.gameObject.SetActive(Mathf.Abs(lok.x) <= mask.rect.width / 2f && Mathf.Abs(lok.y) <= mask.rect.height / 2f);
         }
 
-        /// <summary>Nowa kropka z wzorca DotTemplate, z nazwą do dymka.</summary>
+        /// <summary>Nowa kropka „Dot_nazwa” z wzorca DotTemplate; nazwa idzie do dymka.</summary>
         Transform Kropka(string nazwa)
         {
             Transform wzor = dotsRoot.Find("DotTemplate");
             Transform k = Instantiate(wzor.gameObject, dotsRoot).transform;
             k.name = "Dot_" + nazwa;
-            kropki[k] = nazwa;
             return k;
         }
 
@@ -101,12 +97,12 @@ namespace GarvoRia
         void Dymek()
         {
             Vector2 mysz = Mouse.current != null ? Mouse.current.position.ReadValue() : new Vector2(-1e4f, -1e4f);
-            foreach (KeyValuePair<Transform, string> k in kropki)
+            foreach (Transform k in dotsRoot)
             {
-                if (!k.Key.gameObject.activeSelf) continue;
-                if (Vector2.Distance(RectTransformUtility.WorldToScreenPoint(null, k.Key.position), mysz) > PromienKursora) continue;
-                tooltip.localPosition = k.Key.localPosition + new Vector3(0f, 28f, 0f);
-                tooltip.GetComponentInChildren<TMP_Text>(true).text = k.Value;
+                if (!k.name.StartsWith("Dot_") || !k.gameObject.activeSelf
+                    || Vector2.Distance(RectTransformUtility.WorldToScreenPoint(null, k.position), mysz) > PromienKursora) continue;
+                tooltip.localPosition = k.localPosition + new Vector3(0f, 28f, 0f);
+                tooltip.GetComponentInChildren<TMP_Text>(true).text = k.name.Substring(4);
                 tooltip.gameObject.SetActive(true);
                 return;
             }

@@ -10,6 +10,7 @@ namespace GarvoRia.Tests
     /// <summary>Garage, minimap, rider popup and route presence in the base scene.</summary>
     public class GarageTests
     {
+        const string Glowa = "Postac/Hips/Spine/Chest/Neck/Head/";
         readonly Transform rider;
 
         public GarageTests()
@@ -31,14 +32,14 @@ namespace GarvoRia.Tests
             Klik("GarageBtn");
             GarageController g = GarageController.Current;
             Assert.True(g.panel.activeSelf);
-            Assert.True(Widac("Postac/Hips/Spine/Chest/Neck/Head/KASK/szosowy"));
+            Assert.True(Widac(Glowa + "KASK/szosowy"));
 
             g.UiTabKask();
             Assert.Equal("AERO", Tekst("Item1/Label"));
             Klik("Item1");
             Assert.Equal("aero", PlayerPrefs.GetString("liga.garage.kaskKsztalt"));
-            Assert.True(Widac("Postac/Hips/Spine/Chest/Neck/Head/KASK/aero"));
-            Assert.False(Widac("Postac/Hips/Spine/Chest/Neck/Head/KASK/szosowy"));
+            Assert.True(Widac(Glowa + "KASK/aero"));
+            Assert.False(Widac(Glowa + "KASK/szosowy"));
 
             g.UiTabRower();
             Klik("Item1");
@@ -58,20 +59,20 @@ namespace GarvoRia.Tests
             try
             {
                 Assert.False(Widac("RAMA"));
-                Assert.True(Widac("Postac/Hips/Spine/Chest/Neck/Head/GŁOWA/opaska"));
+                Assert.True(Widac(Glowa + "GŁOWA/opaska"));
                 GarageController.Current.UiToggle();
                 GarageController.Current.UiTabKola();
                 Assert.Equal(new[] { "GARDEROBA", "BUTY", "TRAIL" }, new[] { Tekst("Title"), Tekst("Tab4/Label"), Tekst("Item2/Label") });
                 Assert.False(GarageController.Current.panel.transform.Find("Item3").gameObject.activeSelf);
             }
             finally { DyscyplinaGry.UstawTymczasowo(Dyscyplina.Rower); }
-            Assert.True(Widac("Postac/Hips/Spine/Chest/Neck/Head/KASK/szosowy"));
+            Assert.True(Widac(Glowa + "KASK/szosowy"));
 
             WardrobeNews.ShowDemo();
             Assert.True(InfoModal.AnyOpen);
             foreach (Button b in Object.FindObjectsByType<Button>(FindObjectsSortMode.None))
                 if (b.GetComponentInChildren<TMP_Text>()?.text == "PRZYMIERZ") b.onClick.Invoke();
-            Assert.True(Widac("Postac/Hips/Spine/Chest/Neck/Head/KASK/czasowy"));
+            Assert.True(Widac(Glowa + "KASK/czasowy"));
             Assert.Equal(new[] { "GARAŻ", "CZASOWY" }, new[] { Tekst("Title"), Tekst("Item2/Label") });
         }
 
