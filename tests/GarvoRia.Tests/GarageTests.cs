@@ -79,6 +79,7 @@ namespace GarvoRia.Tests
         [Fact]
         public void The_minimap_zooms_keeps_the_zoom_after_a_restart_and_names_the_dot_under_the_cursor()
         {
+            Object.FindAnyObjectByType<MainMenuController>().hudCanvas.SetActive(true);
             MinimapHud mapa = Object.FindAnyObjectByType<MinimapHud>();
             Assert.True(Serwery.Czekaj(() => Object.FindAnyObjectByType<RouteManager>().Ready, 10f));
             Player.Frame();
@@ -89,6 +90,7 @@ namespace GarvoRia.Tests
 
             Player.Reset();
             ScenaBazowa.Zbuduj();
+            Object.FindAnyObjectByType<MainMenuController>().hudCanvas.SetActive(true);
             mapa = Object.FindAnyObjectByType<MinimapHud>();
             Assert.True(Serwery.Czekaj(() => Object.FindAnyObjectByType<RouteManager>().Ready, 10f));
             Player.Frame();
@@ -110,7 +112,7 @@ namespace GarvoRia.Tests
         [Fact]
         public void The_rider_popup_shows_a_ride_with_power_and_a_run_with_pace()
         {
-            RiderProfilePopup popup = GameObject.Find("HudCanvas").GetComponent<RiderProfilePopup>();
+            RiderProfilePopup popup = Object.FindAnyObjectByType<MainMenuController>().hudCanvas.GetComponent<RiderProfilePopup>();
             popup.Show("Ala", 212, 212f, 2.8f, 5400f, false, 9f);
             Assert.True(popup.panel.activeSelf);
             Assert.Equal(new[] { "ALA", "#212 · ROWER", "212 W · 2,8 W/KG\n32,4 KM/H · DYSTANS 5,40 KM" }, new[] { popup.nameText.text, popup.infoText.text, popup.statsText.text });

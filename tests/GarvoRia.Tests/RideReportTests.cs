@@ -7,6 +7,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace GarvoRia.Tests
 {
@@ -21,8 +22,8 @@ namespace GarvoRia.Tests
             this.serwery = serwery;
             Player.Reset();
             ScenaBazowa.Zbuduj();
-            raport = GameObject.Find("HudCanvas").GetComponent<RideReport>();
-            mostek = UnityEngine.Object.FindAnyObjectByType<BridgeClient>();
+            raport = Object.FindFirstObjectByType<RideReport>(FindObjectsInactive.Include);
+            mostek = Object.FindAnyObjectByType<BridgeClient>();
         }
 
         string Liczba(int i) => raport.transform.Find("RideReport/Card/Fig" + i + "/Val").GetComponent<TMP_Text>().text;
