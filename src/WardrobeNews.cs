@@ -7,7 +7,7 @@ namespace GarvoRia
         public static void ShowDemo()
         {
             bool bieg = DyscyplinaGry.Bieganie;
-            BiegGarderoba.Item nowy = bieg ? BiegGarderoba.Buty[BiegGarderoba.Buty.Length - 1] : new BiegGarderoba.Item("czasowy", "KASK CZASOWY", HudSkin.Blue);
+            BiegGarderoba.Item nowy = bieg ? BiegGarderoba.Buty[BiegGarderoba.Buty.Length - 1] : new BiegGarderoba.Item("czasowy", "KASK CZASOWY");
             string klucz = bieg ? "liga.garage.buty" : "liga.garage.kaskKsztalt";
             InfoModal.Show("NOWOŚĆ: " + nowy.nazwa, "W " + (bieg ? "GARDEROBIE" : "GARAŻU") + " CZEKA NOWA POZYCJA. PRZYMIERZ JĄ TERAZ.",
                 "NOWY STRÓJ", null, "PRZYMIERZ", () => Przymierz(klucz, nowy.id, bieg), null, "PÓŹNIEJ", null, null,
@@ -21,7 +21,8 @@ namespace GarvoRia
             UnityEngine.PlayerPrefs.Save();
             GarageController g = GarageController.Current;
             if (g == null) return;
-            if (!g.panel.activeSelf) g.UiToggle();
+            if (g.panel.activeSelf) g.OdswiezGracza();
+            else g.UiToggle();
             if (bieg) g.UiTabKola();
             else g.UiTabKask();
         }
