@@ -9,6 +9,10 @@ namespace GarvoRia
     {
         public GameObject panel;
         public TMP_Text nameText, infoText, statsText;
+        /// <summary>Ranga i notka pod statystykami: Show je czyści, wypełnia je wołający (film z profilem rywala).</summary>
+        public TMP_Text rankText, noteText;
+        /// <summary>Metryczka zawodnika (numer konta, dyscyplina).</summary>
+        public TMP_Text metaText => infoText;
 
         /// <summary>
         /// Shows the rider: power [W] and W/kg (a ride only), distance on the route [m], speed [m/s]
@@ -19,6 +23,7 @@ namespace GarvoRia
             panel.SetActive(true);
             panel.transform.SetAsLastSibling();
             nameText.text = string.IsNullOrEmpty(name) ? "ZAWODNIK" : name.ToUpperInvariant();
+            rankText.text = noteText.text = "";
             infoText.text = (userId > 0 ? "#" + userId + " · " : "") + (run ? "BIEG" : "ROWER");
             string km = (distanceM / 1000f).ToString("0.00", CultureInfo.InvariantCulture).Replace('.', ',') + " KM";
             statsText.text = run
@@ -42,6 +47,10 @@ namespace GarvoRia
             EventUi.TopLeft(p.infoText.rectTransform, 32f, 80f, 496f, 30f);
             p.statsText = EventUi.Text(karta, "Stats", "", 28f, HudSkin.Lime, UiRuntimeFonts.DisplaySemi, TextAlignmentOptions.TopLeft, true);
             EventUi.TopLeft(p.statsText.rectTransform, 32f, 124f, 496f, 80f);
+            p.rankText = EventUi.Text(karta, "Rank", "", 20f, HudSkin.TextHi, UiRuntimeFonts.DisplaySemi);
+            EventUi.TopLeft(p.rankText.rectTransform, 32f, 210f, 290f, 28f);
+            p.noteText = EventUi.Ellipsis(EventUi.Text(karta, "Note", "", 18f, HudSkin.Label, UiRuntimeFonts.Body));
+            EventUi.TopLeft(p.noteText.rectTransform, 32f, 242f, 290f, 28f);
             var zamknij = EventUi.Button(karta, "Close", "ZAMKNIJ", EventUi.BtnStyle.Ghost, p.UiClose, out _, 22f, 8f);
             EventUi.Place((RectTransform)zamknij.transform, new Vector2(1f, 0f), new Vector2(1f, 0f), new Vector2(-24f, 20f), new Vector2(200f, 54f));
             p.panel.SetActive(false);
