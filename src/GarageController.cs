@@ -128,7 +128,7 @@ namespace GarvoRia
             title.text = DyscyplinaGry.Bieganie ? "GARDEROBA" : "GARAŻ";
             for (int k = 0; k < tabs.Length; k++)
             {
-                tabs[k].GetComponentInChildren<TMP_Text>().text = z[k].nazwa;
+                tabs[k].GetComponentInChildren<TMP_Text>(true).text = z[k].nazwa;
                 EventUi.Restyle(tabs[k], k == i ? EventUi.BtnStyle.Primary : EventUi.BtnStyle.Ghost, true);
             }
             string wybrane = Wybrane(z[i]);
@@ -137,7 +137,7 @@ namespace GarvoRia
                 bool jest = k < z[i].items.Length;
                 items[k].gameObject.SetActive(jest);
                 if (!jest) continue;
-                items[k].GetComponentInChildren<TMP_Text>().text = z[i].items[k].nazwa;
+                items[k].GetComponentInChildren<TMP_Text>(true).text = z[i].items[k].nazwa;
                 EventUi.Restyle(items[k], z[i].items[k].id == wybrane ? EventUi.BtnStyle.Primary : EventUi.BtnStyle.Ghost, true);
             }
         }

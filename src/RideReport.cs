@@ -323,7 +323,7 @@ namespace GarvoRia
             r.chip = EventUi.Chip(karta, "Status", "", HudSkin.Lime, HudSkin.Ink, 40f, 22f);
             r.chip.anchorMin = r.chip.anchorMax = r.chip.pivot = Vector2.one;
             r.chip.anchoredPosition = new Vector2(-48f, -28f);
-            r.statusChip = r.chip.GetComponentInChildren<TMP_Text>();
+            r.statusChip = r.chip.GetComponentInChildren<TMP_Text>(true);
             r.wartosci = new TMP_Text[Podpisy.Length];
             for (int i = 0; i < Podpisy.Length; i++)
             {
