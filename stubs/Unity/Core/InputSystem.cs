@@ -65,6 +65,7 @@ namespace UnityEngine.InputSystem
         public KeyControl digit5Key { get { return this["digit5"]; } }
         public KeyControl enterKey { get { return this["enter"]; } }
         public KeyControl numpadEnterKey { get { return this["numpadEnter"]; } }
+        public KeyControl spaceKey { get { return this["space"]; } }
     }
 
     public sealed class Mouse : InputDevice
