@@ -30,6 +30,7 @@ namespace GarvoRia
             RiderProfilePopup.Zbuduj(hud);
             MinimapHud.Zbuduj(hud, trasy);
             GarageController.Zbuduj(menu.transform, (RectTransform)m.menuRoot.transform, trasy.rider.transform);
+            new GameObject("Odcinki").AddComponent<SegmentsBootstrap>();
         }
 
         /// <summary>
