@@ -52,7 +52,7 @@ namespace GarvoRia
                 ("JAZDA SWOBODNA", UiFreeRide), ("TRASY", () => { ZamknijPanele(); routeBrowser.SetActive(true); }),
                 ("TRENINGI", UiToggleWorkouts), ("PROFIL", UiToggleProfile), ("CZUJNIKI", () => Przelacz(sensorsPanel)),
                 ("OPCJE", UiToggleOptions), ("KONTO", UiToggleAccount), ("DYSCYPLINA", () => DyscyplinaStart.Pokaz(this, false)),
-                ("WYJŚCIE", () => Application.Quit(0)),
+                ("OPCJE JAZDY", () => RideOptionsScreen.Open(this)), ("WYJŚCIE", () => Application.Quit(0)),
             };
             for (int i = 0; i < pozycje.Length; i++)
                 Przycisk(m, "Btn" + i, pozycje[i].Item1, i == 0 ? EventUi.BtnStyle.Primary : EventUi.BtnStyle.Ghost, pozycje[i].Item2, 120f, 200f + i * 84f, 460f);
@@ -272,6 +272,17 @@ namespace GarvoRia
             if (!WorkoutRun.Active) return;
             UiFreeRide();
             bridge.SendRideStart();
+        }
+
+        /// <summary>
+        /// JEDŹ z ekranu opcji: menu znika, HUD jazdy, a RideStart wczytuje trasę i startuje jazdę z opcjami
+        /// (punkt startu, boty, duszek, kilka tras; trudność, CdA i ERG dla mostka). Uzbrojony trening albo
+        /// test FTP jedzie w tej jeździe.
+        /// </summary>
+        public void RideOptionsGo(RideOptsState o)
+        {
+            UiFreeRide();
+            StartCoroutine(RideStart.Jedz(RideOpts.Clamp(o, RideOptions.Cfg), FindFirstObjectByType<RouteManager>(), bridge));
         }
     }
 }

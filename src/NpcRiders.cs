@@ -45,7 +45,7 @@ namespace GarvoRia
         readonly List<int> kolejka = new List<int>();
         Snap[] snap = new Snap[0];
         int zastosowana = -1;
-        float czas, doZmiany, zjazd = -1f, kotwica;
+        float czas, doZmiany, zjazd = -1f;
         int zjezdza = -1;
         float[] ruchD = new float[0];
 
@@ -89,7 +89,7 @@ namespace GarvoRia
             float gracz = rider != null ? rider.VisualDistance : startD;
             switch (RideMode)
             {
-                case RideBots.Group: Grupa(gracz, rider != null ? rider.SmoothSpeed : 0f, dt); break;
+                case RideBots.Group: Grupa(gracz, dt); break;
                 case RideBots.Ruch: Ruch(path, dt); break;
                 case RideBots.Ghost:
                     snap[0].d = duch != null ? duch.DistAt(duch.TimeAt(startD) + czas) : startD;
@@ -124,7 +124,6 @@ namespace GarvoRia
             doZmiany = ZmianaSek;
             zjazd = -1f;
             zjezdza = -1;
-            kotwica = rider != null ? rider.VisualDistance : startD;
             ruchD = new float[ile];
             for (int i = 0; i < ile; i++)
             {
@@ -136,12 +135,10 @@ namespace GarvoRia
 
         /// <summary>
         /// Grupa jedzie tempem gracza: gracz za ostatnim rzędem, boty po dwóch przed nim. Co 30 s (albo
-        /// na prośbę) para z czoła zjeżdża na koniec przez ZjazdSek sekund.
+        /// na prośbę) bot z czoła zjeżdża na koniec przez ZjazdSek sekund.
         /// </summary>
-        void Grupa(float gracz, float v, float dt)
+        void Grupa(float gracz, float dt)
         {
-            kotwica += v * dt;
-            kotwica += (gracz - kotwica) * (1f - Mathf.Exp(-dt));
             doZmiany -= dt;
             if (DevBeltRequest > 0) { DevBeltRequest = 0; doZmiany = 0f; }
             int rzedy = (kolejka.Count + 1) / 2;
@@ -155,12 +152,12 @@ namespace GarvoRia
                 DevChanges++;
             }
             for (int s = 0; s < kolejka.Count; s++)
-                snap[kolejka[s]].d = kotwica + (rzedy - s / 2) * RzadM;
+                snap[kolejka[s]].d = gracz + (rzedy - s / 2) * RzadM;
             if (zjazd >= 0f)
             {
                 zjazd += dt;
                 float k = Mathf.Clamp01(zjazd / ZjazdSek);
-                float z = kotwica + rzedy * RzadM, doKonca = snap[zjezdza].d;
+                float z = gracz + rzedy * RzadM, doKonca = snap[zjezdza].d;
                 snap[zjezdza].d = Mathf.Lerp(z, doKonca, k);
                 DevFrontCross = k < 1f ? snap[zjezdza].d - gracz : float.NaN;
                 if (k >= 1f) { zjazd = -1f; zjezdza = -1; }

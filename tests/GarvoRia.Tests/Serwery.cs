@@ -56,8 +56,8 @@ namespace GarvoRia.Tests
         /// <summary>Both stand-ins; extra bridge flags such as "--run" or "--course-m 500".</summary>
         public static Serwery Z(params string[] bridgeArgs) => new Serwery(true, null, bridgeArgs);
 
-        /// <summary>Both stand-ins, the League serving from the given data folder (e.g. a temporary one).</summary>
-        public static Serwery ZDanymiLigi(string folder) => new Serwery(true, folder);
+        /// <summary>Both stand-ins, the League serving from the given data folder (e.g. a temporary one); extra bridge flags.</summary>
+        public static Serwery ZDanymiLigi(string folder, params string[] bridgeArgs) => new Serwery(true, folder, bridgeArgs);
 
         /// <summary>A BridgeClient on a new GameObject, pointed at this bridge.</summary>
         public BridgeClient Klient()
