@@ -197,12 +197,14 @@ namespace GarvoRia
                 var cien = EventUi.Rect("Cien", root).gameObject.AddComponent<RawImage>();
                 cien.texture = CienTex();
                 cien.raycastTarget = false;
+                cien.transform.SetSiblingIndex(1);
                 EventUi.TopLeft(cien.rectTransform, 0f, ins.y + m + S(KomDockY + KomDockH) - S(128f), cs.x, S(128f));
             }
             BuildHeader();
             BuildKats();
             BuildBody();
             BuildFooter();
+            if (arkuszRoot != null) arkuszRoot.SetAsLastSibling();
         }
 
         void Hide()
@@ -719,7 +721,7 @@ namespace GarvoRia
         {
             bool kom = uk == Uklad.Komputer;
             float h = WierszH() + 8f;
-            var b = EventUi.Button(parent, "Trasa", "", on ? EventUi.BtnStyle.Blue : EventUi.BtnStyle.Ghost, click != null ? new UnityEngine.Events.UnityAction(click) : null, out var lbl, S(12f), 9f);
+            var b = EventUi.Button(parent, "Trasa_" + name, "", on ? EventUi.BtnStyle.Blue : EventUi.BtnStyle.Ghost, click != null ? new UnityEngine.Events.UnityAction(click) : null, out var lbl, S(12f), 9f);
             lbl.gameObject.SetActive(false);
             b.interactable = click != null;
             var rt = (RectTransform)b.transform;

@@ -31,7 +31,7 @@ namespace GarvoRia.Tests
                     File.Copy(f, cel);
                 }
                 Config("");
-                Serwery = Serwery.ZDanymiLigi(Dane);
+                Serwery = Serwery.ZDanymiLigi(Dane, "--speed", "10");
             }
 
             public void Config(string flagi) =>
@@ -72,8 +72,8 @@ namespace GarvoRia.Tests
         }
 
         static Transform Ekran => RideOptionsScreen.Current.transform.Find("RideOptionsCanvas");
-        static string Tekst(string kat, string dziecko = "V") =>
-            Ekran.GetComponentsInChildren<RectTransform>(true).First(t => t.name == kat).Find(dziecko).GetComponent<TMP_Text>().GetParsedText();
+        static Transform Obiekt(string nazwa) => Ekran.GetComponentsInChildren<RectTransform>(true).Last(t => t.name == nazwa);
+        static string Tekst(string nazwa, string dziecko = "V") => Obiekt(nazwa).Find(dziecko).GetComponent<TMP_Text>().GetParsedText();
 
         const string OpcjeJazdy = "Btn8";
 
@@ -117,8 +117,8 @@ namespace GarvoRia.Tests
             Assert.False(Ekran.gameObject.activeSelf);
             Assert.False(menu.menuRoot.activeSelf);
             Assert.True(Serwery.Czekaj(() => tele != null && tele.d >= polowa - 1f && tele.t > 0.5f));
-            Assert.InRange(tele.d, polowa - 1f, polowa + 40f);
-            Assert.InRange(rm.rider.VisualDistance, polowa - 1f, polowa + 40f);
+            Assert.InRange(tele.d, polowa - 1f, polowa + 300f);
+            Assert.InRange(rm.rider.VisualDistance, polowa - 1f, polowa + 300f);
             var npcs = Object.FindAnyObjectByType<NpcRiders>();
             Assert.Equal(RideBots.Group, NpcRiders.RideMode);
             Assert.Equal(5, npcs.FillShared(out var snap));
@@ -131,6 +131,111 @@ namespace GarvoRia.Tests
             Kliknij("BtnBack");
             Assert.False(Ekran.gameObject.activeSelf);
             Assert.True(menu.menuRoot.activeSelf);
+        }
+
+        [Fact]
+        public void Duszek_to_wczesniejsza_jazda_z_Ligi()
+        {
+            Scena();
+            Kliknij(OpcjeJazdy);
+            Kliknij("BtnGo");
+            BridgeMsg wynik = null;
+            mostek.OnResult += m => wynik = m;
+            Assert.True(Serwery.Czekaj(() => Object.FindAnyObjectByType<RouteManager>().rider.VisualDistance > 100f));
+            mostek.SendAbort();
+            Assert.True(Serwery.Czekaj(() => wynik != null && StandInInput.CentreOf("CloseBtn", out _)));
+            Kliknij("CloseBtn");
+            menu.PokazMenu();
+            Kliknij(OpcjeJazdy);
+            Kliknij("Kat_bots");
+            Kliknij("Var_duszek");
+            Assert.True(Serwery.Czekaj(() => RideGhosts.State == RideGhosts.ListState.Ready && StandInInput.CentreOf("Wiersz", out _)));
+            var jazda = Assert.Single(RideGhosts.Rides);
+            Assert.InRange(jazda.km, 0.1f, 0.5f + wynik.distanceM / 1000f);
+            Kliknij("Wiersz");
+            Assert.True(Serwery.Czekaj(() => RideGhosts.Cached(jazda.id) != null));
+            Assert.StartsWith("DUSZEK · " + RideGhosts.ShortDate(jazda.date), Tekst("Kat_bots"));
+            Kliknij("BtnGo");
+            var npcs = Object.FindAnyObjectByType<NpcRiders>();
+            Assert.True(Serwery.Czekaj(() => NpcRiders.RideMode == RideBots.Ghost && npcs.FillShared(out var s) == 1 && s[0].d > 50f));
+            Assert.Equal(jazda.id, RideOptions.Active.GhostRide);
+        }
+
+        [Fact]
+        public void Konfiguracja_Ligi_chowa_kategorie_a_start_kontynuuje_ostatnia_jazde()
+        {
+            Scena();
+            liga.Config(",\"ro_bots_on\":0,\"ro_cda_on\":1");
+            PlayerPrefs.SetString("liga.last.wulkan", "5000|" + DateTimeOffset.UtcNow.ToUnixTimeSeconds());
+            Player.Frame(601f);
+            try
+            {
+                Kliknij(OpcjeJazdy);
+                Assert.True(Serwery.Czekaj(() => !Obiekt("Kat_bots").gameObject.activeSelf));
+                Assert.Equal("CdA 0,35", Tekst("Kat_cda"));
+                Kliknij("Kat_start");
+                Assert.Equal("Skończyłeś na km 5,0 (dziś)", Tekst("Var_kont", "Fill/S"));
+                Kliknij("Var_kont");
+                Assert.Equal("KONTYNUUJ · KM 5,0", Tekst("Kat_start"));
+                Kliknij("BtnGo");
+                RouteManager rm = Object.FindAnyObjectByType<RouteManager>();
+                Assert.True(Serwery.Czekaj(() => rm.rider.VisualDistance >= 4999f));
+            }
+            finally
+            {
+                liga.Config("");
+                Player.Frame(601f);
+                string stara = RideConfig.Json;
+                RideConfig.FetchIfStale(menu);
+                Serwery.Czekaj(() => RideConfig.Json != stara);
+            }
+        }
+
+        [Fact]
+        public void Telefon_w_pionie_otwiera_arkusz_kategorii()
+        {
+            Scena();
+            Screen.SetResolution(554, 1200, FullScreenMode.Windowed);
+            try
+            {
+                Kliknij(OpcjeJazdy);
+                Assert.False(Obiekt("Arkusz").gameObject.activeSelf);
+                Kliknij("Kat_solo");
+                Assert.True(Obiekt("Arkusz").gameObject.activeSelf);
+                Assert.Equal("SKUPIENIE  ·  WYŁĄCZONE", Tekst("Karta", "Tytul"));
+                Kliknij("Var_1");
+                Assert.Equal("SKUPIENIE  ·  WŁĄCZONE", Tekst("Karta", "Tytul"));
+                Kliknij("BtnGotowe");
+                Assert.False(Obiekt("Arkusz").gameObject.activeSelf);
+                Assert.Equal("WŁĄCZONE", Tekst("Kat_solo"));
+            }
+            finally { Screen.SetResolution(1920, 1080, FullScreenMode.Windowed); }
+        }
+
+        [Fact]
+        public void Kilka_tras_po_kolei_z_ekranu_i_przejscie_na_nastepna_na_koncu_trasy()
+        {
+            Scena();
+            Kliknij(OpcjeJazdy);
+            Kliknij("Kat_kilka");
+            Kliknij("Var_1");
+            Assert.Equal("WYBIERZ TRASY", Tekst("Kat_kilka"));
+            Kliknij("Trasa_Malbork — Zamek");
+            Assert.Matches(@"^2 TRASY · \d+,\d KM$", Tekst("Kat_kilka"));
+            Kliknij("BtnGo");
+            Assert.Equal(new[] { "wulkan", "malbork" }, RideOptions.Active.Trasy);
+
+            RouteManager rm = Object.FindAnyObjectByType<RouteManager>();
+            Assert.True(Serwery.Czekaj(() => rm.Ready && rm.SelectedId == "wulkan"));
+            int wyniki = 0;
+            mostek.OnResult += m => wyniki++;
+            var o = RideOptions.Active.Copy();
+            o.StartMode = RideStartMode.Distance;
+            o.StartM = rm.CurrentPath.TotalLength - 60f;
+            menu.RideOptionsGo(o);
+            Assert.True(Serwery.Czekaj(() => KilkaTrasJazda.Idx == 1 && !KilkaTrasJazda.Przejscie && rm.SelectedId == "malbork" && rm.Ready, 30f));
+            Assert.Equal(1, wyniki);
+            Assert.True(rm.rider.VisualDistance < 200f);
         }
     }
 }
