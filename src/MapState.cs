@@ -3,8 +3,6 @@ namespace GarvoRia
     /// <summary>Stan danych trasy do jazdy na kilku trasach.</summary>
     public enum MapState
     {
-        /// <summary>Danych trasy jeszcze nie ma.</summary>
-        Brak,
         Downloading,
         /// <summary>Trasa wyłączona, niedostępna.</summary>
         Offline,
