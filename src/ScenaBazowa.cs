@@ -33,6 +33,7 @@ namespace GarvoRia
             WorkoutHud.Zbuduj(hud, mostek);
             FtpTestHud.Zbuduj(hud, mostek);
             WorkoutsScreen.Zbuduj(m, trasy);
+            new GameObject("Odcinki").AddComponent<SegmentsBootstrap>();
             Zawodnicy(trasy, hud, mostek);
         }
 
