@@ -38,6 +38,7 @@ namespace GarvoRia.Tests
         [Fact]
         public void Two_riders_on_one_bridge_see_each_other_on_the_route_and_in_the_list()
         {
+            string ja = PlayerPrefs.GetString("liga.playerName", "Zawodnik Ligi");
             using var drugi = new ClientWebSocket();
             drugi.ConnectAsync(new Uri(serwery.BridgeUrl), default).Wait();
             byte[] buf = new byte[65536];
@@ -46,7 +47,7 @@ namespace GarvoRia.Tests
             Assert.True(Serwery.Czekaj(() =>
             {
                 for (; rx.IsCompleted; rx = drugi.ReceiveAsync(buf, default)) odebrane += Encoding.UTF8.GetString(buf, 0, rx.Result.Count);
-                return odebrane.Contains("\"type\":\"world\"") && odebrane.Contains("\"name\":\"Zawodnik Ligi\"");
+                return odebrane.Contains("\"type\":\"world\"") && odebrane.Contains("\"name\":\"" + ja + "\"");
             }));
 
             string swiat = "{\"type\":\"world\",\"riders\":[{\"id\":77,\"userId\":5,\"name\":\"DRUGI\",\"d\":25,\"v\":0,\"power\":210,\"wkg\":3.1}],\"total\":2}";
@@ -57,7 +58,7 @@ namespace GarvoRia.Tests
             Assert.True(Vector3.Distance(pos, GameObject.Find("RemoteRider_77").transform.position) < 3f);
             Transform lista = hud.Find("RidersList");
             Assert.Equal("1. DRUGI  +25 M", lista.Find("Wiersz1/Label").GetComponent<TMP_Text>().text);
-            Assert.Equal("2. Zawodnik Ligi", lista.Find("Wiersz2/Label").GetComponent<TMP_Text>().text);
+            Assert.Equal("2. " + ja, lista.Find("Wiersz2/Label").GetComponent<TMP_Text>().text);
 
             lista.Find("Wiersz1").GetComponent<Button>().onClick.Invoke();
             RiderProfilePopup popup = hud.GetComponent<RiderProfilePopup>();
