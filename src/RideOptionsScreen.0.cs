@@ -420,7 +420,7 @@ namespace GarvoRia
         void TreningUtworz()
         {
             Hide();
-            if (menu != null && menu.workoutsPanel != null) menu.workoutsPanel.SetActive(true);
+            if (menu != null) menu.UiToggleWorkouts();
         }
 
         // ---- podgląd i podpis ----
