@@ -45,7 +45,7 @@ namespace GarvoRia
             return h;
         }
 
-        void Start()
+        void Awake()
         {
             bridge.OnTelemetry += Telemetria;
             bridge.OnResult += Wynik;

@@ -57,7 +57,7 @@ namespace GarvoRia
             EventUi.TopLeft((RectTransform)EventUi.Button(p, nazwa, napis, EventUi.BtnStyle.Ghost, akcja, out _, 22f, 8f).transform, x, 146f, szer, 44f);
         }
 
-        void Start()
+        void Awake()
         {
             bridge.OnTelemetry += Telemetria;
             bridge.OnErgState += StanErg;

@@ -66,8 +66,7 @@ namespace GarvoRia.Tests
         public void A_workout_built_in_the_editor_is_saved_with_its_name_and_listed_after_a_restart()
         {
             Scena(null);
-            menu.UiToggleWorkouts();
-            Player.Frames(2);
+            Klik("Btn2");
             Klik("NewBtn");
             WorkoutEditor ed = menu.workoutsPanel.GetComponent<WorkoutsScreen>().editor;
             Ciagnij(Srodek("Kafel0"), Srodek("Timeline"));
@@ -85,8 +84,7 @@ namespace GarvoRia.Tests
             Assert.False(ed.gameObject.activeSelf);
 
             Scena(null);
-            menu.UiToggleWorkouts();
-            Player.Frames(2);
+            Klik("Btn2");
             WorkoutDef zapisany = WorkoutLog.All().Find(d => d.name == "Moje interwały");
             Assert.Equal(480, WorkoutMath.TotalSec(zapisany));
             Srodek("Trening-" + zapisany.id);
@@ -105,8 +103,7 @@ namespace GarvoRia.Tests
             BridgeMsg wynik = null;
             mostek.OnErgState += m => { if (m.on) cele.Add(Mathf.RoundToInt(m.watts)); };
             mostek.OnResult += m => wynik = m;
-            menu.UiToggleWorkouts();
-            Player.Frames(2);
+            Klik("Btn2");
             Klik("Trening-wt-erg");
             Klik("Trasa-wulkan");
             Assert.True(Serwery.Czekaj(() => cele.Contains(150)));
@@ -130,8 +127,7 @@ namespace GarvoRia.Tests
             DyscyplinaGry.UstawTymczasowo(Dyscyplina.Bieg);
             float v = 0f;
             mostek.OnTelemetry += m => v = m.v;
-            menu.UiToggleWorkouts();
-            Player.Frames(2);
+            Klik("Btn2");
             Klik("Trening-bieg_interwaly_1min");
             Klik("Trasa-wulkan");
             Assert.True(Serwery.Czekaj(() => Mathf.Abs(v - 1000f / 420f) < 0.01f));
@@ -152,8 +148,7 @@ namespace GarvoRia.Tests
             var watty = new List<string>();
             string ftpmark = null;
             mostek.OnSend += j => { if (j.Contains("\"erg\"")) watty.Add(j); if (j.Contains("\"ftpmark\"")) ftpmark = j; };
-            menu.UiToggleWorkouts();
-            Player.Frames(2);
+            Klik("Btn2");
             Klik("FtpBtn");
             Klik("FtpRamp");
             Assert.True(menu.hudCanvas.activeSelf && FtpTestRun.Active);
