@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Globalization;
 using GarvoRia;
 using GarvoRia.Ftp;
 using TMPro;
@@ -21,17 +20,22 @@ namespace GarvoRia.Tests
         MainMenuController menu;
         BridgeClient mostek;
 
-        /// <summary>The base scene with the bridge client pointed at the given bridge (none = a closed port).</summary>
-        void Scena(string bridgeUrl)
+        /// <summary>The base scene on these stand-ins, signed in as the League's test rider, with the discipline chosen before.</summary>
+        void Scena(Serwery s, Dyscyplina d = Dyscyplina.Rower)
         {
             Player.Reset();
-            DyscyplinaGry.UstawTymczasowo(Dyscyplina.Rower);
+            PlayerPrefs.SetInt(DyscyplinaStart.Klucz, (int)d);
             ScenaBazowa.Zbuduj();
             menu = Object.FindFirstObjectByType<MainMenuController>(FindObjectsInactive.Include);
             mostek = Object.FindFirstObjectByType<BridgeClient>(FindObjectsInactive.Include);
-            mostek.url = bridgeUrl ?? "ws://127.0.0.1:1";
-            Player.Frames(2);
-            if (bridgeUrl != null) Assert.True(Serwery.Czekaj(() => mostek.Connected));
+            mostek.url = s.BridgeUrl;
+            Assert.True(Serwery.Czekaj(() => mostek.Connected));
+            GameObject.Find("Email").GetComponent<TMP_InputField>().text = "rider@league.example";
+            GameObject.Find("Haslo").GetComponent<TMP_InputField>().text = "garvoria";
+            Klik("Zaloguj");
+            LoginGate bramka = Object.FindFirstObjectByType<LoginGate>();
+            Assert.True(Serwery.Czekaj(() => !bramka.loginRoot.activeSelf));
+            Klik("Btn2");
         }
 
         static Vector2 Srodek(string nazwa)
@@ -65,8 +69,8 @@ namespace GarvoRia.Tests
         [Fact]
         public void A_workout_built_in_the_editor_is_saved_with_its_name_and_listed_after_a_restart()
         {
-            Scena(null);
-            Klik("Btn2");
+            using Serwery s = Serwery.Z();
+            Scena(s);
             Klik("NewBtn");
             WorkoutEditor ed = menu.workoutsPanel.GetComponent<WorkoutsScreen>().editor;
             Ciagnij(Srodek("Kafel0"), Srodek("Timeline"));
@@ -83,8 +87,7 @@ namespace GarvoRia.Tests
             Klik("SaveBtn");
             Assert.False(ed.gameObject.activeSelf);
 
-            Scena(null);
-            Klik("Btn2");
+            Scena(s);
             WorkoutDef zapisany = WorkoutLog.All().Find(d => d.name == "Moje interwały");
             Assert.Equal(480, WorkoutMath.TotalSec(zapisany));
             Srodek("Trening-" + zapisany.id);
@@ -94,16 +97,15 @@ namespace GarvoRia.Tests
         public void A_workout_ride_sends_ERG_targets_skips_a_step_and_ends_completed_with_the_report()
         {
             using Serwery s = Serwery.Z("--speed", "10");
-            Scena(s.BridgeUrl);
             WorkoutLog.Zapisz(new WorkoutDef { id = "wt-erg", name = "Test ERG", blocks = new[] {
                 new WorkoutBlock { segs = new[] { new WorkoutSeg { dur = 30, w = 150 } } },
                 new WorkoutBlock { type = 1, segs = new[] { new WorkoutSeg { dur = 30, w = 150, w2 = 250 } } },
                 new WorkoutBlock { segs = new[] { new WorkoutSeg { dur = 30, w = 120 } } } } });
+            Scena(s);
             var cele = new HashSet<int>();
             BridgeMsg wynik = null;
             mostek.OnErgState += m => { if (m.on) cele.Add(Mathf.RoundToInt(m.watts)); };
             mostek.OnResult += m => wynik = m;
-            Klik("Btn2");
             Klik("Trening-wt-erg");
             Klik("Trasa-wulkan");
             Assert.True(Serwery.Czekaj(() => cele.Contains(150)));
@@ -123,11 +125,9 @@ namespace GarvoRia.Tests
         public void A_run_workout_sets_the_treadmill_pace_and_intensity_makes_it_faster()
         {
             using Serwery s = Serwery.Z("--run", "--speed", "10");
-            Scena(s.BridgeUrl);
-            DyscyplinaGry.UstawTymczasowo(Dyscyplina.Bieg);
+            Scena(s, Dyscyplina.Bieg);
             float v = 0f;
             mostek.OnTelemetry += m => v = m.v;
-            Klik("Btn2");
             Klik("Trening-bieg_interwaly_1min");
             Klik("Trasa-wulkan");
             Assert.True(Serwery.Czekaj(() => Mathf.Abs(v - 1000f / 420f) < 0.01f));
@@ -138,44 +138,34 @@ namespace GarvoRia.Tests
             Assert.Equal("CEL 6:40 /km", Tekst("HudCanvas/WorkoutPanel/Target"));
         }
 
-        static string Ramka(float t, float w, float kadencja) => string.Format(CultureInfo.InvariantCulture,
-            "{{\"type\":\"telemetry\",\"power\":{1},\"power3s\":{1},\"cadence\":{2},\"v\":8,\"d\":{3},\"t\":{0}}}", t, w, kadencja, t * 8f);
-
         [Fact]
         public void The_FTP_test_ramps_warns_refuses_and_its_result_can_be_set_as_the_new_FTP()
         {
-            Scena(null);
-            var watty = new List<string>();
+            using Serwery s = Serwery.Z("--speed", "20", "--maxw", "230");
+            Scena(s);
+            var cele = new HashSet<int>();
             string ftpmark = null;
-            mostek.OnSend += j => { if (j.Contains("\"erg\"")) watty.Add(j); if (j.Contains("\"ftpmark\"")) ftpmark = j; };
-            Klik("Btn2");
+            mostek.OnErgState += m => cele.Add(Mathf.RoundToInt(m.watts));
+            mostek.OnSend += j => { if (j.Contains("\"ftpmark\"")) ftpmark = j; };
             Klik("FtpBtn");
             Klik("FtpRamp");
-            Assert.True(menu.hudCanvas.activeSelf && FtpTestRun.Active);
-            float t = 0.5f;
-            for (; t <= 400f; t += 0.5f) mostek.InjectLocal(Ramka(t, WorkoutRun.TargetAt(t), 90f));
-            Player.Frame();
-            foreach (int w in new[] { 100, 120, 140, 160, 180, 200, 220 }) Assert.Contains(watty, j => j.Contains("\"watts\":" + w + "}"));
             FtpTestHud hud = menu.hudCanvas.GetComponent<FtpTestHud>();
-            Assert.False(hud.warnBox.activeSelf);
-
-            for (; t <= 402f; t += 0.5f) mostek.InjectLocal(Ramka(t, 100f, 40f));
-            Player.Frame();
-            Assert.True(hud.warnBox.activeSelf && !hud.DebugRefused);
-            for (; t <= 412f; t += 0.5f) mostek.InjectLocal(Ramka(t, 100f, 40f));
-            Player.Frame();
-            Assert.True(hud.DebugRefused);
+            Assert.True(Serwery.Czekaj(() => hud.warnBox.activeSelf, 60f));
+            Assert.False(hud.DebugRefused);
+            Assert.True(Serwery.Czekaj(() => hud.DebugRefused, 20f));
+            Assert.Subset(cele, new HashSet<int> { 100, 120, 140, 160, 180, 200, 220, 240 });
             FtpOutcome o = FtpTestRun.LastOutcome;
             Assert.True(o.valid);
-            Assert.Equal((214, 160, 6), (o.best1MinW, o.ftpW, o.minutes));
-            Assert.Contains("\"ftpW\":160", ftpmark);
-            Assert.Equal(75f, WorkoutRun.TargetAt(t + 5f));
+            Assert.InRange(o.best1MinW, 215, 225);
+            Assert.Equal(FtpTest.FtpFromBest(o.best1MinW), o.ftpW);
+            Assert.Contains("\"ftpW\":" + o.ftpW, ftpmark);
+            Assert.True(Serwery.Czekaj(() => cele.Contains(75)));
 
-            mostek.InjectLocal("{\"type\":\"result\",\"timeSec\":420,\"distanceM\":3360,\"completed\":false}");
-            Player.Frames(2);
-            Assert.Equal("160 W", Tekst("HudCanvas/FtpResult/Card/FtpBig"));
+            Klik("FinishBtn");
+            Assert.True(Serwery.Czekaj(() => menu.hudCanvas.GetComponent<FtpResultPanel>().panel.activeSelf));
+            Assert.Equal(o.ftpW + " W", Tekst("HudCanvas/FtpResult/Card/FtpBig"));
             Klik("ApplyBtn");
-            Assert.Equal(160f, PlayerPrefs.GetFloat("liga.ftp"));
+            Assert.Equal(o.ftpW, PlayerPrefs.GetFloat("liga.ftp"));
         }
     }
 }
