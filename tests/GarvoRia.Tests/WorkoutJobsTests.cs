@@ -114,7 +114,7 @@ namespace GarvoRia.Tests
             Assert.True(WorkoutRun.Skipped > 0f);
             Assert.True(Serwery.Czekaj(() => wynik != null, 30f));
             Assert.True(wynik.completed);
-            Assert.InRange(wynik.timeSec, 30f, 92f - WorkoutRun.Skipped);
+            Assert.InRange(wynik.timeSec, 88f - WorkoutRun.Skipped, 96f - WorkoutRun.Skipped);
             Assert.True(cele.Count >= 4);
             Assert.False(WorkoutRun.Active);
             Assert.False(menu.hudCanvas.GetComponent<WorkoutHud>().panel.activeSelf);
