@@ -19,7 +19,7 @@ namespace GarvoRia
         static AudioSource glosnik;
         static AudioClip beepStart, beepTik;
 
-        /// <summary>Płótno nakładkowe z GraphicRaycaster, skalowane jak płótna sceny.</summary>
+        /// <summary>Płótno nakładkowe jak płótna sceny (z GraphicRaycaster).</summary>
         public static Canvas MakeCanvas(string name, int sortOrder, Transform parent)
         {
             GameObject go = ScenaBazowa.Plotno(name, sortOrder);
@@ -59,7 +59,7 @@ namespace GarvoRia
             Place(rt, new Vector2(0f, 1f), new Vector2(0f, 1f), new Vector2(x, -y), new Vector2(w, h));
         }
 
-        /// <summary>Skala płótna: ta sama, którą liczy CanvasScaler płócien sceny (dopasowanie 0.5).</summary>
+        /// <summary>Skala płócien sceny, jak ją liczy CanvasScaler (dopasowanie 0.5).</summary>
         static float Skala()
         {
             float w = Mathf.Log(Screen.width / ScenaBazowa.Odniesienie.x, 2f);
@@ -99,7 +99,7 @@ namespace GarvoRia
             return g;
         }
 
-        /// <summary>Etykieta TMP na całego rodzica; wrap = wiele linii. Na telefonie powiększona (UiCzytelnosc).</summary>
+        /// <summary>Etykieta TMP na całego rodzica; wrap = wiele linii; na telefonie większa.</summary>
         public static TMP_Text Text(RectTransform parent, string name, string text, float size, Color c, TMP_FontAsset font,
                                     TextAlignmentOptions align = TextAlignmentOptions.TopLeft, bool wrap = false)
         {
@@ -140,7 +140,7 @@ namespace GarvoRia
             return b;
         }
 
-        /// <summary>Nowy styl i dostępność przycisku; efekt przycisku przyjmuje nowe tło za bazowe.</summary>
+        /// <summary>Nowy styl i dostępność przycisku (UiButtonFx bierze nowe tło za bazowe).</summary>
         public static void Restyle(Button b, BtnStyle style, bool interactable)
         {
             Barwy(b, style, interactable);
@@ -158,7 +158,7 @@ namespace GarvoRia
                 case BtnStyle.Link: bg = Przezroczysty; fg = HudSkin.Lime; break;
                 default: bg = new Color(1f, 1f, 1f, 0.08f); fg = HudSkin.TextHi; break;
             }
-            // An inactive button keeps its style at 40 % opacity.
+            // Nieaktywny: 40 % krycia.
             float a = interactable ? 1f : 0.4f;
             b.interactable = interactable;
             b.targetGraphic.color = new Color(bg.r, bg.g, bg.b, bg.a * a);
@@ -182,8 +182,7 @@ namespace GarvoRia
             TMP_Text t = chip.GetComponentInChildren<TMP_Text>(true);
             t.text = text;
             t.color = fg;
-            // Without glyph metrics, a character is taken as 0.6 of the font size; the padding is
-            // the chip's height.
+            // Bez metryk glifów znak ma 0.6 rozmiaru czcionki; margines = wysokość plakietki.
             chip.sizeDelta = new Vector2(t.GetParsedText().Length * t.fontSize * 0.6f + chip.sizeDelta.y, chip.sizeDelta.y);
         }
 
@@ -192,12 +191,12 @@ namespace GarvoRia
             if (c != null && c.gameObject.activeSelf != on) c.gameObject.SetActive(on);
         }
 
-        /// <summary>Przewijana kolumna pod rodzicem (od top w dół); zwraca treść, której wysokość ustawia wywołujący.</summary>
+        /// <summary>Przewijana kolumna (od top w dół); zwraca treść, której wysokość ustawia wywołujący.</summary>
         public static RectTransform ScrollColumn(RectTransform parent, string name, float top, out ScrollRect scroll)
         {
             RectTransform view = Rect(name, parent);
             Stretch(view, 0f, top, 0f, 0f);
-            // A transparent fill lets the wheel reach the view between rows.
+            // Przezroczyste tło łapie kółko myszy między wierszami.
             view.gameObject.AddComponent<Image>().color = Przezroczysty;
             RectTransform content = Rect("Content", view);
             Place(content, new Vector2(0f, 1f), new Vector2(0f, 1f), Vector2.zero, Vector2.zero);
@@ -227,7 +226,7 @@ namespace GarvoRia
             const int Rate = 44100;
             int n = (int)(Rate * sec);
             var d = new float[n];
-            // Sine with a linear fade-out so the tone does not click at its end.
+            // Sinus z liniowym wygaszeniem (bez trzasku na końcu).
             for (int i = 0; i < n; i++) d[i] = Mathf.Sin(2f * Mathf.PI * hz * i / Rate) * (1f - (float)i / n);
             AudioClip c = AudioClip.Create(name, n, 1, Rate, false);
             c.SetData(d, 0);

@@ -8,7 +8,7 @@ namespace GarvoRia
     /// <summary>Okno modalne: nadtytuł, tytuł, treść i do trzech przycisków; okna układają się w stos.</summary>
     public static class InfoModal
     {
-        const float W = 760f;
+        const float W = 760f, Wn = W - 96f;
         static readonly List<GameObject> stos = new List<GameObject>();
 
         public static bool AnyOpen
@@ -17,22 +17,20 @@ namespace GarvoRia
         }
 
         /// <summary>
-        /// Pokazuje okno. Przycisk zamyka okno, woła swoją akcję i otwiera swój adres (null = brak).
-        /// onClose: zamknięcie bez przycisku (tło, Escape, czas). autoCloseSec &gt; 0 zamyka po czasie;
-        /// closeOnBackdrop: klik w tło zamyka; closable: krzyżyk w rogu; stackButtons: przyciski w kolumnie.
+        /// Przycisk zamyka okno, woła swoją akcję i otwiera swój adres (null = brak). onClose: zamknięcie
+        /// bez przycisku (tło, Escape, czas); autoCloseSec &gt; 0 zamyka po czasie; closable: krzyżyk;
+        /// stackButtons: przyciski w kolumnie.
         /// </summary>
         public static void Show(string title, string body, string kicker, UnityAction onClose,
                                 string btn1, UnityAction on1, string url1, string btn2, UnityAction on2, string url2,
                                 float autoCloseSec, bool closeOnBackdrop, string btn3, UnityAction on3,
                                 bool closable, bool stackButtons)
         {
-            Canvas canvas = EventUi.MakeCanvas("InfoModal", 90 + stos.Count, null);
-            GameObject go = canvas.gameObject;
+            GameObject go = EventUi.MakeCanvas("InfoModal", 90 + stos.Count, null).gameObject;
             Okno okno = go.AddComponent<Okno>();
             okno.onClose = onClose;
             okno.zamknijO = autoCloseSec > 0f ? Time.unscaledTime + autoCloseSec : -1f;
             stos.Add(go);
-
             RectTransform root = (RectTransform)go.transform;
             UnityEngine.UI.Graphic tlo = EventUi.Fill(root, "Tlo", new Color(0f, 0f, 0f, 0.62f));
             if (closeOnBackdrop) tlo.gameObject.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(okno.Anuluj);
@@ -41,53 +39,44 @@ namespace GarvoRia
             if (!string.IsNullOrEmpty(btn1)) przyciski.Add((btn1, on1, url1));
             if (!string.IsNullOrEmpty(btn2)) przyciski.Add((btn2, on2, url2));
             if (!string.IsNullOrEmpty(btn3)) przyciski.Add((btn3, on3, null));
-
-            // Without glyph metrics a body line holds about W / (0.5 × 19) characters.
+            // Bez metryk glifów linia treści mieści około Wn / 9.5 znaku.
             int linie = 0;
-            foreach (string akapit in (body ?? "").Split('\n'))
-                linie += Mathf.Max(1, Mathf.CeilToInt(akapit.Length / ((W - 96f) / 9.5f)));
-            float yTresc = string.IsNullOrEmpty(kicker) ? 48f : 78f;
-            float yPrzyciski = yTresc + 64f + linie * 27f + 24f;
-            float h = yPrzyciski + (stackButtons ? przyciski.Count * 62f : 62f) + 36f;
+            foreach (string akapit in (body ?? "").Split('\n')) linie += Mathf.Max(1, Mathf.CeilToInt(akapit.Length * 9.5f / Wn));
+            float y = string.IsNullOrEmpty(kicker) ? 48f : 78f, yp = y + 88f + linie * 27f;
+            float h = yp + (stackButtons ? przyciski.Count : 1) * 62f + 36f;
 
             RectTransform karta = EventUi.Card(root, "Karta", EventUi.CardBg, 14f, true).rectTransform;
             EventUi.Place(karta, new Vector2(0.5f, 0.5f), new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(W, h));
-            if (!string.IsNullOrEmpty(kicker))
-                EventUi.TopLeft(EventUi.Text(karta, "Nadtytul", kicker, 15f, HudSkin.Lime, UiRuntimeFonts.DisplaySemi).rectTransform,
-                                48f, 44f, W - 96f, 24f);
-            EventUi.TopLeft(EventUi.Text(karta, "Tytul", title, 32f, HudSkin.TextHi, UiRuntimeFonts.Display).rectTransform,
-                            48f, yTresc, W - 96f, 48f);
-            EventUi.TopLeft(EventUi.Text(karta, "Tresc", body, 19f, HudSkin.Text2, UiRuntimeFonts.Body,
-                                         TextAlignmentOptions.TopLeft, true).rectTransform, 48f, yTresc + 64f, W - 96f, linie * 27f);
+            EventUi.TopLeft(EventUi.Text(karta, "Nadtytul", kicker ?? "", 15f, HudSkin.Lime, UiRuntimeFonts.DisplaySemi).rectTransform, 48f, 44f, Wn, 24f);
+            EventUi.TopLeft(EventUi.Text(karta, "Tytul", title, 32f, HudSkin.TextHi, UiRuntimeFonts.Display).rectTransform, 48f, y, Wn, 48f);
+            EventUi.TopLeft(EventUi.Text(karta, "Tresc", body, 19f, HudSkin.Text2, UiRuntimeFonts.Body, TextAlignmentOptions.TopLeft, true).rectTransform,
+                            48f, y + 64f, Wn, linie * 27f);
             if (closable)
-                EventUi.Place((RectTransform)EventUi.Button(karta, "Zamknij", "✕", EventUi.BtnStyle.Link, okno.Anuluj, out _, 22f, 0f).transform,
-                              new Vector2(1f, 1f), new Vector2(1f, 1f), new Vector2(-16f, -16f), new Vector2(48f, 48f));
-
-            float bw = stackButtons ? W - 96f : (W - 96f - 16f * (przyciski.Count - 1)) / Mathf.Max(1, przyciski.Count);
+                EventUi.TopLeft((RectTransform)EventUi.Button(karta, "Zamknij", "✕", EventUi.BtnStyle.Link, okno.Anuluj, out _, 22f, 0f).transform, W - 64f, 16f, 48f, 48f);
+            float bw = stackButtons ? Wn : (Wn + 16f) / Mathf.Max(1, przyciski.Count) - 16f;
             for (int i = 0; i < przyciski.Count; i++)
             {
                 var p = przyciski[i];
-                EventUi.BtnStyle styl = i == 0 ? EventUi.BtnStyle.Primary : i == 1 ? EventUi.BtnStyle.Ghost : EventUi.BtnStyle.Link;
                 UnityAction klik = () =>
                 {
                     Zamknij(go);
                     p.akcja?.Invoke();
                     if (!string.IsNullOrEmpty(p.url)) Application.OpenURL(p.url);
                 };
-                var rt = (RectTransform)EventUi.Button(karta, "Btn" + (i + 1), p.napis, styl, klik, out _, 18f, 12f).transform;
-                if (stackButtons) EventUi.TopLeft(rt, 48f, yPrzyciski + i * 62f, bw, 50f);
-                else EventUi.TopLeft(rt, 48f + i * (bw + 16f), yPrzyciski, bw, 50f);
+                var rt = (RectTransform)EventUi.Button(karta, "Btn" + (i + 1), p.napis, i == 0 ? EventUi.BtnStyle.Primary : EventUi.BtnStyle.Ghost,
+                                                       klik, out _, 18f, 12f).transform;
+                EventUi.TopLeft(rt, 48f + (stackButtons ? 0f : i * (bw + 16f)), yp + (stackButtons ? i * 62f : 0f), bw, 50f);
             }
         }
 
-        /// <summary>Zamyka wszystkie okna (bez akcji onClose).</summary>
+        /// <summary>Zamyka wszystkie okna (bez onClose).</summary>
         public static void CloseAll()
         {
-            foreach (GameObject o in stos) if (o != null) Object.Destroy(o);
+            foreach (GameObject o in stos) Object.Destroy(o);
             stos.Clear();
         }
 
-        /// <summary>Zamyka najwyższe okno jak Escape (z akcją onClose); false, gdy żadne nie jest otwarte.</summary>
+        /// <summary>Zamyka najwyższe okno jak Escape (z onClose); false, gdy żadne nie jest otwarte.</summary>
         internal static bool CloseTop()
         {
             if (!AnyOpen) return false;
@@ -101,7 +90,7 @@ namespace GarvoRia
             Object.Destroy(go);
         }
 
-        /// <summary>Stan jednego okna: akcja zamknięcia bez przycisku i czas samozamknięcia.</summary>
+        /// <summary>Jedno okno: akcja zamknięcia bez przycisku i czas samozamknięcia.</summary>
         class Okno : MonoBehaviour
         {
             internal UnityAction onClose;

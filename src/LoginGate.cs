@@ -100,8 +100,7 @@ namespace GarvoRia
             Konto k = code == 200 ? JsonUtility.FromJson<Konto>(body) : null;
             if (k == null || !k.ok)
             {
-                blad.text = code == 0 ? "Brak połączenia z Ligą: uruchom mostek i sprawdź internet."
-                          : code == 400 ? "Podaj e-mail i hasło." : "Nieprawidłowy e-mail lub hasło.";
+                blad.text = code == 0 ? "Brak połączenia z Ligą: uruchom mostek i sprawdź internet." : "Nieprawidłowy e-mail lub hasło.";
                 return;
             }
             unlocked = true;

@@ -10,13 +10,10 @@ namespace GarvoRia
 {
     /// <summary>
     /// Menu główne na MenuCanvas i przełącznik menu/HUD: panele czujników, konta, opcji, profilu,
-    /// treningów i lista urządzeń Bluetooth z mostka. Opcje zmieniają rozdzielczość i jakość grafiki
-    /// (zapamiętane w PlayerPrefs).
+    /// treningów i lista urządzeń Bluetooth z mostka. Opcje zmieniają rozdzielczość i jakość grafiki.
     /// </summary>
     public class MainMenuController : MonoBehaviour
     {
-        const string KluczRozdzielczosci = "liga.res", KluczJakosci = "liga.quality";
-
         public GameObject menuRoot;
         public GameObject hudCanvas;
         public GameObject sensorsPanel;
@@ -35,55 +32,41 @@ namespace GarvoRia
 
         float fpsCzas;
         int fpsKlatki;
-        TMP_Text btStatus, opcjeOpis, kontoOpis;
-        readonly List<Button> jakosci = new List<Button>();
+        TMP_Text btStatus, opcjeOpis;
 
         void Start()
         {
-            if (PlayerPrefs.HasKey(KluczJakosci)) ApplyQualityChip(PlayerPrefs.GetInt(KluczJakosci));
-            List<Vector2Int> res = ResOptions();
-            if (PlayerPrefs.HasKey(KluczRozdzielczosci)) Rozdzielczosc(Mathf.Clamp(PlayerPrefs.GetInt(KluczRozdzielczosci), 0, res.Count - 1));
             if (PlayerPrefs.HasKey(DyscyplinaStart.Klucz)) DyscyplinaGry.UstawTymczasowo((Dyscyplina)PlayerPrefs.GetInt(DyscyplinaStart.Klucz));
-            if (bridge != null) bridge.OnBtList += ListaBt;
-
-            RectTransform m = (RectTransform)menuRoot.transform;
+            bridge.OnBtList += ListaBt;
             (string, UnityAction)[] pozycje =
             {
                 ("JAZDA SWOBODNA", UiFreeRide), ("TRASY", () => { ZamknijPanele(); routeBrowser.SetActive(true); }),
                 ("TRENINGI", UiToggleWorkouts), ("PROFIL", UiToggleProfile), ("CZUJNIKI", () => Przelacz(sensorsPanel)),
-                ("OPCJE", UiToggleOptions), ("KONTO", UiToggleAccount), ("DYSCYPLINA", () => DyscyplinaStart.Pokaz(this, false)),
+                ("OPCJE", UiToggleOptions), ("KONTO", () => Przelacz(accountPanel)), ("DYSCYPLINA", () => DyscyplinaStart.Pokaz(this, false)),
                 ("WYJŚCIE", () => Application.Quit(0)),
             };
             for (int i = 0; i < pozycje.Length; i++)
-                Przycisk(m, "Btn" + i, pozycje[i].Item1, i == 0 ? EventUi.BtnStyle.Primary : EventUi.BtnStyle.Ghost, pozycje[i].Item2, 120f, 200f + i * 84f, 460f);
-
-            Przycisk(Karta(sensorsPanel), "Paruj", "SZUKAJ TRENAŻERA", EventUi.BtnStyle.Primary, UiPairTrainer, 48f, 120f, 460f);
-            RectTransform bt = Karta(btListPanel);
-            btStatus = Opis(bt, 20f);
-            Przycisk(bt, "Anuluj", "ANULUJ SKANOWANIE", EventUi.BtnStyle.Ghost, UiBtCancel, 1100f - 48f - 360f, 660f, 360f);
-            kontoOpis = Opis(Karta(accountPanel), 0f);
-
-            RectTransform o = Karta(optionsPanel);
-            opcjeOpis = Opis(o, 0f);
+                Przycisk((RectTransform)menuRoot.transform, "Btn" + i, pozycje[i].Item1, pozycje[i].Item2, 120f, 200f + i * 84f, 460f);
+            Przycisk(Karta(sensorsPanel), "Paruj", "SZUKAJ TRENAŻERA", UiPairTrainer, 48f, 120f, 460f);
+            btStatus = Opis(Karta(btListPanel));
+            Przycisk(Karta(btListPanel), "Anuluj", "ANULUJ SKANOWANIE", UiBtCancel, 692f, 660f, 360f);
+            opcjeOpis = Opis(Karta(optionsPanel));
+            List<Vector2Int> res = ResOptions();
             for (int i = 0; i < res.Count; i++)
             {
                 int k = i;
-                string napis = i == 0 ? "NATYWNA " + res[0].x + "×" + res[0].y : res[i].x + "×" + res[i].y;
-                Przycisk(o, "Res" + i, napis, EventUi.BtnStyle.Ghost, () => { PlayerPrefs.SetInt(KluczRozdzielczosci, k); Rozdzielczosc(k); Odswiez(); },
-                         48f + (i % 2) * 510f, 200f + (i / 2) * 80f, 490f);
+                Przycisk(Karta(optionsPanel), "Res" + i, res[i].x + "×" + res[i].y, () => { Rozdzielczosc(k); Odswiez(); }, 48f + i * 260f, 200f, 240f);
             }
             for (int i = 0; i < QualitySettings.names.Length; i++)
             {
                 int k = i;
-                jakosci.Add(Przycisk(o, "Jakosc" + i, QualitySettings.names[i].ToUpperInvariant(), EventUi.BtnStyle.Ghost,
-                                     () => { PlayerPrefs.SetInt(KluczJakosci, k); ApplyQualityChip(k); Odswiez(); }, 48f + i * 340f, 560f, 320f));
+                Przycisk(Karta(optionsPanel), "Jakosc" + i, QualitySettings.names[i].ToUpperInvariant(), () => { ApplyQualityChip(k); Odswiez(); }, 48f + i * 340f, 320f, 320f);
             }
-            Odswiez();
         }
 
         void OnDestroy()
         {
-            if (bridge != null) bridge.OnBtList -= ListaBt;
+            bridge.OnBtList -= ListaBt;
         }
 
         void Update()
@@ -100,8 +83,7 @@ namespace GarvoRia
         /// <summary>JAZDA SWOBODNA: bez logowania, od razu HUD jazdy zamiast menu; kolejne wywołanie nic nie psuje.</summary>
         public void UiFreeRide()
         {
-            LoginGate bramka = FindFirstObjectByType<LoginGate>(FindObjectsInactive.Include);
-            if (bramka != null) bramka.loginRoot.SetActive(false);
+            FindFirstObjectByType<LoginGate>(FindObjectsInactive.Include).loginRoot.SetActive(false);
             ZamknijPanele();
             menuRoot.SetActive(false);
             hudCanvas.SetActive(true);
@@ -110,12 +92,10 @@ namespace GarvoRia
         /// <summary>Powrót z jazdy do menu; bez logowania wraca bramka.</summary>
         public void PokazMenu()
         {
-            HudV3Controller hud = hudCanvas.GetComponent<HudV3Controller>();
-            if (hud != null && hud.menuPanel != null) hud.menuPanel.SetActive(false);
+            hudCanvas.GetComponent<HudV3Controller>().menuPanel.SetActive(false);
             hudCanvas.SetActive(false);
             menuRoot.SetActive(true);
-            LoginGate bramka = FindFirstObjectByType<LoginGate>(FindObjectsInactive.Include);
-            if (bramka != null) bramka.PokazJesliZablokowana();
+            FindFirstObjectByType<LoginGate>(FindObjectsInactive.Include).PokazJesliZablokowana();
         }
 
         /// <summary>Skan trenażerów w mostku; wyniki przychodzą jako btlist.</summary>
@@ -137,13 +117,6 @@ namespace GarvoRia
         public void UiToggleProfile() { Przelacz(profilePanel); }
         public void UiToggleWorkouts() { Przelacz(workoutsPanel); }
 
-        void UiToggleAccount()
-        {
-            string imie = PlayerPrefs.GetString("liga.playerName", "");
-            kontoOpis.text = imie.Length > 0 ? "Zalogowano jako " + imie + "." : "Nie zalogowano.";
-            Przelacz(accountPanel);
-        }
-
         /// <summary>Panele menu w kolejności od spodu; UiEscapeRouter zamyka najwyższy otwarty.</summary>
         internal GameObject[] Panele()
         {
@@ -161,7 +134,7 @@ namespace GarvoRia
                 BridgeMsg.BtDevice d = lista[i];
                 bool wszystkie = d.deviceId == "list:all";
                 TMP_Text napis = null;
-                Button w = Przycisk(btListRoot, "Wiersz" + i, d.deviceName, EventUi.BtnStyle.Ghost, () =>
+                Button w = Przycisk(btListRoot, "Wiersz" + i, d.deviceName, () =>
                 {
                     if (wszystkie) { btStatus.text = "Szukam wszystkich urządzeń…"; bridge.SendBt("all", ""); return; }
                     napis.text = "ŁĄCZĘ · " + d.deviceName;
@@ -186,7 +159,6 @@ namespace GarvoRia
                 w.gameObject.SetActive(false);
                 Destroy(w.gameObject);
             }
-            btListRoot.anchoredPosition = new Vector2(btListRoot.anchoredPosition.x, 0f);
         }
 
         void Przelacz(GameObject panel)
@@ -198,15 +170,12 @@ namespace GarvoRia
 
         void ZamknijPanele()
         {
-            foreach (GameObject p in Panele()) if (p != null) p.SetActive(false);
+            foreach (GameObject p in Panele()) p.SetActive(false);
         }
 
         void Odswiez()
         {
-            if (opcjeOpis == null) return;
             opcjeOpis.text = Screen.width + "×" + Screen.height + " · " + GraphicsSummary();
-            for (int i = 0; i < jakosci.Count; i++)
-                EventUi.Restyle(jakosci[i], i == QualitySettings.GetQualityLevel() ? EventUi.BtnStyle.Primary : EventUi.BtnStyle.Ghost, true);
         }
 
         static void Rozdzielczosc(int i)
@@ -252,16 +221,16 @@ namespace GarvoRia
 
         static RectTransform Karta(GameObject panel) { return (RectTransform)panel.transform.Find("Karta"); }
 
-        static TMP_Text Opis(RectTransform karta, float y)
+        static TMP_Text Opis(RectTransform karta)
         {
             TMP_Text t = EventUi.Text(karta, "Opis", "", 20f, HudSkin.Text2, UiRuntimeFonts.Body, TextAlignmentOptions.TopLeft, true);
-            EventUi.TopLeft(t.rectTransform, 48f, 110f + y, 700f, 60f);
+            EventUi.TopLeft(t.rectTransform, 48f, 120f, 1000f, 60f);
             return t;
         }
 
-        static Button Przycisk(RectTransform rodzic, string nazwa, string napis, EventUi.BtnStyle styl, UnityAction akcja, float x, float y, float w)
+        static Button Przycisk(RectTransform rodzic, string nazwa, string napis, UnityAction akcja, float x, float y, float w)
         {
-            Button b = EventUi.Button(rodzic, nazwa, napis, styl, akcja, out _, 22f, 12f);
+            Button b = EventUi.Button(rodzic, nazwa, napis, EventUi.BtnStyle.Ghost, akcja, out _, 22f, 12f);
             EventUi.TopLeft((RectTransform)b.transform, x, y, w, 68f);
             return b;
         }

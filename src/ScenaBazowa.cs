@@ -69,13 +69,10 @@ namespace GarvoRia
             return m;
         }
 
-        /// <summary>Menu pauzy na HUD (przycisk MENU albo Escape): wznów, opcje grafiki, koniec jazdy, menu główne.</summary>
+        /// <summary>Menu pauzy na HUD (Escape): wznów, opcje grafiki, koniec jazdy, menu główne.</summary>
         static void MenuPauzy(HudV3Controller hud, MainMenuController m)
         {
-            RectTransform h = (RectTransform)hud.transform;
-            EventUi.TopLeft((RectTransform)EventUi.Button(h, "MenuBtn", "MENU", EventUi.BtnStyle.Ghost, hud.UiToggleMenu, out _, 20f, 10f).transform,
-                            24f, 24f, 160f, 56f);
-            hud.menuPanel = Panel(h, "PauseMenu", "PAUZA");
+            hud.menuPanel = Panel((RectTransform)hud.transform, "PauseMenu", "PAUZA");
             RectTransform karta = (RectTransform)hud.menuPanel.transform.Find("Karta");
             (string, UnityEngine.Events.UnityAction)[] pozycje =
             {
