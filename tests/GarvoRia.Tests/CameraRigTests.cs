@@ -37,6 +37,7 @@ namespace GarvoRia.Tests
         public void ScrollZmieniaDystansPozaPovIPozaUi()
         {
             RouteManager rm = TrasyTests.Scena(1);
+            Object.FindAnyObjectByType<MainMenuController>().UiFreeRide();
             CameraRig rig = Kamera(rm);
             Transform rider = rm.rider.transform;
             Player.RunFor(2f);

@@ -97,7 +97,7 @@ namespace GarvoRia.Tests
         {
             using Serwery bieznia = Serwery.Z("--sim", "--run");
             string shot = Path.Combine(Directory.CreateTempSubdirectory("garvoria-shot").FullName, "a.png");
-            var (code, _) = StartTests.Uruchom("wait 4\nclick JazdaBezLogowania\nshot " + shot + "\nquit\n", "-garvoria-bridge", bieznia.BridgeUrl);
+            var (code, _) = StartTests.Uruchom("wait 4\nclick JazdaBezLogowania\nwait 2\nshot " + shot + "\nquit\n", "-garvoria-bridge", bieznia.BridgeUrl);
             Assert.Equal(0, code);
             string widac = File.ReadAllText(shot + ".txt");
             Assert.Contains("FreeRidePanel/AvgSpdBg/AvgSpdL: ŚR. TEMPO", widac);
