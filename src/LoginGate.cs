@@ -78,7 +78,7 @@ namespace GarvoRia
         }
 
         /// <summary>ZALOGUJ: puste pola są błędem od razu; resztę sprawdza Liga (przez mostek).</summary>
-        public void UiLogin()
+        void UiLogin()
         {
             if (czeka) return;
             if (email.text.Trim().Length == 0 || haslo.text.Length == 0)
