@@ -64,7 +64,11 @@ namespace UnityEngine
             public float alpha;
             /// <summary>The canvas has an enabled GraphicRaycaster and no CanvasGroup above blocks raycasts.</summary>
             public bool raycast;
+            /// <summary>Screen area the RectMask2Ds above leave visible (unbounded without one).</summary>
+            public Rect clip;
         }
+
+        static readonly Rect Unclipped = new Rect(-1e7f, -1e7f, 2e7f, 2e7f);
 
         internal static List<Item> Collect()
         {
@@ -72,7 +76,7 @@ namespace UnityEngine
             int depth = 0;
             foreach (Canvas root in Object.FindObjectsByType<Canvas>(FindObjectsSortMode.None))
                 if (root.isActiveAndEnabled && root.isRootCanvas)
-                    Walk(root.transform, root.sortingOrder, 1f, true, Raycaster(root), items, ref depth);
+                    Walk(root.transform, root.sortingOrder, 1f, true, Raycaster(root), Unclipped, items, ref depth);
             // OrderBy is stable, so hierarchy order stays within one sorting order.
             return items.OrderBy(i => i.sortingOrder).ToList();
         }
@@ -83,7 +87,7 @@ namespace UnityEngine
             return raycaster != null && raycaster.enabled;
         }
 
-        static void Walk(Transform t, int order, float alpha, bool blocks, bool raycaster, List<Item> items, ref int depth)
+        static void Walk(Transform t, int order, float alpha, bool blocks, bool raycaster, Rect clip, List<Item> items, ref int depth)
         {
             if (!t.gameObject.activeSelf) return;
             Canvas canvas = t.GetComponent<Canvas>();
@@ -99,11 +103,18 @@ namespace UnityEngine
                     alpha *= group.alpha;
                     blocks &= group.blocksRaycasts;
                 }
+            RectMask2D mask = t.GetComponent<RectMask2D>();
+            if (mask != null && mask.enabled)
+            {
+                var c = new Vector3[4];
+                ((RectTransform)t).GetWorldCorners(c);
+                clip = Rect.MinMaxRect(Mathf.Max(clip.xMin, c[0].x), Mathf.Max(clip.yMin, c[0].y), Mathf.Min(clip.xMax, c[2].x), Mathf.Min(clip.yMax, c[2].y));
+            }
             foreach (Graphic graphic in t.GetComponents<Graphic>())
                 if (graphic.enabled)
-                    items.Add(new Item { graphic = graphic, sortingOrder = order, depth = depth++, alpha = alpha, raycast = blocks && raycaster });
+                    items.Add(new Item { graphic = graphic, sortingOrder = order, depth = depth++, alpha = alpha, raycast = blocks && raycaster, clip = clip });
             for (int i = 0; i < t.childCount; i++)
-                Walk(t.GetChild(i), order, alpha, blocks, raycaster, items, ref depth);
+                Walk(t.GetChild(i), order, alpha, blocks, raycaster, clip, items, ref depth);
         }
     }
 

@@ -47,7 +47,7 @@ namespace UnityEngine.EventSystems
             raycastResults.Clear();
             foreach (UiTree.Item item in UiTree.Collect())
             {
-                if (!item.raycast || !item.graphic.raycastTarget) continue;
+                if (!item.raycast || !item.graphic.raycastTarget || !item.clip.Contains(eventData.position)) continue;
                 if (!RectTransformUtility.RectangleContainsScreenPoint(item.graphic.rectTransform, eventData.position)) continue;
                 raycastResults.Add(new RaycastResult { gameObject = item.graphic.gameObject, depth = item.depth, sortingOrder = item.sortingOrder });
             }
