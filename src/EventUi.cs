@@ -198,6 +198,7 @@ namespace GarvoRia
             Stretch(view, 0f, top, 0f, 0f);
             // Przezroczyste tło łapie kółko myszy między wierszami.
             view.gameObject.AddComponent<Image>().color = Przezroczysty;
+            view.gameObject.AddComponent<RectMask2D>();
             RectTransform content = Rect("Content", view);
             Place(content, new Vector2(0f, 1f), new Vector2(0f, 1f), Vector2.zero, Vector2.zero);
             content.anchorMax = Vector2.one;
