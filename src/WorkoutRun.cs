@@ -22,9 +22,8 @@ namespace GarvoRia
         /// <summary>Cele są tempem biegu w s/km.</summary>
         public static bool Bieg => Pending != null && Pending.Bieg;
 
-        static List<WorkoutMath.Flat> kroki = new List<WorkoutMath.Flat>();
         /// <summary>Kroki uzbrojonego treningu.</summary>
-        public static List<WorkoutMath.Flat> Kroki => kroki;
+        public static List<WorkoutMath.Flat> Kroki { get; private set; } = new List<WorkoutMath.Flat>();
         static float intensywnosc = 1f;
 
         /// <summary>Uzbraja trening na następną jazdę; kończy trwający test FTP.</summary>
@@ -32,8 +31,8 @@ namespace GarvoRia
         {
             Pending = def;
             Name = def.name;
-            kroki = WorkoutMath.Flatten(def);
-            StepCount = kroki.Count;
+            Kroki = WorkoutMath.Flatten(def);
+            StepCount = Kroki.Count;
             TotalSec = WorkoutMath.TotalSec(def);
             Skipped = 0f;
             intensywnosc = 1f;
@@ -53,13 +52,13 @@ namespace GarvoRia
         public static float CzasTreningu(float t) => t + Skipped;
 
         /// <summary>Indeks kroku w sekundzie jazdy t; -1 poza treningiem.</summary>
-        public static int KrokW(float t) => WorkoutMath.StepAt(kroki, CzasTreningu(t));
+        public static int KrokW(float t) => WorkoutMath.StepAt(Kroki, CzasTreningu(t));
 
         /// <summary>Cel w sekundzie jazdy: W albo tempo s/km, z intensywnością; 0 poza treningiem.</summary>
         public static float TargetAt(float tSec)
         {
             if (FtpTestRun.Active && FtpTestRun.EndSec >= 0f && tSec >= FtpTestRun.EndSec) return FtpTestRun.SchladzanieW;
-            float cel = WorkoutMath.TargetAt(kroki, CzasTreningu(tSec));
+            float cel = WorkoutMath.TargetAt(Kroki, CzasTreningu(tSec));
             return Bieg ? cel / intensywnosc : cel * intensywnosc;
         }
 
@@ -73,7 +72,7 @@ namespace GarvoRia
         public static void Pomin(float t)
         {
             int i = KrokW(t);
-            if (i >= 0) Skipped += kroki[i].t1 - CzasTreningu(t);
+            if (i >= 0) Skipped += Kroki[i].t1 - CzasTreningu(t);
         }
     }
 }

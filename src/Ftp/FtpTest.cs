@@ -12,7 +12,7 @@ namespace GarvoRia.Ftp
     {
         /// <summary>Plan rampy sięga 30 minut; test kończy się wcześniej odmową.</summary>
         const int PlanSek = 1800;
-        public const int Test20Sek = 1200;
+        const int Test20Sek = 1200;
 
         /// <summary>Start [W], przyrost [W] i długość progu [s] rampy.</summary>
         static (int start, int krok, int sek) Rampa(FtpProtocol p) =>
