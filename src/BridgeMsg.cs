@@ -69,6 +69,7 @@ namespace GarvoRia
         /// <summary>ERG holds the target; watts = the target it holds.</summary>
         public bool on;
         public float watts;
+
         // wpResult (jazda zapisana na koncie Ligi)
         public bool ok;
         /// <summary>Odcinki jazdy policzone przez Ligę: JSON SegRideResp.</summary>
