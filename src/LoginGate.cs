@@ -78,7 +78,7 @@ namespace GarvoRia
         }
 
         /// <summary>ZALOGUJ: puste pola są błędem od razu; resztę sprawdza Liga (przez mostek).</summary>
-        public void UiLogin()
+        void UiLogin()
         {
             if (czeka) return;
             if (email.text.Trim().Length == 0 || haslo.text.Length == 0)
@@ -100,8 +100,7 @@ namespace GarvoRia
             Konto k = code == 200 ? JsonUtility.FromJson<Konto>(body) : null;
             if (k == null || !k.ok)
             {
-                blad.text = code == 0 ? "Brak połączenia z Ligą: uruchom mostek i sprawdź internet."
-                          : code == 400 ? "Podaj e-mail i hasło." : "Nieprawidłowy e-mail lub hasło.";
+                blad.text = code == 0 ? "Brak połączenia z Ligą: uruchom mostek i sprawdź internet." : "Nieprawidłowy e-mail lub hasło.";
                 return;
             }
             unlocked = true;
