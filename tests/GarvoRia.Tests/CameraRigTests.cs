@@ -37,6 +37,7 @@ namespace GarvoRia.Tests
         public void NazwaTrybuKameryPokazujeSieNaHudzieIZnika()
         {
             Kamera(TrasyTests.Scena(0));
+            Object.FindAnyObjectByType<MainMenuController>().UiFreeRide();
             string shot = System.IO.Path.Combine(System.IO.Directory.CreateTempSubdirectory("garvoria-kamera").FullName, "a.png");
             StandInInput.PressKey("c");
             Player.Frames(2);
@@ -52,6 +53,7 @@ namespace GarvoRia.Tests
         public void ScrollZmieniaDystansPozaPovIPozaUi()
         {
             RouteManager rm = TrasyTests.Scena(1);
+            Object.FindAnyObjectByType<MainMenuController>().UiFreeRide();
             CameraRig rig = Kamera(rm);
             Transform rider = rm.rider.transform;
             Player.RunFor(2f);

@@ -57,7 +57,12 @@ namespace UnityEngine.InputSystem
             }
         }
 
+        /// <summary>Text typed this frame (the stand-in's `type` action), as onTextInput would deliver it.</summary>
+        internal string typed = "";
+
         public KeyControl cKey { get { return this["c"]; } }
+        public KeyControl escapeKey { get { return this["escape"]; } }
+        public KeyControl backspaceKey { get { return this["backspace"]; } }
         public KeyControl digit1Key { get { return this["digit1"]; } }
         public KeyControl digit2Key { get { return this["digit2"]; } }
         public KeyControl digit3Key { get { return this["digit3"]; } }
@@ -74,6 +79,9 @@ namespace UnityEngine.InputSystem
         public Vector2Control delta { get; } = new Vector2Control { name = "delta" };
         public Vector2Control scroll { get; } = new Vector2Control { name = "scroll" };
         public ButtonControl leftButton { get; } = new ButtonControl { name = "leftButton" };
+
+        /// <summary>Moves the pointer to a screen position, as a user's move does.</summary>
+        public void WarpCursorPosition(Vector2 position) { UnityEngine.StandIn.StandInInput.MouseMove(position); }
     }
 
     /// <summary>No gamepad is plugged in unless the stand-in connects one.</summary>
