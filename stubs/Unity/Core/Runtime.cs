@@ -25,6 +25,8 @@ namespace UnityEngine
         public static int width { get; internal set; } = 1920;
         public static int height { get; internal set; } = 1080;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
+        /// <summary>A desktop screen has no notches: the whole screen is safe.</summary>
+        public static Rect safeArea { get { return new Rect(0f, 0f, width, height); } }
 
         public static void SetResolution(int w, int h, FullScreenMode mode)
         {
