@@ -16,6 +16,13 @@ namespace TMPro
 
     public enum TextWrappingModes { NoWrap = 0, Normal = 1 }
 
+    public enum TextOverflowModes { Overflow = 0, Ellipsis = 1, Truncate = 3 }
+
+    /// <summary>A font asset; the stand-in draws no glyphs, so it carries only its name.</summary>
+    public class TMP_FontAsset : Object
+    {
+    }
+
     /// <summary>Text with its style. Glyphs are not drawn: the mesh stays empty and captures list texts instead.</summary>
     public abstract class TMP_Text : MaskableGraphic
     {
@@ -28,6 +35,8 @@ namespace TMPro
         public float fontSize { get; set; } = 36f;
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
         public TextWrappingModes textWrappingMode { get; set; } = TextWrappingModes.Normal;
+        public TextOverflowModes overflowMode { get; set; } = TextOverflowModes.Overflow;
+        public TMP_FontAsset font { get; set; }
 
         /// <summary>The text as shown: rich-text tags stripped.</summary>
         public string GetParsedText() { return Parse(text); }
