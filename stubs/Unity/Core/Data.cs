@@ -248,7 +248,18 @@ namespace UnityEngine
             return file == null ? null : LoadFile(file, type);
         }
 
-        /// <summary>Reads a file as the asset type asked for: mesh JSON, images, text.</summary>
+        /// <summary>Every asset of type T in the folder at path and its subfolders.</summary>
+        public static T[] LoadAll<T>(string path) where T : Object
+        {
+            string dir = Path.Combine(Root, path);
+            if (!Directory.Exists(dir)) return new T[0];
+            var found = new List<T>();
+            foreach (string f in Directory.GetFiles(dir, "*", SearchOption.AllDirectories))
+                if (!f.EndsWith(".meta") && LoadFile(f, typeof(T)) is T o) found.Add(o);
+            return found.ToArray();
+        }
+
+        /// <summary>Reads a file as the asset type asked for: mesh JSON, images, text, audio.</summary>
         private static Object LoadFile(string file, Type type)
         {
             string ext = Path.GetExtension(file).ToLowerInvariant();
@@ -263,6 +274,7 @@ namespace UnityEngine
                 if (tex.LoadImage(File.ReadAllBytes(file))) o = tex;
             }
             else if (type.IsAssignableFrom(typeof(Shader)) && ext == ".shader") o = Shader.FromFile(file);
+            else if (type.IsAssignableFrom(typeof(AudioClip)) && AudioClip.TypeOf(file) != AudioType.UNKNOWN) o = AudioClip.FromFile(file);
             else if (type.IsAssignableFrom(typeof(TextAsset)) && !file.EndsWith(".mesh.json")) o = new TextAsset(File.ReadAllBytes(file));
             if (o != null) o.name = name;
             return o;

@@ -17,9 +17,37 @@ namespace UnityEngine.Networking
         public string text { get { return bytes == null ? null : Encoding.UTF8.GetString(bytes); } }
         public bool isDone { get; internal set; }
         public void Dispose() { }
+
+        /// <summary>Turns the received bytes into the handler's content; false when they cannot be.</summary>
+        internal virtual bool Process() { return true; }
     }
 
     public sealed class DownloadHandlerBuffer : DownloadHandler { }
+
+    /// <summary>Decodes the received file as audio of the given type.</summary>
+    public sealed class DownloadHandlerAudioClip : DownloadHandler
+    {
+        readonly AudioType type;
+        AudioClip clip;
+
+        public DownloadHandlerAudioClip(string uri, AudioType audioType) { type = audioType; }
+
+        internal override bool Process()
+        {
+            clip = AudioClip.Read(bytes, type);
+            return clip is not null;
+        }
+
+        public static AudioClip GetContent(UnityWebRequest www) { return ((DownloadHandlerAudioClip)www.downloadHandler).clip; }
+    }
+
+    public static class UnityWebRequestMultimedia
+    {
+        public static UnityWebRequest GetAudioClip(string uri, AudioType audioType)
+        {
+            return new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET) { downloadHandler = new DownloadHandlerAudioClip(uri, audioType) };
+        }
+    }
 
     public sealed class UnityWebRequestAsyncOperation : AsyncOperation
     {
@@ -71,6 +99,8 @@ namespace UnityEngine.Networking
             Task.Run(async () =>
             {
                 await Perform();
+                if (result == Result.Success && downloadHandler != null && !downloadHandler.Process())
+                    Fail(Result.DataProcessingError, "Unable to decode the downloaded data");
                 if (downloadHandler != null) downloadHandler.isDone = true;
                 done = true;
                 op.isDone = true;
