@@ -97,6 +97,9 @@ namespace UnityEngine
     }
 
     /// <summary>Pixels kept in memory, bottom row first as in Unity.</summary>
+    /// <summary>A sprite asset; nothing is drawn from it.</summary>
+    public sealed class Sprite : Object { }
+
     public sealed class Texture2D : Texture
     {
         internal Color32[] pixels;

@@ -13,6 +13,9 @@ namespace UnityEngine.UI
         FillMethod fillMethodValue = FillMethod.Radial360;
         int fillOriginValue;
 
+        /// <summary>The sprite shown; the stand-in draws the colour only.</summary>
+        public Sprite sprite { get; set; }
+        public float pixelsPerUnitMultiplier { get; set; } = 1f;
         public Type type { get { return typeValue; } set { typeValue = value; SetVerticesDirty(); } }
         /// <summary>Share of the image shown when type is Filled, clamped to 0..1.</summary>
         public float fillAmount { get { return fillAmountValue; } set { fillAmountValue = Mathf.Clamp01(value); SetVerticesDirty(); } }

@@ -16,6 +16,9 @@ namespace TMPro
 
     public enum TextWrappingModes { NoWrap = 0, Normal = 1 }
 
+    [System.Flags]
+    public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32 }
+
     public enum TextOverflowModes { Overflow = 0, Ellipsis = 1, Truncate = 3 }
 
     /// <summary>A font asset; the stand-in draws no glyphs, so it carries only its name.</summary>
@@ -36,6 +39,9 @@ namespace TMPro
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
         public TextWrappingModes textWrappingMode { get; set; } = TextWrappingModes.Normal;
         public TextOverflowModes overflowMode { get; set; } = TextOverflowModes.Overflow;
+        public FontStyles fontStyle { get; set; }
+        public float characterSpacing { get; set; }
+        public float lineSpacing { get; set; }
         public TMP_FontAsset font { get; set; }
 
         /// <summary>The text as shown: rich-text tags stripped.</summary>
