@@ -132,6 +132,36 @@ namespace GarvoRia
             return f;
         }
 
+        /// <summary>
+        /// Radio w prawym dolnym rogu HUD: przycisk RADIO (jego tło dostaje znacznik 18+), suwak
+        /// głośności z wartością i podpowiedź nad nimi. RideRadio ze źródłem dźwięku stoi na własnym
+        /// obiekcie poza HUD, żeby wyciszać się także wtedy, gdy HUD jest schowany (menu).
+        /// </summary>
+        public static RideRadio Radio(GameObject hudCanvas, MainMenuController menu)
+        {
+            Transform hud = hudCanvas.transform;
+            var go = new GameObject("RideRadio", typeof(AudioSource));
+            go.SetActive(false);
+            RideRadio radio = go.AddComponent<RideRadio>();
+            radio.menu = menu;
+            radio.source = go.GetComponent<AudioSource>();
+            Vector2 rog = new Vector2(1f, 0f);
+            RectTransform p = Prostokat("RadioBtn", hud, rog, rog, rog, new Vector2(-24f, 24f), new Vector2(170f, 56f));
+            radio.btnBg = Obraz(p, Tlo);
+            Button b = p.gameObject.AddComponent<Button>();
+            b.targetGraphic = radio.btnBg;
+            b.onClick.AddListener(radio.UiToggle);
+            radio.btnText = Tekst("Label", p, Pole(0f, 1f), "RADIO", 24f, Color.white, TextAlignmentOptions.Center);
+            radio.btnText.raycastTarget = false;
+            RectTransform s = Prostokat("RadioVol", hud, rog, rog, rog, new Vector2(-210f, 42f), new Vector2(220f, 20f));
+            Obraz(s, TloWiersza);
+            radio.slider = s.gameObject.AddComponent<Slider>();
+            radio.valueText = Tekst("RadioVal", hud, Prostokat("", hud, rog, rog, rog, new Vector2(-440f, 36f), new Vector2(90f, 32f)), "", 20f, Etykieta, TextAlignmentOptions.Right);
+            radio.infoText = Tekst("RadioInfo", hud, Prostokat("", hud, rog, rog, rog, new Vector2(-24f, 92f), new Vector2(640f, 32f)), "", 20f, Akcent, TextAlignmentOptions.Right);
+            go.SetActive(true);
+            return radio;
+        }
+
         /// <summary>Wiersz statystyki: tło, podpis po lewej, wartość po prawej.</summary>
         static TMP_Text Statystyka(RectTransform panel, string tlo, string podpis, string wartosc, string etykieta, float y)
         {

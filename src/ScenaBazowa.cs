@@ -26,6 +26,9 @@ namespace GarvoRia
             PrzegladarkaTras();
             trasy.hud = PanelePrzejazdu.Zbuduj(hud, mostek);
             Menu(menu, hud, trasy);
+            MainMenuController mm = menu.GetComponent<MainMenuController>();
+            ProfileScreen.Zbuduj(mm.profilePanel, mostek);
+            PanelePrzejazdu.Radio(hud, mm);
         }
 
         /// <summary>Menu główne na MenuCanvas: korzeń menu, panele (ukryte) i lista Bluetooth; licznik klatek na HUD.</summary>
