@@ -20,10 +20,13 @@ namespace GarvoRia.Tests
             foreach (string f in Directory.GetFiles(RideRadio.RadioDir)) File.Delete(f);
         }
 
+        /// <summary>The base scene, in a ride (FREE RIDE from the menu).</summary>
         static RideRadio Scena()
         {
             ScenaBazowa.Zbuduj();
-            return Object.FindAnyObjectByType<RideRadio>();
+            RideRadio radio = Object.FindAnyObjectByType<RideRadio>();
+            radio.menu.UiFreeRide();
+            return radio;
         }
 
         /// <summary>A silent WAV of the given length in the music folder; 0 s writes a file that is not audio.</summary>
@@ -91,16 +94,16 @@ namespace GarvoRia.Tests
             Utwor("dlugi.wav", 30f);
             PlayerPrefs.SetInt(RideRadio.KeyOn, 1);
             RideRadio radio = Scena();
-            Assert.Equal("dlugi", Grane(radio, 1)[0]);
+            Assert.True(Serwery.Czekaj(() => radio.source.isPlaying && radio.source.clip.name == "dlugi"));
             Player.RunFor(2f);
-            radio.menu.hudCanvas.SetActive(false);
+            radio.menu.PokazMenu();
             Player.RunFor(1f);
             Assert.False(radio.source.isPlaying);
             Assert.Equal(0f, radio.source.volume);
             float czas = radio.source.time;
             Assert.True(czas > 1.9f);
 
-            radio.menu.hudCanvas.SetActive(true);
+            radio.menu.UiFreeRide();
             Player.Frames(2);
             Assert.True(radio.source.isPlaying);
             Assert.Equal(czas, radio.source.time, 1);

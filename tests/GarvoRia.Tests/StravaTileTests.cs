@@ -34,14 +34,14 @@ namespace GarvoRia.Tests
             mostek.url = serwery.BridgeUrl;
             Assert.True(Serwery.Czekaj(() => mostek.Connected));
             menu = UnityEngine.Object.FindAnyObjectByType<MainMenuController>();
-            menu.profilePanel.SetActive(true);
+            menu.UiToggleProfile();
         }
 
         /// <summary>Closes and opens the profile again (the card asks for the status anew).</summary>
         void OtworzPonownie()
         {
             menu.profilePanel.SetActive(false);
-            menu.profilePanel.SetActive(true);
+            menu.UiToggleProfile();
         }
 
         static string Przycisk => StravaTile.Card.Find("BtnStrava/Label").GetComponent<TMP_Text>().text;
