@@ -26,6 +26,9 @@ namespace GarvoRia
             PrzegladarkaTras();
             trasy.hud = PanelePrzejazdu.Zbuduj(hud, mostek, trasy.cameraRig);
             Menu(menu, hud, trasy);
+            MainMenuController mm = menu.GetComponent<MainMenuController>();
+            ProfileScreen.Zbuduj(mm.profilePanel, mostek);
+            PanelePrzejazdu.Radio(hud, mm);
         }
 
         /// <summary>
