@@ -30,6 +30,8 @@ namespace GarvoRia
         public event Action<BridgeMsg> OnWpResult;
         /// <summary>Devices found by a Bluetooth scan (btlist).</summary>
         public event Action<BridgeMsg> OnBtList;
+        /// <summary>The ride ended (completed) or was aborted: its result.</summary>
+        public event Action<BridgeMsg> OnResult;
         /// <summary>Every outgoing JSON, also while disconnected.</summary>
         public event Action<string> OnSend;
 
@@ -127,6 +129,8 @@ namespace GarvoRia
                     break;
                 case "wpResult": OnWpResult?.Invoke(m); break;
                 case "btlist": OnBtList?.Invoke(m); break;
+                case "result": OnResult?.Invoke(m); break;
+                case "wpstats": RideLog.ApplyServer(m); break;
                 case "wpProfile": Debug.Log("[bridge] profil Ligi: HTTP " + m.code); break;
                 case "wpApi":
                     if (wpCallbacks.Remove(m.id, out Action<int, string> cb)) cb(m.code, m.body);

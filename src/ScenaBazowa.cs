@@ -25,10 +25,13 @@ namespace GarvoRia
             RouteManager trasy = Trasy(kamera, mostek);
             PrzegladarkaTras();
             trasy.hud = PanelePrzejazdu.Zbuduj(hud, mostek, trasy.cameraRig);
-            Menu(menu, hud, trasy);
-            MainMenuController mm = menu.GetComponent<MainMenuController>();
-            ProfileScreen.Zbuduj(mm.profilePanel, mostek);
-            PanelePrzejazdu.Radio(hud, mm);
+            MainMenuController m = Menu(menu, hud, trasy);
+            ProfileScreen.Zbuduj(m.profilePanel, mostek);
+            PanelePrzejazdu.Radio(hud, m);
+            RideReport.Zbuduj(hud, mostek);
+            RiderProfilePopup.Zbuduj(hud);
+            MinimapHud.Zbuduj(hud, trasy);
+            GarageController.Zbuduj(menu.transform, (RectTransform)m.menuRoot.transform, trasy.rider.transform);
         }
 
         /// <summary>
@@ -141,6 +144,7 @@ namespace GarvoRia
             r.anchorMax = Vector2.one;
             r.offsetMin = r.offsetMax = Vector2.zero;
             RouteBrowser przegladarka = go.AddComponent<RouteBrowser>();
+            go.AddComponent<RoutePresence>();
             przegladarka.catalog = katalog;
             go.SetActive(false);
             RouteGate bramka = trasy.gameObject.AddComponent<RouteGate>();
