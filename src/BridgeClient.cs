@@ -34,6 +34,8 @@ namespace GarvoRia
         public event Action<BridgeMsg> OnResult;
         /// <summary>Every outgoing JSON, also while disconnected.</summary>
         public event Action<string> OnSend;
+        /// <summary>ERG state of the trainer or treadmill (on, watts) after each target the game sends.</summary>
+        public event Action<BridgeMsg> OnErgState;
 
         /// <summary>True while the socket is open, or for good after <see cref="MarkLocalConnected"/>.</summary>
         public bool Connected => localConnected || (socket != null && socket.State == WebSocketState.Open);
@@ -135,6 +137,7 @@ namespace GarvoRia
                 case "wpApi":
                     if (wpCallbacks.Remove(m.id, out Action<int, string> cb)) cb(m.code, m.body);
                     break;
+                case "ergState": OnErgState?.Invoke(m); break;
             }
         }
 
@@ -148,6 +151,24 @@ namespace GarvoRia
 
         /// <summary>Ends the ride; the bridge answers with a result.</summary>
         public void SendAbort() { Send("{\"type\":\"abort\"}"); }
+
+        /// <summary>Starts a new ride on the bridge, its clock from zero (a workout's ride).</summary>
+        public void SendRideStart() { Send("{\"type\":\"start\"}"); }
+
+        /// <summary>ERG target: watts for the trainer, or pace s/km for the treadmill on a run.</summary>
+        public void SendErg(float target, bool run)
+        {
+            Send("{\"type\":\"erg\",\"on\":true,\"" + (run ? "pace" : "watts") + "\":" + Mathf.RoundToInt(target) + "}");
+        }
+
+        /// <summary>End of the FTP test: the FTP it gave, marked on the ride.</summary>
+        public void SendFtpMark(int ftpW, bool valid)
+        {
+            Send("{\"type\":\"ftpmark\",\"ftpW\":" + ftpW + ",\"valid\":" + (valid ? "true" : "false") + "}");
+        }
+
+        /// <summary>The workout ran to its end: the bridge ends the ride with a completed result.</summary>
+        public void SendFinish() { Send("{\"type\":\"finish\"}"); }
 
         /// <summary>Sends weight (0 = unknown) and FTP to the League account through the bridge.</summary>
         public void SendWpSetProfile(float weightKg, int ftpW)

@@ -89,6 +89,14 @@ namespace GarvoRia
             hudCanvas.SetActive(true);
         }
 
+        /// <summary>Jazda z uzbrojonym treningiem (albo testem FTP): HUD jak w jeździe swobodnej, a mostek zaczyna jazdę od zera.</summary>
+        public void UiStartWorkoutRide()
+        {
+            if (!WorkoutRun.Active) return;
+            UiFreeRide();
+            bridge.SendRideStart();
+        }
+
         /// <summary>Powrót z jazdy do menu; bez logowania wraca bramka.</summary>
         public void PokazMenu()
         {
