@@ -100,8 +100,9 @@ namespace GarvoRia
         public static string RecordLine(SegDto s)
         {
             if (s == null) return "";
+            string kto = s.kom == null ? "" : s.kom.me ? "TY" : Odcinki.ShortName(s.kom.name);
             string l = s.kom != null && s.kom.time_ms > 0
-                ? "REKORD " + Odcinki.Fmt(s.kom.time_ms) + " · " + (s.kom.me ? "TY" : Odcinki.ShortName(s.kom.name))
+                ? "REKORD " + Odcinki.Fmt(s.kom.time_ms) + (kto.Length > 0 ? " · " + kto : "")
                 : "BEZ REKORDU — BĄDŹ PIERWSZY";
             return s.pb_ms > 0 ? l + " · TWÓJ " + Odcinki.Fmt(s.pb_ms) : l;
         }

@@ -67,7 +67,8 @@ namespace League
         /// <summary>
         /// Times a saved ride's efforts (not a run's: the boards are trainer rides) from its samples [t, d, W, paused]: from the start line to the
         /// finish line (interpolated), each lap of a loop, skipping a line behind the ride's start
-        /// (more than 0.5 m) and efforts with a pause. Each is ranked against the held efforts and kept.
+        /// (more than 0.5 m) and efforts with a pause. Each is ranked against the held efforts and kept;
+        /// pb = faster than the rider's earlier best.
         /// </summary>
         public string Ride(string route, string sport, string user, double[][] p)
         {
@@ -90,7 +91,7 @@ namespace League
                             {
                                 ["seg_id"] = s.id, ["name"] = s.name, ["time_ms"] = ms, ["pass"] = pass,
                                 ["rank"] = 1 + b.Count(e => e.who != user && e.ms < ms), ["riders"] = b.Count, ["kom_ms"] = b[0].ms,
-                                ["pb"] = prev == 0 || ms < prev, ["first"] = prev == 0,
+                                ["pb"] = prev > 0 && ms < prev, ["first"] = prev == 0,
                             });
                         }
             return new JsonObject { ["ok"] = true, ["items"] = items }.ToJsonString();
