@@ -114,7 +114,7 @@ namespace GarvoRia
             if (!a.on || a.armed) return false;
             uzbrojony = Klucz(a.seg, a.pass);
             if (pendSeg == a.seg && pendPass == a.pass && raceSeg == null) Start(pendSeg, pendPass, pendT);
-            else Next = new Approach { on = true, armed = true, started = a.started, seg = a.seg, pass = a.pass, distM = a.distM, etaS = a.etaS };
+            else { a.armed = true; Next = a; }
             return true;
         }
 

@@ -30,7 +30,7 @@ namespace GarvoRia.Tests
         void Trasa(string id)
         {
             rm.Select(rm.IndexOf(id));
-            Assert.True(Serwery.Czekaj(() => rm.Ready && live.Defs != null && live.Defs.segments.Length > 0), rm.Ready + " " + (live.Defs != null) + " " + mostek.Connected + " " + Time.unscaledTime);
+            Assert.True(Serwery.Czekaj(() => rm.Ready && live.Defs != null && live.Defs.segments.Length > 0));
         }
 
         string Widac(string sciezka) => live.transform.Find(sciezka).GetComponent<TMP_Text>().GetParsedText();
@@ -44,10 +44,10 @@ namespace GarvoRia.Tests
         /// <summary>Nowa jazda od d0 (zegar od zera).</summary>
         void Start(float d0) { t = 0f; d = d0; Tele(); }
 
-        /// <summary>Jazda do d1 z prędkością v, próbka co krok sekund; bez klatek.</summary>
-        void Jedz(float d1, float v = 10f, float krok = 1f)
+        /// <summary>Jazda do d1 z prędkością v, próbka co sekundę; bez klatek.</summary>
+        void Jedz(float d1, float v = 10f)
         {
-            while (d < d1) { t += krok; d = Mathf.Min(d + v * krok, d1); Tele(v: v); }
+            while (d < d1) { t += 1f; d = Mathf.Min(d + v, d1); Tele(v: v); }
         }
 
         /// <summary>Jazda z klatkami po 0,1 s (telemetria co klatkę) przez sek sekund.</summary>
