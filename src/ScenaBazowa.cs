@@ -35,6 +35,7 @@ namespace GarvoRia
             WorkoutHud.Zbuduj(hud, mostek);
             FtpTestHud.Zbuduj(hud, mostek);
             WorkoutsScreen.Zbuduj(m, trasy);
+            new GameObject("Odcinki").AddComponent<SegmentsBootstrap>();
         }
 
         /// <summary>
@@ -124,6 +125,8 @@ namespace GarvoRia
             go.AddComponent<RouteCatalog>();
             rm.rider = rider;
             rm.cameraRig = kamera.AddComponent<CameraRig>();
+            rm.npcs = new GameObject("NpcRiders").AddComponent<NpcRiders>();
+            rm.npcs.routes = rm;
             rm.Select(Mathf.Clamp(PlayerPrefs.GetInt(RouteManager.KluczTrasy, 0), 0, rm.routeIds.Length - 1));
             return rm;
         }
