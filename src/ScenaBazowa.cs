@@ -24,8 +24,10 @@ namespace GarvoRia
             BridgeClient mostek = Mostek();
             RouteManager trasy = Trasy(kamera, mostek);
             PrzegladarkaTras();
-            trasy.hud = PanelePrzejazdu.Zbuduj(hud, mostek);
+            trasy.hud = PanelePrzejazdu.Zbuduj(hud, mostek, trasy.cameraRig);
             MainMenuController m = Menu(menu, hud, trasy);
+            ProfileScreen.Zbuduj(m.profilePanel, mostek);
+            PanelePrzejazdu.Radio(hud, m);
             RideReport.Zbuduj(hud, mostek);
             RiderProfilePopup.Zbuduj(hud);
             MinimapHud.Zbuduj(hud, trasy);
