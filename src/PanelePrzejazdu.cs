@@ -18,19 +18,19 @@ namespace GarvoRia
         static readonly Color Etykieta = new Color(0.73f, 0.75f, 0.78f, 1f);
         static readonly Color Akcent = new Color(0.79f, 0.96f, 0.01f, 1f);
 
-        public static HudV3Controller Zbuduj(GameObject hudCanvas, BridgeClient mostek)
+        public static HudV3Controller Zbuduj(GameObject hudCanvas, BridgeClient mostek, CameraRig kamera)
         {
-            HudV3Controller hud = Nakladki(hudCanvas, mostek);
+            HudV3Controller hud = Nakladki(hudCanvas, mostek, kamera);
             WolnaJazda(hudCanvas.transform, mostek);
             WynikFtp(hudCanvas, mostek);
             return hud;
         }
 
         /// <summary>
-        /// HUD jazdy na płótnie z paskami oczekiwania i pauzy u góry ekranu. Płótno jest na chwilę
-        /// wyłączone, żeby HUD przy OnEnable miał już mostek.
+        /// HUD jazdy na płótnie z paskami oczekiwania i pauzy u góry ekranu oraz nazwy trybu kamery
+        /// pod nimi. Płótno jest na chwilę wyłączone, żeby HUD przy OnEnable miał już mostek i kamerę.
         /// </summary>
-        public static HudV3Controller Nakladki(GameObject hudCanvas, BridgeClient mostek)
+        public static HudV3Controller Nakladki(GameObject hudCanvas, BridgeClient mostek, CameraRig kamera)
         {
             hudCanvas.SetActive(false);
             HudV3Controller hud = hudCanvas.AddComponent<HudV3Controller>();
@@ -38,6 +38,10 @@ namespace GarvoRia
             hud.waitingOverlay = Pasek("WaitingOverlay", hudCanvas.transform, "CZEKAM NA TRENAŻER");
             hud.pauseOverlay = Pasek("PauseOverlay", hudCanvas.transform, "PAUZA");
             hud.pauseOverlay.SetActive(false);
+            hud.cameraRig = kamera;
+            hud.cameraModeLabel = Pasek("CameraModeLabel", hudCanvas.transform, "");
+            ((RectTransform)hud.cameraModeLabel.transform).anchoredPosition = new Vector2(0f, -96f);
+            hud.cameraModeLabel.SetActive(false);
             hudCanvas.SetActive(true);
             return hud;
         }
@@ -130,6 +134,36 @@ namespace GarvoRia
             Przycisk("CloseBtn", karta, 150f, TloWiersza, "ZAMKNIJ", Color.white, out _).onClick.AddListener(f.UiClose);
             nakladka.gameObject.SetActive(false);
             return f;
+        }
+
+        /// <summary>
+        /// Radio w prawym dolnym rogu HUD: przycisk RADIO (jego tło dostaje znacznik 18+), suwak
+        /// głośności z wartością i podpowiedź nad nimi. RideRadio ze źródłem dźwięku stoi na własnym
+        /// obiekcie poza HUD, żeby wyciszać się także wtedy, gdy HUD jest schowany (menu).
+        /// </summary>
+        public static RideRadio Radio(GameObject hudCanvas, MainMenuController menu)
+        {
+            Transform hud = hudCanvas.transform;
+            var go = new GameObject("RideRadio", typeof(AudioSource));
+            go.SetActive(false);
+            RideRadio radio = go.AddComponent<RideRadio>();
+            radio.menu = menu;
+            radio.source = go.GetComponent<AudioSource>();
+            Vector2 rog = new Vector2(1f, 0f);
+            RectTransform p = Prostokat("RadioBtn", hud, rog, rog, rog, new Vector2(-24f, 24f), new Vector2(170f, 56f));
+            radio.btnBg = Obraz(p, Tlo);
+            Button b = p.gameObject.AddComponent<Button>();
+            b.targetGraphic = radio.btnBg;
+            b.onClick.AddListener(radio.UiToggle);
+            radio.btnText = Tekst("Label", p, Pole(0f, 1f), "RADIO", 24f, Color.white, TextAlignmentOptions.Center);
+            radio.btnText.raycastTarget = false;
+            RectTransform s = Prostokat("RadioVol", hud, rog, rog, rog, new Vector2(-210f, 42f), new Vector2(220f, 20f));
+            Obraz(s, TloWiersza);
+            radio.slider = s.gameObject.AddComponent<Slider>();
+            radio.valueText = Tekst("RadioVal", hud, Prostokat("", hud, rog, rog, rog, new Vector2(-440f, 36f), new Vector2(90f, 32f)), "", 20f, Etykieta, TextAlignmentOptions.Right);
+            radio.infoText = Tekst("RadioInfo", hud, Prostokat("", hud, rog, rog, rog, new Vector2(-24f, 92f), new Vector2(640f, 32f)), "", 20f, Akcent, TextAlignmentOptions.Right);
+            go.SetActive(true);
+            return radio;
         }
 
         /// <summary>Wiersz statystyki: tło, podpis po lewej, wartość po prawej.</summary>

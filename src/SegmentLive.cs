@@ -100,8 +100,9 @@ namespace GarvoRia
         public static string RecordLine(SegDto s)
         {
             if (s == null) return "";
+            string kto = s.kom == null ? "" : s.kom.me ? "TY" : Odcinki.ShortName(s.kom.name);
             string l = s.kom != null && s.kom.time_ms > 0
-                ? "REKORD " + Odcinki.Fmt(s.kom.time_ms) + " · " + (s.kom.me ? "TY" : Odcinki.ShortName(s.kom.name))
+                ? "REKORD " + Odcinki.Fmt(s.kom.time_ms) + (kto.Length > 0 ? " · " + kto : "")
                 : "BEZ REKORDU — BĄDŹ PIERWSZY";
             return s.pb_ms > 0 ? l + " · TWÓJ " + Odcinki.Fmt(s.pb_ms) : l;
         }
@@ -113,7 +114,7 @@ namespace GarvoRia
             if (!a.on || a.armed) return false;
             uzbrojony = Klucz(a.seg, a.pass);
             if (pendSeg == a.seg && pendPass == a.pass && raceSeg == null) Start(pendSeg, pendPass, pendT);
-            else Next = new Approach { on = true, armed = true, started = a.started, seg = a.seg, pass = a.pass, distM = a.distM, etaS = a.etaS };
+            else { a.armed = true; Next = a; }
             return true;
         }
 
