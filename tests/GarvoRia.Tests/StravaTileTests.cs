@@ -84,14 +84,21 @@ namespace GarvoRia.Tests
         [Fact]
         public void Przy_bieganiu_karta_mowi_o_biegach()
         {
-            DyscyplinaGry.UstawTymczasowo(Dyscyplina.Bieg);
+            // The discipline chosen on an earlier start, as DyscyplinaStart saves it.
+            PlayerPrefs.SetInt(DyscyplinaStart.Klucz, (int)Dyscyplina.Bieg);
+            PlayerPrefs.Save();
             try
             {
                 OtworzProfil(Gotowe);
                 Assert.True(Serwery.Czekaj(() => StravaTile.CardVisible && Przycisk == "POŁĄCZ"));
                 Assert.StartsWith("Połącz konto, a biegi same trafią na Stravę", Status);
             }
-            finally { DyscyplinaGry.UstawTymczasowo(Dyscyplina.Rower); }
+            finally
+            {
+                PlayerPrefs.DeleteKey(DyscyplinaStart.Klucz);
+                PlayerPrefs.Save();
+                DyscyplinaGry.UstawTymczasowo(Dyscyplina.Rower);
+            }
         }
 
         [Fact]
