@@ -83,6 +83,8 @@ namespace GarvoRia
             RoadPath path = routes != null ? routes.CurrentPath : null;
             RiderController rider = routes != null ? routes.rider : null;
             if (zastosowana != wersja) Zastosuj(rider);
+            // W grupie gracz jedzie w lewej kolumnie, za ostatnim rzędem.
+            RiderController.PacelineOffset = RideMode == RideBots.Group && boty.Count > 0 ? -BokM : 0f;
             if (path == null || boty.Count == 0) return;
             float dt = Time.deltaTime;
             czas += dt;

@@ -53,6 +53,8 @@ namespace GarvoRia
         /// <summary>Obecne przesunięcie w bok od osi [m].</summary>
         public float LaneNow { get; private set; }
         public bool DevDrive { get; private set; }
+        /// <summary>Przesunięcie w bok [m], by jechać w kolumnie grupy botów (NpcRiders); 0 poza grupą.</summary>
+        public static float PacelineOffset;
 
         void OnEnable()
         {
@@ -174,7 +176,7 @@ namespace GarvoRia
             if (path == null) return;
             path.Sample(VisualDistance, out Vector3 pos, out Quaternion rot);
             LaneProfile profil = path.GetComponent<LaneProfile>();
-            float pas = profil != null ? profil.Lane(VisualDistance, laneBase) : laneBase;
+            float pas = (profil != null ? profil.Lane(VisualDistance, laneBase) : laneBase) + PacelineOffset;
             float kurs = path.Kurs(VisualDistance);
             if (!kursInit || dt <= 0f)
             {
