@@ -1,5 +1,9 @@
 using GarvoRia;
+using UnityEngine;
+using UnityEngine.StandIn;
+using System.Linq;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace GarvoRia.Tests
 {
@@ -39,6 +43,29 @@ namespace GarvoRia.Tests
 
             RideGhosts.RequestList(null, "Wulkan");
             Assert.Equal((RideGhosts.ListState.Error, "wulkan"), (RideGhosts.State, RideGhosts.Route));
+        }
+
+        [Fact]
+        public void Grupa_zmienia_czolo_co_30_s_i_na_prosbe()
+        {
+            Player.Reset();
+            ScenaBazowa.Zbuduj();
+            var rm = Object.FindAnyObjectByType<RouteManager>();
+            while (!rm.Ready) Player.Frame();
+            NpcRiders.SetRideMode(RideBots.Group, 4, 75.0, 0f);
+            for (int i = 0; i < 50; i++) Player.Frame(0.5f);
+            Assert.Equal(0, NpcRiders.DevChanges);
+            Assert.Equal(4, rm.npcs.FillShared(out var snap));
+            Assert.Equal(new[] { 2f, 2f, 4f, 4f }, new[] { snap[0].d, snap[1].d, snap[2].d, snap[3].d }.OrderBy(d => d));
+            Assert.Equal(-0.6f, RiderController.PacelineOffset);
+            for (int i = 0; i < 12; i++) Player.Frame(0.5f);
+            Assert.Equal(1, NpcRiders.DevChanges);
+            Assert.InRange(NpcRiders.DevFrontCross, 2f, 4f);
+            for (int i = 0; i < 12; i++) Player.Frame(0.5f);
+            Assert.True(float.IsNaN(NpcRiders.DevFrontCross));
+            NpcRiders.DevBeltRequest = 0.35;
+            Player.Frame(0.5f);
+            Assert.Equal(2, NpcRiders.DevChanges);
         }
     }
 }
