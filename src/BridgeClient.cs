@@ -150,7 +150,7 @@ namespace GarvoRia
 
         public void SendSimMode(bool on) { Send("{\"type\":\"sim\",\"on\":" + (on ? "true" : "false") + "}"); }
 
-        /// <summary>Starts the ride on the route with the options that reach the bridge (start, course length, difficulty, CdA, ERG, gears).</summary>
+        /// <summary>Options of the rides the bridge starts next: route, course length, start, difficulty, CdA, ERG, gears.</summary>
         public void SendRideOpts(RideOptsState o, string routeId, float courseM, float startM)
         {
             var inv = CultureInfo.InvariantCulture;

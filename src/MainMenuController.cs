@@ -43,7 +43,7 @@ namespace GarvoRia
                 ("JAZDA SWOBODNA", UiFreeRide), ("TRASY", () => { ZamknijPanele(); routeBrowser.SetActive(true); }),
                 ("TRENINGI", UiToggleWorkouts), ("PROFIL", UiToggleProfile), ("CZUJNIKI", () => Przelacz(sensorsPanel)),
                 ("OPCJE", UiToggleOptions), ("KONTO", () => Przelacz(accountPanel)), ("DYSCYPLINA", () => DyscyplinaStart.Pokaz(this, false)),
-                ("WYJŚCIE", () => Application.Quit(0)),
+                ("OPCJE JAZDY", () => RideOptionsScreen.Open(this)), ("WYJŚCIE", () => Application.Quit(0)),
             };
             for (int i = 0; i < pozycje.Length; i++)
                 Przycisk((RectTransform)menuRoot.transform, "Btn" + i, pozycje[i].Item1, pozycje[i].Item2, 120f, 200f + i * 84f, 460f);
@@ -241,6 +241,17 @@ namespace GarvoRia
             Button b = EventUi.Button(rodzic, nazwa, napis, EventUi.BtnStyle.Ghost, akcja, out _, 22f, 12f);
             EventUi.TopLeft((RectTransform)b.transform, x, y, w, 68f);
             return b;
+        }
+
+        /// <summary>
+        /// JEDŹ z ekranu opcji: menu znika, HUD jazdy, a RideStart wczytuje trasę i startuje jazdę z opcjami
+        /// (punkt startu, boty, duszek, kilka tras; trudność, CdA i ERG dla mostka). Uzbrojony trening albo
+        /// test FTP jedzie w tej jeździe.
+        /// </summary>
+        public void RideOptionsGo(RideOptsState o)
+        {
+            UiFreeRide();
+            StartCoroutine(RideStart.Jedz(RideOpts.Clamp(o, RideOptions.Cfg), FindFirstObjectByType<RouteManager>(), bridge));
         }
     }
 }

@@ -48,7 +48,11 @@ namespace GarvoRia
             float dl = rm.CurrentPath.TotalLength;
             float start = o.StartMode == RideStartMode.Od_nowa ? 0f : Mathf.Clamp(o.StartM, 0f, dl);
             if (rm.rider != null) rm.rider.TeleportTo(start);
-            if (bridge != null) bridge.SendRideOpts(o, rm.SelectedId, dl, start);
+            if (bridge != null)
+            {
+                bridge.SendRideOpts(o, rm.SelectedId, dl, start);
+                bridge.SendRideStart();
+            }
             float kg = PlayerPrefs.GetFloat("liga.weightKg", 75f);
             RideBots boty = o.EffectiveBots;
             NpcRiders.SetRideMode(boty, o.GroupN, kg, start);
