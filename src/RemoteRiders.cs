@@ -130,7 +130,7 @@ namespace GarvoRia
             return Uri.TryCreate(url, UriKind.Absolute, out Uri u) && u.Scheme == Uri.UriSchemeHttps && Array.IndexOf(Zaufane, u.Host) >= 0;
         }
 
-        /// <summary>Najbliższych maxRiders dostaje postać; reszta i zapomniani ją tracą.</summary>
+        /// <summary>Najbliższych maxRiders dostaje postać (w jeździe solo nikt); reszta i zapomniani ją tracą.</summary>
         private void Wybierz()
         {
             float ja = rider != null ? rider.VisualDistance : 0f;
@@ -151,7 +151,7 @@ namespace GarvoRia
             for (int i = 0; i < lista.Count; i++)
             {
                 Zdalny z = lista[i];
-                if (i >= maxRiders)
+                if (i >= maxRiders || RideOptions.Active.Solo)
                 {
                     if (z.postac != null) Destroy(z.postac);
                     z.postac = null;

@@ -106,12 +106,19 @@ namespace GarvoRia.Tests
                 Assert.Null(Stroj(c).mainTexture);
                 Assert.NotEqual(Color.white, c.transform.Find("Postac/Male_Head").GetComponent<SkinnedMeshRenderer>().sharedMaterial.color);
 
+                // A solo ride shows nobody.
+                RideOptions.Active.Solo = true;
+                mostek.InjectLocal("{\"type\":\"world\",\"riders\":[{\"id\":3,\"name\":\"C\",\"d\":20}]}");
+                Player.Frame();
+                Assert.Null(GameObject.Find("RemoteRider_3"));
+
                 Player.Frames(2, 6f);
                 Assert.Null(GameObject.Find("RemoteRider_1"));
             }
             finally
             {
                 Environment.SetEnvironmentVariable("STANDIN_HOSTS", null);
+                RideOptions.Active.Solo = false;
             }
         }
 
