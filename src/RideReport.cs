@@ -36,7 +36,7 @@ namespace GarvoRia
         /// <summary>The report on screen, or null.</summary>
         public static RideReport Current { get; private set; }
 
-        public bool IsShown => panel != null && panel.activeSelf;
+        public bool IsShown => panel != null && panel.activeInHierarchy;
 
         /// <summary>The report is of a run.</summary>
         public bool Bieg { get; private set; }
