@@ -5,10 +5,13 @@ namespace GarvoRia
     /// <summary>Położenie paneli odcinków na ekranie.</summary>
     public static class SegUi
     {
-        /// <summary>W trakcie zawodów zegar startera zajmuje pas pod górnym paskiem: panele schodzą niżej.</summary>
+        /// <summary>
+        /// W trakcie zawodów zegar startera zajmuje pas pod górnym paskiem, a w treningu panel treningu
+        /// z napisem BEZ ERG (WorkoutHud, do 364 od góry): panele schodzą niżej.
+        /// </summary>
         public static float Shift()
         {
-            return EventRaceHud.CzasOdStrzaluMs >= 0 ? 96f : 0f;
+            return (EventRaceHud.CzasOdStrzaluMs >= 0 ? 96f : 0f) + (WorkoutRun.Active ? 136f : 0f);
         }
 
         /// <summary>Prostokąt rt w jednostkach płótna, początek w lewym górnym rogu, y w dół.</summary>
