@@ -16,7 +16,8 @@ namespace GarvoRia.Tests
         public GarageTests()
         {
             Player.Reset();
-            foreach (string k in new[] { "liga.garage.kaskKsztalt", RiderFit.Klucz, "liga.garage.czapka", MinimapHud.Klucz }) PlayerPrefs.DeleteKey(k);
+            // Choices saved by other tests (also the signed-in name the minimap gives the rider's dot) are cleared.
+            foreach (string k in new[] { "liga.garage.kaskKsztalt", RiderFit.Klucz, "liga.garage.czapka", MinimapHud.Klucz, "liga.playerName" }) PlayerPrefs.DeleteKey(k);
             ScenaBazowa.Zbuduj();
             Player.Frame();
             rider = Object.FindAnyObjectByType<RiderController>().transform;
