@@ -33,6 +33,8 @@ namespace GarvoRia
         public event Action<BridgeMsg> OnTelemetry;
         /// <summary>The ride was saved to the League account.</summary>
         public event Action<BridgeMsg> OnWpResult;
+        /// <summary>Devices found by a Bluetooth scan (btlist).</summary>
+        public event Action<BridgeMsg> OnBtList;
         /// <summary>The ride ended (completed) or was aborted: its result.</summary>
         public event Action<BridgeMsg> OnResult;
         /// <summary>Every outgoing JSON, also while disconnected.</summary>
@@ -143,6 +145,7 @@ namespace GarvoRia
                 case "wpResult": OnWpResult?.Invoke(m); break;
                 case "world":
                 case "worldmsg": OnWorld?.Invoke(m); break;
+                case "btlist": OnBtList?.Invoke(m); break;
                 case "result": OnResult?.Invoke(m); break;
                 case "wpstats": RideLog.ApplyServer(m); break;
                 case "wpProfile": Debug.Log("[bridge] profil Ligi: HTTP " + m.code); break;
@@ -158,16 +161,21 @@ namespace GarvoRia
 
         public void SendSimMode(bool on) { Send("{\"type\":\"sim\",\"on\":" + (on ? "true" : "false") + "}"); }
 
-        /// <summary>Starts the ride on the route with the options that reach the bridge (start, course length, difficulty, CdA, ERG, gears).</summary>
+        /// <summary>Options of the rides the bridge starts next: route, course length, start, difficulty, CdA, ERG, gears.</summary>
         public void SendRideOpts(RideOptsState o, string routeId, float courseM, float startM)
         {
             var inv = CultureInfo.InvariantCulture;
             Send("{\"type\":\"rideOpts\",\"route\":" + Tekst(routeId) + ",\"courseM\":" + courseM.ToString("0.#", inv) + ",\"startM\":" + startM.ToString("0.#", inv)
                 + ",\"diffPct\":" + o.DiffPct + ",\"cda\":" + o.Cda.ToString("0.###", inv) + ",\"erg\":" + (o.Erg ? "true" : "false") + ",\"gearFast\":" + o.GearFast + "}");
         }
+        /// <summary>Bluetooth on the bridge: "scan" (trainers), "all" (every device), "connect" (id), "cancel"; scans answer with btlist.</summary>
+        public void SendBt(string action, string id) { Send("{\"type\":\"bt\",\"action\":" + Tekst(action) + ",\"id\":" + Tekst(id) + "}"); }
 
         /// <summary>Ends the ride; the bridge answers with a result.</summary>
         public void SendAbort() { Send("{\"type\":\"abort\"}"); }
+
+        /// <summary>Starts a new ride on the bridge, its clock from zero (a workout's ride).</summary>
+        public void SendRideStart() { Send("{\"type\":\"start\"}"); }
 
         /// <summary>ERG target: watts for the trainer, or pace s/km for the treadmill on a run.</summary>
         public void SendErg(float target, bool run)

@@ -58,6 +58,16 @@ namespace GarvoRia
         public string trainerErg;
         public string trainerKind;
 
+        // btlist: urządzenia znalezione przez skan Bluetooth mostka
+        public BtDevice[] devices;
+
+        [Serializable]
+        public class BtDevice
+        {
+            public string deviceId;
+            public string deviceName;
+        }
+
         // wpApi (odpowiedź)
         public int id;
         public int code;
@@ -76,14 +86,16 @@ namespace GarvoRia
             public string name, sport;
             public float d, v, power, wkg, cadence;
         }
-        // wpResult (jazda zapisana na koncie Ligi)
-        public bool ok;
-        /// <summary>Odcinki jazdy policzone przez Ligę: JSON SegRideResp.</summary>
-        public string segJson;
+
         // ergState
         /// <summary>ERG holds the target; watts = the target it holds.</summary>
         public bool on;
         public float watts;
+
+        // wpResult (jazda zapisana na koncie Ligi)
+        public bool ok;
+        /// <summary>Odcinki jazdy policzone przez Ligę: JSON SegRideResp.</summary>
+        public string segJson;
 
         /// <summary>Distance ridden in metres (JSON key rd), unlike <see cref="d"/>, the route position.</summary>
         public float RideD => rd;

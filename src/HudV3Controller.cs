@@ -5,7 +5,7 @@ namespace GarvoRia
 {
     /// <summary>
     /// HUD jazdy na HudCanvas: nakładka oczekiwania (do pierwszej telemetrii mostka), nakładka pauzy
-    /// (gdy mostek zgłasza pauzę), nazwa trybu kamery przez chwilę po jego zmianie oraz format tempa.
+    /// (gdy mostek zgłasza pauzę), menu pauzy, nazwa trybu kamery przez chwilę po jego zmianie oraz format tempa.
     /// </summary>
     public class HudV3Controller : MonoBehaviour
     {
@@ -17,6 +17,8 @@ namespace GarvoRia
         /// <summary>Jak długo nazwa trybu kamery zostaje na ekranie [s].</summary>
         public float cameraModeSeconds = 2f;
         private float cameraModeUntil;
+        /// <summary>Menu pauzy (Escape albo przycisk MENU).</summary>
+        public GameObject menuPanel;
 
         void OnEnable()
         {
@@ -47,6 +49,20 @@ namespace GarvoRia
         {
             if (waitingOverlay != null) waitingOverlay.SetActive(false);
             if (pauseOverlay != null) pauseOverlay.SetActive(m.paused);
+        }
+
+        /// <summary>Otwiera albo zamyka menu pauzy.</summary>
+        public void UiToggleMenu()
+        {
+            menuPanel.SetActive(!menuPanel.activeSelf);
+        }
+
+        /// <summary>Opcje grafiki z menu pauzy: menu pauzy się chowa, otwiera się panel opcji menu głównego.</summary>
+        public void UiGraphicsOptions()
+        {
+            menuPanel.SetActive(false);
+            MainMenuController menu = FindFirstObjectByType<MainMenuController>(FindObjectsInactive.Include);
+            if (!menu.optionsPanel.activeSelf) menu.UiToggleOptions();
         }
 
         /// <summary>Pace per km as "m:ss" (3 m/s gives "5:33"); "--:--" when there is no speed.</summary>

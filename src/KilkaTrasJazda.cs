@@ -52,7 +52,11 @@ namespace GarvoRia
             rm.Select(rm.IndexOf(Trasy[Idx]));
             while (!rm.Ready) yield return null;
             if (rm.rider != null) rm.rider.TeleportTo(0f);
-            if (most != null) most.SendRideOpts(opcje, rm.SelectedId, rm.CurrentPath.TotalLength, 0f);
+            if (most != null)
+            {
+                most.SendRideOpts(opcje, rm.SelectedId, rm.CurrentPath.TotalLength, 0f);
+                most.SendRideStart();
+            }
             // Grupa jedzie dalej na każdej trasie; duszek był tylko na pierwszej.
             if (NpcRiders.RideMode == RideBots.Ghost) NpcRiders.SetRideMode(RideBots.None, 0, 75.0, 0f);
             else NpcRiders.SetRideMode(NpcRiders.RideMode, opcje.GroupN, PlayerPrefs.GetFloat("liga.weightKg", 75f), 0f);
