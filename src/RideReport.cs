@@ -60,14 +60,15 @@ namespace GarvoRia
             bridge.OnWpResult -= Zapisano;
         }
 
-        /// <summary>Jedna próbka na sekundę zegara jazdy; zegar cofnięty o więcej niż sekundę to nowa jazda.</summary>
+        /// <summary>Jedna próbka na sekundę zegara jazdy; zegar cofnięty o więcej niż sekundę to nowa jazda (albo następna trasa).</summary>
         void Telemetria(BridgeMsg m)
         {
             if (zapis.Count == 0 || m.t + 1f < ostatniT)
             {
                 zapis.Clear();
                 zapStart = DateTime.UtcNow.AddSeconds(-m.t);
-                wynikow = 0;
+                // Następna trasa jazdy na kilku trasach zaczyna zegar od nowa, a jej wynik dolicza się do poprzednich.
+                if (KilkaTrasJazda.Idx == 0) wynikow = 0;
             }
             ostatniT = m.t;
             zapBieg = DyscyplinaGry.TrybBiegu(m.sport);

@@ -198,7 +198,7 @@ namespace GarvoRia
 
             rider.gameObject.AddComponent<TelemetryReplay>().enabled = false;
             rider.gameObject.AddComponent<PlayCadEffect>();
-            ControllerRouter router = hud.AddComponent<ControllerRouter>();
+            ControllerRouter router = rider.gameObject.AddComponent<ControllerRouter>();
             router.rider = rider;
             router.widok = Napis(hud, "PokazDebug", 240f);
 

@@ -21,6 +21,7 @@ namespace GarvoRia.Tests
         {
             this.serwery = serwery;
             Player.Reset();
+            KilkaTrasJazda.Stop();
             ScenaBazowa.Zbuduj();
             raport = Object.FindFirstObjectByType<RideReport>(FindObjectsInactive.Include);
             mostek = Object.FindAnyObjectByType<BridgeClient>();
