@@ -163,7 +163,7 @@ namespace GarvoRia
 
         /// <summary>
         /// Inni zawodnicy (RemoteRiders i ich lista na HUD), fotoradary i mgła na RouteManagerze, pokaz
-        /// (replay wyłączony do otwarcia, efekt kadencji na zawodniku, widok na HUD) i panel DEV z -garvoria-dev.
+        /// (replay wyłączony do otwarcia, efekt kadencji i router pokazu na zawodniku, widok na HUD) i panel DEV z -garvoria-dev.
         /// </summary>
         public static void Zawodnicy(RouteManager trasy, GameObject hud, BridgeClient mostek)
         {
@@ -198,7 +198,7 @@ namespace GarvoRia
 
             rider.gameObject.AddComponent<TelemetryReplay>().enabled = false;
             rider.gameObject.AddComponent<PlayCadEffect>();
-            ControllerRouter router = hud.AddComponent<ControllerRouter>();
+            ControllerRouter router = rider.gameObject.AddComponent<ControllerRouter>();
             router.rider = rider;
             router.widok = Napis(hud, "PokazDebug", 240f);
 

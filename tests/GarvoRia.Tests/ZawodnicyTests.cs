@@ -21,12 +21,15 @@ namespace GarvoRia.Tests
         readonly BridgeClient mostek;
         readonly RouteManager rm;
         readonly Transform hud;
+        /// <summary>The show's router as the scene builds it, before any ride (the reel mode opens the show from the start).</summary>
+        readonly ControllerRouter router;
 
         public ZawodnicyTests(Serwery serwery)
         {
             this.serwery = serwery;
             Player.Reset();
             ScenaBazowa.Zbuduj();
+            router = ControllerRouter.Instance;
             mostek = Object.FindAnyObjectByType<BridgeClient>();
             mostek.url = serwery.BridgeUrl;
             rm = Object.FindAnyObjectByType<RouteManager>();
@@ -172,7 +175,7 @@ namespace GarvoRia.Tests
         {
             File.Delete(mostek.showReplayPath);
             TelemetryReplay.ShowUrl = "file://" + mostek.showReplayPath;
-            ControllerRouter.Instance.OpenShowDebug();
+            router.OpenShowDebug();
             Assert.True(NookJobsAux.ReelRideActive());
             float kol = 0f;
             for (float t = 0f; !ReelTimeline.Finished(t); t += 0.05f)
