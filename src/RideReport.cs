@@ -44,7 +44,9 @@ namespace GarvoRia
         /// <summary>Rekordy FIT zapisywanej jazdy, jeden na sekundę.</summary>
         readonly List<float[]> zapis = new List<float[]>();
         DateTime zapStart, start;
-        float ostatniT;
+        float ostatniT, odT, odD;
+        /// <summary>Trasa jazdy na kilku trasach właśnie się skończyła; jazda trwa na następnej.</summary>
+        bool nastepnaTrasa;
         bool zapBieg;
         int wynikow;
         BridgeMsg wynik;
@@ -60,25 +62,35 @@ namespace GarvoRia
             bridge.OnWpResult -= Zapisano;
         }
 
-        /// <summary>Jedna próbka na sekundę zegara jazdy; zegar cofnięty o więcej niż sekundę to nowa jazda.</summary>
+        /// <summary>
+        /// Jedna próbka na sekundę zegara jazdy; zegar cofnięty o więcej niż sekundę to nowa jazda, chyba że
+        /// to następna trasa jazdy na kilku trasach (KilkaTrasJazda): wtedy jej zegar i dystans liczą się dalej.
+        /// </summary>
         void Telemetria(BridgeMsg m)
         {
-            if (zapis.Count == 0 || m.t + 1f < ostatniT)
+            if (nastepnaTrasa && m.t + odT + 1f < ostatniT) { odT = ostatniT; odD = zapis[zapis.Count - 1][1]; }
+            nastepnaTrasa = m.finished && KilkaTrasJazda.Trasy.Length > 1;
+            float t = m.t + odT;
+            if (zapis.Count == 0 || t + 1f < ostatniT)
             {
                 zapis.Clear();
                 zapStart = DateTime.UtcNow.AddSeconds(-m.t);
                 wynikow = 0;
+                t = m.t;
+                odT = odD = 0f;
             }
-            ostatniT = m.t;
+            ostatniT = t;
             zapBieg = DyscyplinaGry.TrybBiegu(m.sport);
-            float s = Mathf.Floor(m.t);
-            if (zapis.Count == 0 || s > zapis[zapis.Count - 1][0]) zapis.Add(new[] { s, m.rd, m.v, m.hr, m.cadence, Mathf.Max(0f, m.power) });
+            float s = Mathf.Floor(t);
+            if (zapis.Count == 0 || s > zapis[zapis.Count - 1][0]) zapis.Add(new[] { s, m.rd + odD, m.v, m.hr, m.cadence, Mathf.Max(0f, m.power) });
         }
 
-        /// <summary>Wynik mostka: raport z zapisanej telemetrii i liczb wyniku.</summary>
+        /// <summary>Wynik mostka: raport z zapisanej telemetrii i liczb wyniku; koniec trasy jazdy na kilku trasach tylko się liczy.</summary>
         void Wynik(BridgeMsg m)
         {
             wynikow++;
+            if (nastepnaTrasa && m.completed) return;
+            nastepnaTrasa = false;
             wynik = m;
             fit = zapis.ToArray();
             start = zapStart;
@@ -139,11 +151,11 @@ namespace GarvoRia
 
         /// <summary>
         /// Liczby przejazdu {czas s, dystans m, śr. i maks. moc, śr. i maks. tętno, śr. kadencja, W/kg}:
-        /// z wyniku mostka, gdy jest, inaczej z serii i rekordów (tętno z odczytów &gt; 0).
+        /// z wyniku mostka, gdy jest jeden, inaczej z serii i rekordów (tętno z odczytów &gt; 0).
         /// </summary>
         float[] Liczby()
         {
-            if (wynik != null) return new[] { wynik.timeSec, wynik.distanceM, wynik.avgW, wynik.maxW, wynik.avgHr, wynik.maxHr, wynik.avgCadence, wynik.wkg };
+            if (wynik != null && wynikow < 2) return new[] { wynik.timeSec, wynik.distanceM, wynik.avgW, wynik.maxW, wynik.avgHr, wynik.maxHr, wynik.avgCadence, wynik.wkg };
             IReadOnlyList<float[]> r = Rekordy();
             float[] hr = r.Select(x => x[3]).Where(h => h > 0f).DefaultIfEmpty().ToArray();
             return new[] { r.Count > 0 ? r[r.Count - 1][0] : 0f, r.Count > 0 ? r[r.Count - 1][1] : 0f, moc.DefaultIfEmpty().Average(), moc.DefaultIfEmpty().Max(),

@@ -236,6 +236,12 @@ namespace GarvoRia.Tests
             Assert.True(Serwery.Czekaj(() => KilkaTrasJazda.Idx == 1 && !KilkaTrasJazda.Przejscie && rm.SelectedId == "malbork" && rm.Ready, 30f));
             Assert.Equal(1, wyniki);
             Assert.True(rm.rider.VisualDistance < 200f);
+            // One ride over both routes: no report at the first route's end, one report of 2 routes after the abort.
+            RideReport raport = Object.FindAnyObjectByType<RideReport>();
+            Assert.False(raport.IsShown);
+            mostek.SendAbort();
+            Assert.True(Serwery.Czekaj(() => wyniki == 2));
+            Assert.Equal("2 TRASY", raport.statusChip.text);
         }
     }
 }
