@@ -21,7 +21,6 @@ namespace GarvoRia.Tests
         {
             this.serwery = serwery;
             Player.Reset();
-            KilkaTrasJazda.Stop();
             ScenaBazowa.Zbuduj();
             raport = Object.FindFirstObjectByType<RideReport>(FindObjectsInactive.Include);
             mostek = Object.FindAnyObjectByType<BridgeClient>();
