@@ -103,7 +103,7 @@ namespace GarvoRia.Tests
         [InlineData("-garvoria-kilkatest", "kilkatest-trasa2.png kilkatest-raport.png")]
         public void Bridge_checks_ride_the_simulated_trainer_to_a_result(string flaga, string pliki)
         {
-            using Serwery szybki = Serwery.Z("--speed", "8");
+            using Serwery szybki = Serwery.Z("--speed", "4");
             var (code, log, dane) = Tryb(szybki, "", flaga);
             Assert.Equal(0, code);
             Assert.Contains("→ OK", log);
