@@ -5,6 +5,8 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
+using static GarvoRia.Tests.Klikanie;
+
 namespace GarvoRia.Tests
 {
     /// <summary>The menu, the sign-in gate, FREE RIDE, Escape, options and the Bluetooth list, on the base scene with both stand-ins.</summary>
@@ -25,14 +27,6 @@ namespace GarvoRia.Tests
             Assert.True(Serwery.Czekaj(() => mostek.Connected));
         }
 
-        static void Klik(string nazwa)
-        {
-            Assert.True(StandInInput.CentreOf(nazwa, out Vector2 p), nazwa + " is not visible");
-            StandInInput.Click(p);
-            Player.Frame();
-            Player.Frame();
-        }
-
         static void Escape()
         {
             StandInInput.PressKey("esc");
@@ -42,18 +36,11 @@ namespace GarvoRia.Tests
 
         static string Tekst(string nazwa) => GameObject.Find(nazwa).GetComponent<TMP_Text>().text;
 
-        void Zaloguj(string email, string haslo)
-        {
-            GameObject.Find("Email").GetComponent<TMP_InputField>().text = email;
-            GameObject.Find("Haslo").GetComponent<TMP_InputField>().text = haslo;
-            Klik("Zaloguj");
-        }
-
         [Fact]
         public void Signing_in_through_the_league_opens_the_menu()
         {
             Assert.True(bramka.loginRoot.activeInHierarchy);
-            Zaloguj("rider@league.example", "garvoria");
+            Zaloguj();
             Assert.True(Serwery.Czekaj(() => !bramka.loginRoot.activeSelf));
             Assert.True(menu.menuRoot.activeInHierarchy);
             Assert.Equal("Jan Testowy", PlayerPrefs.GetString("liga.playerName"));

@@ -7,6 +7,8 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
+using static GarvoRia.Tests.Klikanie;
+
 namespace GarvoRia.Tests
 {
     public class OdcinkiTests : IClassFixture<Serwery>
@@ -186,13 +188,6 @@ namespace GarvoRia.Tests
                 : string.Join("|", Array.ConvertAll(r.GetComponentsInChildren<TMP_Text>(), x => x.GetParsedText()));
         }
 
-        void Kliknij(string nazwa)
-        {
-            Assert.True(StandInInput.CentreOf(nazwa, out Vector2 p), nazwa);
-            StandInInput.Click(p);
-            Player.Frames(2);
-        }
-
         [Fact]
         public void Sim_ride_START_click_then_the_card_under_the_report_has_the_League_rank_and_RANKINGI_opens_the_boards()
         {
@@ -206,7 +201,7 @@ namespace GarvoRia.Tests
             mostek.SendSimMode(true);
             Assert.True(Serwery.Czekaj(() => live.Next.on));
             Player.Frames(3);
-            Kliknij("Start");
+            Klik("Start");
             Assert.True(live.Next.armed || live.Current.on);
             Assert.True(Serwery.Czekaj(() => Teksty("OdcinkiRaportCanvas/Karta").Contains(" / "), 60f));
             string karta = Teksty("OdcinkiRaportCanvas/Karta");
@@ -216,11 +211,11 @@ namespace GarvoRia.Tests
             Assert.Matches(@"\|[2-9]\. / [4-9]\|", karta);
             Assert.Contains("Miejsca i rekordy z konta Ligi", karta);
 
-            Kliknij("Rankingi");
+            Klik("Rankingi");
             Assert.True(SegmentsScreen.AnyOpen);
             Assert.True(Serwery.Czekaj(() => Teksty("OdcinkiCanvas/Karta").Contains("TY · J. TESTOWY")));
             Assert.Contains("Podjazd na Wulkan", Teksty("OdcinkiCanvas/Karta"));
-            Kliknij("Zamknij");
+            Klik("Zamknij");
             Assert.False(SegmentsScreen.AnyOpen);
         }
 

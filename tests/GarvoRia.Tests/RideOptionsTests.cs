@@ -9,6 +9,8 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
+using static GarvoRia.Tests.Klikanie;
+
 namespace GarvoRia.Tests
 {
     public class RideOptionsTests : IClassFixture<RideOptionsTests.Liga>
@@ -65,9 +67,7 @@ namespace GarvoRia.Tests
             mostek = Object.FindAnyObjectByType<BridgeClient>();
             mostek.url = liga.Serwery.BridgeUrl;
             Assert.True(Serwery.Czekaj(() => mostek.Connected && mostek.Devices != null && Object.FindAnyObjectByType<RouteManager>().Ready));
-            GameObject.Find("Email").GetComponent<TMP_InputField>().text = "rider@league.example";
-            GameObject.Find("Haslo").GetComponent<TMP_InputField>().text = "garvoria";
-            Kliknij("Zaloguj");
+            Zaloguj();
             Assert.True(Serwery.Czekaj(() => menu.menuRoot.activeInHierarchy && !Object.FindAnyObjectByType<LoginGate>().loginRoot.activeSelf));
         }
 
@@ -77,12 +77,7 @@ namespace GarvoRia.Tests
 
         const string OpcjeJazdy = "Btn8";
 
-        static void Kliknij(string nazwa)
-        {
-            Assert.True(StandInInput.CentreOf(nazwa, out Vector2 p), nazwa + " is not visible");
-            StandInInput.Click(p);
-            Player.Frames(3);
-        }
+        static void Kliknij(string nazwa) => Klik(nazwa, 3);
 
         [Fact]
         public void Opcje_z_menu_jazda_z_grupa_i_zapamietane_na_nastepny_raz()

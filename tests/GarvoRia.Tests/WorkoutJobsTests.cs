@@ -6,6 +6,8 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
+using static GarvoRia.Tests.Klikanie;
+
 namespace GarvoRia.Tests
 {
     public class WorkoutJobsTests : System.IDisposable
@@ -30,9 +32,7 @@ namespace GarvoRia.Tests
             mostek = Object.FindFirstObjectByType<BridgeClient>(FindObjectsInactive.Include);
             mostek.url = s.BridgeUrl;
             Assert.True(Serwery.Czekaj(() => mostek.Connected));
-            GameObject.Find("Email").GetComponent<TMP_InputField>().text = "rider@league.example";
-            GameObject.Find("Haslo").GetComponent<TMP_InputField>().text = "garvoria";
-            Klik("Zaloguj");
+            Zaloguj();
             LoginGate bramka = Object.FindFirstObjectByType<LoginGate>();
             Assert.True(Serwery.Czekaj(() => !bramka.loginRoot.activeSelf));
             Klik("Btn2");
@@ -42,12 +42,6 @@ namespace GarvoRia.Tests
         {
             Assert.True(StandInInput.CentreOf(nazwa, out Vector2 p), nazwa);
             return p;
-        }
-
-        static void Klik(string nazwa)
-        {
-            StandInInput.Click(Srodek(nazwa));
-            Player.Frames(2);
         }
 
         static void Ciagnij(Vector2 z, Vector2 na)
