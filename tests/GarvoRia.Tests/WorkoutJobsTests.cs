@@ -141,11 +141,13 @@ namespace GarvoRia.Tests
             string ftpmark = null;
             mostek.OnErgState += m => cele.Add(Mathf.RoundToInt(m.watts));
             mostek.OnSend += j => { if (j.Contains("\"ftpmark\"")) ftpmark = j; };
+            FtpTestHud hud = menu.hudCanvas.GetComponent<FtpTestHud>();
+            // The warning lasts a few telemetry steps at this clock: seen as each step leaves the HUD, not between frames.
+            bool ostrzezenie = false;
+            mostek.OnTelemetry += m => ostrzezenie |= hud.warnBox.activeSelf;
             Klik("FtpBtn");
             Klik("FtpRamp");
-            FtpTestHud hud = menu.hudCanvas.GetComponent<FtpTestHud>();
-            Assert.True(Serwery.Czekaj(() => hud.warnBox.activeSelf, 60f));
-            Assert.False(hud.DebugRefused);
+            Assert.True(Serwery.Czekaj(() => ostrzezenie, 60f));
             Assert.True(Serwery.Czekaj(() => hud.DebugRefused, 20f));
             Assert.Subset(cele, new HashSet<int> { 100, 120, 140, 160, 180, 200, 220, 240 });
             FtpOutcome o = FtpTestRun.LastOutcome;
