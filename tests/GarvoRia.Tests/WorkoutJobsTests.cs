@@ -143,11 +143,12 @@ namespace GarvoRia.Tests
             mostek.OnSend += j => { if (j.Contains("\"ftpmark\"")) ftpmark = j; };
             FtpTestHud hud = menu.hudCanvas.GetComponent<FtpTestHud>();
             // The warning lasts a few telemetry steps at this clock: seen as each step leaves the HUD, not between frames.
-            bool ostrzezenie = false;
-            mostek.OnTelemetry += m => ostrzezenie |= hud.warnBox.activeSelf;
+            bool? odmowaPrzyOstrzezeniu = null;
+            mostek.OnTelemetry += m => { if (hud.warnBox.activeSelf) odmowaPrzyOstrzezeniu ??= hud.DebugRefused; };
             Klik("FtpBtn");
             Klik("FtpRamp");
-            Assert.True(Serwery.Czekaj(() => ostrzezenie, 60f));
+            Assert.True(Serwery.Czekaj(() => odmowaPrzyOstrzezeniu != null, 60f));
+            Assert.False(odmowaPrzyOstrzezeniu.Value);
             Assert.True(Serwery.Czekaj(() => hud.DebugRefused, 20f));
             Assert.Subset(cele, new HashSet<int> { 100, 120, 140, 160, 180, 200, 220, 240 });
             FtpOutcome o = FtpTestRun.LastOutcome;
