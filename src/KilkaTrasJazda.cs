@@ -26,17 +26,25 @@ namespace GarvoRia
             Trasy = o.Trasy;
             rm = routes;
             most = bridge;
-            if (most != null) most.OnTelemetry += Telemetria;
+            if (most == null) return;
+            most.OnTelemetry += Telemetria;
+            most.OnResult += Wynik;
         }
 
         /// <summary>Kończy prowadzenie kolejności tras.</summary>
         public static void Stop()
         {
-            if (most != null) most.OnTelemetry -= Telemetria;
+            if (most != null) { most.OnTelemetry -= Telemetria; most.OnResult -= Wynik; }
             most = null;
             Trasy = new string[0];
             Idx = 0;
             Przejscie = false;
+        }
+
+        /// <summary>Wynik bez końca trasy (przerwana jazda) kończy jazdę na kilku trasach.</summary>
+        static void Wynik(BridgeMsg m)
+        {
+            if (!m.completed) Stop();
         }
 
         static void Telemetria(BridgeMsg m)

@@ -237,6 +237,7 @@ namespace GarvoRia.Tests
             mostek.SendAbort();
             Assert.True(Serwery.Czekaj(() => wyniki == 2));
             Assert.Equal("2 TRASY", raport.statusChip.text);
+            Assert.Empty(KilkaTrasJazda.Trasy);
         }
     }
 }
