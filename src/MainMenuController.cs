@@ -32,7 +32,7 @@ namespace GarvoRia
 
         float fpsCzas;
         int fpsKlatki;
-        TMP_Text btStatus, opcjeOpis;
+        TMP_Text btStatus, opcjeOpis, statystyki;
 
         void Start()
         {
@@ -62,11 +62,29 @@ namespace GarvoRia
                 int k = i;
                 Przycisk(Karta(optionsPanel), "Jakosc" + i, QualitySettings.names[i].ToUpperInvariant(), () => { ApplyQualityChip(k); Odswiez(); }, 48f + i * 340f, 320f, 320f);
             }
+            statystyki = EventUi.Text((RectTransform)menuRoot.transform, "Statystyki", "", 22f, HudSkin.Text2, UiRuntimeFonts.Body);
+            EventUi.TopLeft(statystyki.rectTransform, 700f, 200f, 1000f, 700f);
+            RideLog.Changed += Statystyki;
+            DyscyplinaGry.Changed += Statystyki;
+            Statystyki();
         }
 
         void OnDestroy()
         {
             bridge.OnBtList -= ListaBt;
+            RideLog.Changed -= Statystyki;
+            DyscyplinaGry.Changed -= Statystyki;
+        }
+
+        /// <summary>Statystyki konta z RideLog dla bieżącej dyscypliny: XP, dystans tygodnia i ostatnie przejazdy; bez logowania pusto.</summary>
+        void Statystyki()
+        {
+            if (!RideLog.Loaded) return;
+            string t = "XP " + RideLog.Xp + " · TEN TYDZIEŃ " + RouteEntry.Km(RideLog.WeekDistM / 1000f) + " KM";
+            foreach (RideLog.Jazda j in RideLog.Recent())
+                t += "\n" + j.name + " · " + RouteEntry.Km(j.km) + " KM · " + WorkoutMath.FmtClock(j.sec) + " · "
+                     + (DyscyplinaGry.Bieganie ? WorkoutMath.FmtPace(j.pace) + " /KM" : Mathf.RoundToInt(j.avgW) + " W");
+            statystyki.text = t;
         }
 
         void Update()

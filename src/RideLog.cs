@@ -20,10 +20,17 @@ namespace GarvoRia
 
         static BridgeMsg stats;
 
+        /// <summary>Raised when the account stats arrive (wpstats).</summary>
+        public static event Action Changed;
+
+        /// <summary>Stats have come from the League (after sign-in); without them there is nothing to show.</summary>
+        public static bool Loaded => stats != null;
+
         /// <summary>Takes the account stats the League sent (the wpstats message).</summary>
         public static void ApplyServer(BridgeMsg wpstats)
         {
             if (wpstats != null) stats = wpstats;
+            Changed?.Invoke();
         }
 
         /// <summary>Recent rides of the current discipline, newest first as the server lists them.</summary>

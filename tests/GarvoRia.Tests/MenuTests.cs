@@ -47,6 +47,23 @@ namespace GarvoRia.Tests
         }
 
         [Fact]
+        public void After_sign_in_and_a_ride_the_menu_lists_the_ride_in_the_account_stats()
+        {
+            DyscyplinaGry.UstawTymczasowo(Dyscyplina.Rower);   // an earlier test may leave running on
+            Zaloguj();
+            Assert.True(Serwery.Czekaj(() => !bramka.loginRoot.activeSelf && Tekst("Statystyki") == "XP 1250 · TEN TYDZIEŃ 0,0 KM"));
+            float d = 0f;
+            mostek.OnTelemetry += m => d = m.d;
+            menu.UiFreeRide();
+            mostek.SendSimMode(true);
+            Assert.True(Serwery.Czekaj(() => d > 5f));
+            Escape();
+            Klik("Btn2");   // ZAKOŃCZ JAZDĘ
+            menu.PokazMenu();
+            Assert.True(Serwery.Czekaj(() => Tekst("Statystyki").Contains("\nWULKAN · 0,")));
+        }
+
+        [Fact]
         public void An_empty_or_wrong_sign_in_shows_the_error_and_the_gate_stays()
         {
             Zaloguj("rider@league.example", "");

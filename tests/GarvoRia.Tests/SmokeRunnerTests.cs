@@ -134,13 +134,16 @@ namespace GarvoRia.Tests
         [InlineData(23, "ui-23-opcje-jazdy")]
         [InlineData(29, "ui-29-grupa-na-trasie")]
         [InlineData(5, "ui-5-trasy-szczegoly")]
-        public void Shotui_scene_writes_its_screenshot(int scena, string plik, string wpis = null)
+        [InlineData(53, "ui-53-menu-bieganie", "Statystyki: XP 112 · TEN TYDZIEŃ 11,2 KM\\nENEA BYDGOSZCZ · 5,0 KM · 27:00 · 5:24 /KM")]
+        [InlineData(3, "ui-3-menu-stats", "Statystyki: XP 558 · TEN TYDZIEŃ 34,6 KM\\nCASTLE MALBORK · 12,0 KM · 20:00 · 200 W", "-garvoria-statstest")]
+        public void Shotui_scene_writes_its_screenshot(int scena, string plik, string wpis = null, string flaga = null)
         {
-            var (code, log, dane) = Tryb("", "-garvoria-shotui", scena.ToString());
+            var (code, log, dane) = Tryb("", ("-garvoria-shotui " + scena + " " + flaga).TrimEnd().Split(' '));
             Assert.Equal(0, code);
             Pliki(dane, plik + ".png");
             Assert.DoesNotContain("[ui] BLAD", log);
-            if (wpis != null) Assert.Contains(wpis, log);
+            // The entry is looked for in the log and in the shot's visible texts.
+            if (wpis != null) Assert.Contains(wpis, log + File.ReadAllText(Path.Combine(dane, plik + ".png.txt")));
         }
 
         [Fact]
