@@ -57,6 +57,8 @@ namespace GarvoRia
         /// <summary>"yes"/"no": the trainer holds ERG targets; trainerKind "CPS" = a power meter only.</summary>
         public string trainerErg;
         public string trainerKind;
+        /// <summary>Sparowane urządzenia: stan ("connected"…) i nazwa trenażera, bieżni i pulsometru; stan czujnika kadencji.</summary>
+        public string trainerStatus, trainerName, runStatus, runName, hrStatus, hrName, cadenceStatus;
 
         // btlist: urządzenia znalezione przez skan Bluetooth mostka
         public BtDevice[] devices;

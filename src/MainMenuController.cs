@@ -32,7 +32,10 @@ namespace GarvoRia
 
         float fpsCzas;
         int fpsKlatki;
-        TMP_Text btStatus, opcjeOpis;
+        TMP_Text btStatus, opcjeOpis, czujnikiOpis;
+        /// <summary>Ostatnia pokazana wiadomość devices i nazwa urządzenia, z którym mostek się łączy.</summary>
+        BridgeMsg czujnikiZ;
+        string laczone;
 
         void Start()
         {
@@ -42,12 +45,15 @@ namespace GarvoRia
             {
                 ("JAZDA SWOBODNA", UiFreeRide), ("TRASY", () => { ZamknijPanele(); routeBrowser.SetActive(true); }),
                 ("TRENINGI", UiToggleWorkouts), ("PROFIL", UiToggleProfile), ("CZUJNIKI", () => Przelacz(sensorsPanel)),
-                ("OPCJE", UiToggleOptions), ("KONTO", () => Przelacz(accountPanel)), ("DYSCYPLINA", () => DyscyplinaStart.Pokaz(this, false)),
+                ("OPCJE", UiToggleOptions), ("DYSCYPLINA", () => DyscyplinaStart.Pokaz(this, false)),
                 ("OPCJE JAZDY", () => RideOptionsScreen.Open(this)), ("WYJŚCIE", () => Application.Quit(0)),
             };
             for (int i = 0; i < pozycje.Length; i++)
                 Przycisk((RectTransform)menuRoot.transform, "Btn" + i, pozycje[i].Item1, pozycje[i].Item2, 120f, 200f + i * 84f, 460f);
             Przycisk(Karta(sensorsPanel), "Paruj", "SZUKAJ TRENAŻERA", UiPairTrainer, 48f, 120f, 460f);
+            czujnikiOpis = Opis(Karta(sensorsPanel));
+            EventUi.TopLeft(czujnikiOpis.rectTransform, 48f, 220f, 1000f, 300f);
+            Czujniki(new BridgeMsg());
             btStatus = Opis(Karta(btListPanel));
             Przycisk(Karta(btListPanel), "Anuluj", "ANULUJ SKANOWANIE", UiBtCancel, 692f, 660f, 360f);
             opcjeOpis = Opis(Karta(optionsPanel));
@@ -71,6 +77,7 @@ namespace GarvoRia
 
         void Update()
         {
+            if (bridge.Devices != czujnikiZ) Czujniki(czujnikiZ = bridge.Devices);
             // The count is refreshed twice a second from the frames of that half-second.
             fpsKlatki++;
             fpsCzas += Time.unscaledDeltaTime;
@@ -146,17 +153,32 @@ namespace GarvoRia
                 {
                     if (wszystkie) { btStatus.text = "Szukam wszystkich urządzeń…"; bridge.SendBt("all", ""); return; }
                     napis.text = "ŁĄCZĘ · " + d.deviceName;
+                    laczone = d.deviceName;
                     bridge.SendBt("connect", d.deviceId);
                 }, 0f, i * 76f, 0f);
                 RectTransform r = (RectTransform)w.transform;
                 r.anchorMax = Vector2.one;
-                napis = w.GetComponentInChildren<TMP_Text>();
+                napis = w.GetComponentInChildren<TMP_Text>(true);
                 napis.alignment = TextAlignmentOptions.MidlineLeft;
                 EventUi.Stretch(napis.rectTransform, 24f, 0f, 220f, 0f);
                 TMP_Text akcja = EventUi.Text(r, "Act", wszystkie ? "POKAŻ" : "POŁĄCZ", 18f, HudSkin.Lime, UiRuntimeFonts.Bold, TextAlignmentOptions.MidlineRight);
                 EventUi.Stretch(akcja.rectTransform, 0f, 0f, 24f, 0f);
             }
             btListRoot.sizeDelta = new Vector2(0f, lista.Length * 76f);
+        }
+
+        /// <summary>Panel czujników: nazwa i stan każdego urządzenia z wiadomości devices; sparowane urządzenie zamyka listę Bluetooth.</summary>
+        void Czujniki(BridgeMsg m)
+        {
+            var wiersze = new List<string>();
+            foreach ((string rodzaj, string stan, string nazwa) in new[] { ("TRENAŻER", m.trainerStatus, m.trainerName), ("BIEŻNIA", m.runStatus, m.runName),
+                                                                          ("PULSOMETR", m.hrStatus, m.hrName), ("KADENCJA", m.cadenceStatus, null) })
+                if (!string.IsNullOrEmpty(stan))
+                    wiersze.Add(rodzaj + (string.IsNullOrEmpty(nazwa) ? "" : ": " + nazwa) + " · " + (stan == "connected" ? "połączony" : stan));
+            czujnikiOpis.text = wiersze.Count > 0 ? string.Join("\n", wiersze) : "Brak połączonych urządzeń.";
+            if (laczone == null || !(m.trainerStatus == "connected" && m.trainerName == laczone || m.runStatus == "connected" && m.runName == laczone)) return;
+            laczone = null;
+            btListPanel.SetActive(false);
         }
 
         void Wyczysc()

@@ -110,7 +110,7 @@ namespace GarvoRia.Tests
         }
 
         [Fact]
-        public void The_sensors_list_shows_the_bridge_devices_and_cancels()
+        public void The_sensors_list_shows_the_bridge_devices_cancels_and_pairs_one()
         {
             menu.UiFreeRide();
             menu.UiPairTrainer();
@@ -123,6 +123,14 @@ namespace GarvoRia.Tests
             Assert.True(menu.btListPanel.activeSelf);
             menu.UiBtCancel();
             Assert.False(menu.btListPanel.activeSelf);
+            menu.UiPairTrainer();
+            Assert.True(Serwery.Czekaj(() => Wiersze().Length > 0));
+            var rogi = new Vector3[4];   // the HUD's riders list has its own Wiersz1
+            ((RectTransform)menu.btListRoot.Cast<Transform>().Last(w => w.name == "Wiersz1")).GetWorldCorners(rogi);
+            StandInInput.Click((rogi[0] + rogi[2]) / 2f);
+            Assert.True(Serwery.Czekaj(() => !menu.btListPanel.activeSelf));
+            Assert.Equal("BIEŻNIA: SYMULATOR BIEZNI · połączony\nPULSOMETR: SYMULATOR HR · połączony",
+                         menu.sensorsPanel.transform.Find("Karta/Opis").GetComponent<TMP_Text>().text);
         }
     }
 }

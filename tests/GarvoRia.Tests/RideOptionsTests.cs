@@ -75,7 +75,7 @@ namespace GarvoRia.Tests
         static Transform Obiekt(string nazwa) => Ekran.GetComponentsInChildren<RectTransform>(true).Last(t => t.name == nazwa);
         static string Tekst(string nazwa, string dziecko = "V") => Obiekt(nazwa).Find(dziecko).GetComponent<TMP_Text>().GetParsedText();
 
-        const string OpcjeJazdy = "Btn8";
+        const string OpcjeJazdy = "Btn7";
 
         static void Kliknij(string nazwa) => Klik(nazwa, 3);
 

@@ -131,6 +131,7 @@ namespace GarvoRia.Tests
         [InlineData(10, "ui-10-raport")]
         [InlineData(12, "ui-12-pauza", "[ui] ESC test:")]
         [InlineData(21, "ui-21-ftp-wynik")]
+        [InlineData(22, "ui-22-bt-lista-dol")]
         [InlineData(23, "ui-23-opcje-jazdy")]
         [InlineData(29, "ui-29-grupa-na-trasie")]
         [InlineData(5, "ui-5-trasy-szczegoly")]
