@@ -18,6 +18,8 @@ namespace GarvoRia
         public GameObject registerGroup;
 
         private bool unlocked;
+        /// <summary>Logowanie do konta Ligi udało się w tej sesji.</summary>
+        public bool Zalogowany => unlocked;
         GameObject formGroup, webWaitGroup;
         TMP_InputField email, haslo;
         TMP_Text blad, kodTekst, newsletterTekst;

@@ -61,8 +61,8 @@ namespace GarvoRia
         private readonly Dictionary<int, Zdalny> zdalni = new Dictionary<int, Zdalny>();
         private readonly Dictionary<int, Wyglad> wyglady = new Dictionary<int, Wyglad>();
         private float nadajO;
-        /// <summary>Moc gracza [W] z ostatniej telemetrii, wysyłana z jego pozycją.</summary>
-        private float moc;
+        /// <summary>Moc gracza [W] i jego waga [kg] z ostatniej telemetrii, wysyłane z jego pozycją (moc i W/kg).</summary>
+        private float moc, waga;
 
         /// <summary>Widoczni zawodnicy, najbliżsi gracza.</summary>
         public readonly List<Zdalny> Widoczni = new List<Zdalny>();
@@ -89,6 +89,7 @@ namespace GarvoRia
         private void Telemetria(BridgeMsg m)
         {
             moc = Mathf.Max(0f, m.power3s);
+            if (m.kg > 0f) waga = m.kg;
         }
 
         private void Swiat(BridgeMsg m)
@@ -218,9 +219,11 @@ namespace GarvoRia
             nadajO = Time.time + NadawanieSek;
             Wybierz();
             if (bridge == null) return;
+            LoginGate bramka = FindFirstObjectByType<LoginGate>(FindObjectsInactive.Include);
             bridge.SendWorldMessage(string.Format(CultureInfo.InvariantCulture,
-                "{{\"type\":\"world\",\"riders\":[{{\"id\":{0},\"userId\":0,\"name\":\"{1}\",\"d\":{2:0.0},\"v\":{3:0.00},\"power\":{4:0},\"wkg\":0,\"cadence\":{5:0}}}],\"total\":1}}",
-                myId, PlayerPrefs.GetString("liga.playerName", "Zawodnik Ligi").Replace("\"", ""), rider.VisualDistance, rider.SmoothSpeed, moc, rider.SmoothCadence));
+                "{{\"type\":\"world\",\"riders\":[{{\"id\":{0},\"userId\":{6},\"name\":\"{1}\",\"d\":{2:0.0},\"v\":{3:0.00},\"power\":{4:0},\"wkg\":{7:0.00},\"cadence\":{5:0},\"sport\":\"{8}\"}}],\"total\":1}}",
+                myId, PlayerPrefs.GetString("liga.playerName", "Zawodnik Ligi").Replace("\"", ""), rider.VisualDistance, rider.SmoothSpeed, moc, rider.SmoothCadence,
+                bramka != null && bramka.Zalogowany ? PlayerPrefs.GetInt("liga.userId", 0) : 0, waga > 0f ? moc / waga : 0f, DyscyplinaGry.Bieganie ? "run" : "ride"));
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using TMPro;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
 
 namespace GarvoRia
@@ -460,7 +461,9 @@ namespace GarvoRia
             var photo = EventUi.Rect("Ortofoto", podRoot).gameObject.AddComponent<RawImage>();
             photo.raycastTarget = false;
             var shape = EventUi.Rect("Przebieg", podRoot).gameObject.AddComponent<RouteShapeGraphic>();
-            shape.raycastTarget = false;
+            var klik = shape.gameObject.AddComponent<Button>();
+            klik.transition = Selectable.Transition.None;
+            klik.onClick.AddListener(() => KlikPodgladu(shape.rectTransform));
             shape.color = HudSkin.Lime;
             shape.thickness = S(3f);
             podPts = null;
@@ -528,6 +531,21 @@ namespace GarvoRia
                 cel -= d;
             }
             return podPts[podPts.Length - 1];
+        }
+
+        /// <summary>Klik w podgląd: start w punkcie przebiegu najbliższym kliknięcia (PUNKT NA MAPIE).</summary>
+        void KlikPodgladu(RectTransform r)
+        {
+            if (!StartOk || podPts == null || podPts.Length < 2) return;
+            Vector2 klik = (Vector2)r.InverseTransformPoint(Mouse.current.position.ReadValue()) - r.rect.min - podMapa.position, skala = podMapa.size;
+            float razem = 0f, przy = 0f, best = float.MaxValue;
+            for (int i = 0; i < podPts.Length; i++)
+            {
+                if (i > 0) razem += Vector2.Scale(podPts[i] - podPts[i - 1], skala).magnitude;
+                float d = (Vector2.Scale(podPts[i], skala) - klik).sqrMagnitude;
+                if (d < best) { best = d; przy = razem; }
+            }
+            PickStart(RideStartMode.Miarowy, razem > 0f ? przy / razem * LenM() : 0f, "");
         }
 
         /// <summary>Podpis pod podglądem: kategoria z wartością, opis wybranego wariantu i szczegół.</summary>

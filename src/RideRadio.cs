@@ -68,10 +68,10 @@ namespace GarvoRia
             get
             {
                 string music = Environment.GetFolderPath(Environment.SpecialFolder.MyMusic);
-                // Falls back to a Music folder under the personal folder when the platform reports
+                // Falls back to a Music folder under the home folder when the platform reports
                 // no Music folder.
                 if (string.IsNullOrEmpty(music))
-                    music = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Music");
+                    music = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Music");
                 return Path.Combine(music, "GarvoRia Radio");
             }
         }

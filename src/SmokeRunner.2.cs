@@ -373,9 +373,9 @@ namespace GarvoRia
                 if (Time.realtimeSinceStartup < schowanyDo) continue;
                 if (d > 20f && ReelTimeline.Sample(d, out float yaw, out float lean, out float biodroP, out float stepS, out float iStep, out float fCad))
                 {
-                    // Because of the check above, the second condition is always false here, so
-                    // pause depends only on speed under 3 m/s.
-                    bool paused = v < 3f || Time.realtimeSinceStartup >= schowanyDo;
+                    // The second condition repeats the held-back check above, so it is false here
+                    // and pause depends only on speed under 3 m/s.
+                    bool paused = v < 3f || Time.realtimeSinceStartup < schowanyDo;
                     var (kol, air) = TelemetryReplay.Instance.UstawReel(t, yaw, lean, biodroP, stepS, iStep, fCad, d, paused);
                     if (BridgeClient.Instance != null && PlayCadEffect.Instance != null)
                         PlayCadEffect.Instance.OnCadence(kol, air);

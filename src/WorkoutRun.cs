@@ -62,10 +62,10 @@ namespace GarvoRia
             return Bieg ? cel / intensywnosc : cel * intensywnosc;
         }
 
-        /// <summary>Mnożnik intensywności: moc razy, tempo biegu przez (szybciej).</summary>
+        /// <summary>Mnożnik intensywności od 0,5 do 1,5: moc razy, tempo biegu przez (szybciej).</summary>
         public static void SetIntensity(float factor)
         {
-            intensywnosc = factor;
+            intensywnosc = Mathf.Clamp(factor, 0.5f, 1.5f);
         }
 
         /// <summary>POMIŃ: przeskakuje do końca kroku trwającego w sekundzie jazdy t.</summary>

@@ -103,6 +103,14 @@ namespace GarvoRia.Tests
             Kliknij("Var_grupa");
             Kliknij("Kat_start");
             Kliknij("Var_punkt");
+            // PUNKT NA MAPIE marks the route's middle; after OD NOWA a click on the preview's route there picks its nearest point.
+            Vector2 Znak() { var c = new Vector3[4]; ((RectTransform)Obiekt("Start")).GetWorldCorners(c); return (c[0] + c[2]) * 0.5f; }
+            Vector2 srodek = Znak();
+            Kliknij("Var_nowa");
+            Assert.True((Znak() - srodek).magnitude > 50f);
+            StandInInput.Click(srodek);
+            Player.Frames(3);
+            Assert.True((Znak() - srodek).magnitude < 4f);
             RouteManager rm = Object.FindAnyObjectByType<RouteManager>();
             float polowa = rm.CurrentPath.TotalLength * 0.5f;
             BridgeMsg tele = null;
@@ -111,9 +119,11 @@ namespace GarvoRia.Tests
 
             Assert.False(Ekran.gameObject.activeSelf);
             Assert.False(menu.menuRoot.activeSelf);
-            Assert.True(Serwery.Czekaj(() => tele != null && tele.d >= polowa - 1f && tele.t > 0.5f));
-            Assert.InRange(tele.d, polowa - 1f, polowa + 300f);
-            Assert.InRange(rm.rider.VisualDistance, polowa - 1f, polowa + 300f);
+            Assert.True(Serwery.Czekaj(() => tele != null && tele.d >= polowa - 60f && tele.t > 0.5f));
+            Assert.InRange(tele.d, polowa - 60f, polowa + 300f);
+            Assert.InRange(rm.rider.VisualDistance, polowa - 60f, polowa + 300f);
+            // The HUD counts the distance from the start point.
+            Assert.Matches(@"^0,\d\d KM$", Object.FindAnyObjectByType<FreeRidePanelHud>().distText.GetParsedText());
             var npcs = Object.FindAnyObjectByType<NpcRiders>();
             Assert.Equal(RideBots.Group, NpcRiders.RideMode);
             Assert.Equal(5, npcs.FillShared(out var snap));

@@ -44,18 +44,11 @@ namespace GarvoRia.Tests
             return p;
         }
 
+        /// <summary>The stdin `drag` action's path through the stand-in's mouse.</summary>
         static void Ciagnij(Vector2 z, Vector2 na)
         {
-            StandInInput.MouseMove(z);
-            Player.Frame();
-            StandInInput.MouseDown();
-            Player.Frame();
-            StandInInput.MouseMove(Vector2.Lerp(z, na, 0.5f));
-            Player.Frame();
-            StandInInput.MouseMove(na);
-            Player.Frame();
-            StandInInput.MouseUp();
-            Player.Frames(2);
+            StandInInput.Drag(z, na);
+            Player.Frames(7);
         }
 
         static string Tekst(string sciezka) => GameObject.Find(sciezka).GetComponent<TMP_Text>().GetParsedText();

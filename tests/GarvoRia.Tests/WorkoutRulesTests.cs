@@ -44,7 +44,7 @@ namespace GarvoRia.Tests
         }
 
         [Fact]
-        public void Skip_jumps_to_the_next_step_and_intensity_scales_watts_up_and_pace_down()
+        public void Skip_jumps_to_the_next_step_and_intensity_scales_watts_up_and_pace_down_within_50_to_150_percent()
         {
             WorkoutRun.Arm(Trening());
             Assert.Equal(6, WorkoutRun.StepCount);
@@ -60,6 +60,10 @@ namespace GarvoRia.Tests
             Assert.Equal(100, WorkoutRun.IntensityPct);
             WorkoutRun.SetIntensity(1.25f);
             Assert.Equal(120f, WorkoutRun.TargetAt(0f), 3);
+            WorkoutRun.SetIntensity(-0.05f);
+            Assert.Equal(50, WorkoutRun.IntensityPct);
+            WorkoutRun.SetIntensity(1.6f);
+            Assert.Equal(150, WorkoutRun.IntensityPct);
         }
 
         static List<Vector2> Probki(FtpProtocol p, float koniec)

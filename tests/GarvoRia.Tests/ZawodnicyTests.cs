@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Net.WebSockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using GarvoRia;
 using TMPro;
@@ -47,11 +48,12 @@ namespace GarvoRia.Tests
             byte[] buf = new byte[65536];
             string odebrane = "";
             Task<WebSocketReceiveResult> rx = drugi.ReceiveAsync(buf, default);
-            Assert.True(Serwery.Czekaj(() =>
+            string Czytaj(string wzor)
             {
                 for (; rx.IsCompleted; rx = drugi.ReceiveAsync(buf, default)) odebrane += Encoding.UTF8.GetString(buf, 0, rx.Result.Count);
-                return odebrane.Contains("\"type\":\"world\"") && odebrane.Contains("\"name\":\"" + ja + "\"");
-            }));
+                return Regex.Match(odebrane, wzor).Value;
+            }
+            Assert.True(Serwery.Czekaj(() => Czytaj("\"type\":\"world\".*\"name\":\"" + ja + "\"").Length > 0));
 
             string swiat = "{\"type\":\"world\",\"riders\":[{\"id\":77,\"userId\":5,\"name\":\"DRUGI\",\"d\":25,\"v\":0,\"power\":210,\"wkg\":3.1}],\"total\":2}";
             drugi.SendAsync(Encoding.UTF8.GetBytes(swiat), WebSocketMessageType.Text, true, default).Wait();
@@ -68,6 +70,28 @@ namespace GarvoRia.Tests
             Assert.True(popup.panel.activeSelf);
             Assert.Equal("DRUGI", popup.nameText.text);
             Assert.StartsWith("210 W · 3,1 W/KG", popup.statsText.text);
+
+            // This game's own message, sent back as another game's rider 25 m ahead: W/kg of its power and weight, its sport, no #id without sign-in.
+            int id = Object.FindAnyObjectByType<RemoteRiders>().myId;
+            mostek.InjectLocal("{\"type\":\"telemetry\",\"t\":1,\"d\":0,\"v\":0,\"power3s\":240,\"kg\":80}");
+            Dyscyplina przed = DyscyplinaGry.Aktualna;
+            try
+            {
+                foreach (var (d, sport, info, staty) in new[] { (Dyscyplina.Rower, "ride", "ROWER", "240 W · 3,0 W/KG"), (Dyscyplina.Bieg, "run", "BIEG", "TEMPO") })
+                {
+                    DyscyplinaGry.UstawTymczasowo(d);
+                    odebrane = "";
+                    string wzor = "\\{\"type\":\"world\",\"riders\":\\[\\{\"id\":" + id + ",[^}]*\"power\":240,\"wkg\":3.00,[^}]*\"sport\":\"" + sport + "\"}],\"total\":1}";
+                    Assert.True(Serwery.Czekaj(() => Czytaj(wzor).Length > 0));
+                    string odbity = Regex.Replace(Czytaj(wzor), "\"id\":\\d+(.*\"d\":)[\\d.]+", "\"id\":77${1}25");
+                    drugi.SendAsync(Encoding.UTF8.GetBytes(odbity), WebSocketMessageType.Text, true, default).Wait();
+                    Assert.True(Serwery.Czekaj(() => Object.FindAnyObjectByType<RemoteRiders>().Widoczni.Exists(z => z.dane.sport == sport)));
+                    lista.Find("Wiersz1").GetComponent<Button>().onClick.Invoke();
+                    Assert.Equal(info, popup.infoText.text);
+                    Assert.StartsWith(staty, popup.statsText.text);
+                }
+            }
+            finally { DyscyplinaGry.UstawTymczasowo(przed); }
         }
 
         [Fact]
@@ -193,6 +217,14 @@ namespace GarvoRia.Tests
             Assert.EndsWith(" M · META", hud.Find("PokazDebug").GetComponent<TMP_Text>().text);
             Assert.InRange(File.ReadAllLines(mostek.showReplayPath).Length, 1199, 1201);
             Assert.True(Quaternion.Angle(Quaternion.Euler(kol, 0f, 0f), rm.rider.GetComponent<BikeSync>().wheels[0].localRotation) < 0.1f);
+
+            // The reel mode's own show loop poses the rider: the hips swing.
+            new GameObject("GarvoRiaReel").AddComponent<SmokeRunner>().reelMode = true;
+            Transform biodra = rm.rider.transform.Find("Postac/Hips");
+            var katy = new System.Collections.Generic.HashSet<float>();
+            var zegar = System.Diagnostics.Stopwatch.StartNew();
+            while (katy.Count < 3 && zegar.Elapsed.TotalSeconds < 60) { Player.Frame(0.05f); katy.Add(biodra.localRotation.z); }
+            Assert.True(katy.Count >= 3);
         }
 
         [Fact]

@@ -213,6 +213,10 @@ namespace UnityEngine.StandIn
                     }
                     if (action == "move") StandInInput.MouseMove(pos); else StandInInput.Click(pos);
                     break;
+                case "drag":
+                    float[] v = Array.ConvertAll(arg.Split(' ', StringSplitOptions.RemoveEmptyEntries), a => float.Parse(a, inv));
+                    StandInInput.Drag(new Vector2(v[0], v[1]), new Vector2(v[2], v[3]));
+                    break;
                 default: Debug.LogWarning("[standin] unknown action: " + line); break;
             }
         }
@@ -289,6 +293,18 @@ namespace UnityEngine.StandIn
         {
             At(0, () => { Mouse.current.position.value = screenPos; Mouse.current.leftButton.Set(true); });
             At(1, () => Mouse.current.leftButton.Set(false));
+        }
+
+        /// <summary>Presses at from, moves to to over four frames, releases there on the next.</summary>
+        public static void Drag(Vector2 from, Vector2 to)
+        {
+            At(0, () => { Mouse.current.position.value = from; Mouse.current.leftButton.Set(true); });
+            for (int i = 1; i <= 4; i++)
+            {
+                Vector2 p = Vector2.Lerp(from, to, i / 4f);
+                At(i, () => Mouse.current.position.value = p);
+            }
+            At(5, () => Mouse.current.leftButton.Set(false));
         }
 
         /// <summary>Screen centre of the first active UI object with the given name.</summary>
