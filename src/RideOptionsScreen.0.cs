@@ -118,7 +118,7 @@ namespace GarvoRia
         bool SegCdaOk => !CdaWybor || st.StandardCda;
         bool Cps => Dev != null && Dev.trainerKind == "CPS";
         bool ZSylwetki => RideOpts.Sylwetka;
-        bool AnyOpen => canvas != null && canvas.gameObject.activeSelf;
+        internal bool AnyOpen => canvas != null && canvas.gameObject.activeSelf;
         string TwojeCda => Pl2(RideOpts.OwnCda);
 
         /// <summary>Otwiera opcje jazdy dla trasy wybranej w menu; opcje z ostatniej jazdy.</summary>
@@ -214,7 +214,7 @@ namespace GarvoRia
         }
 
         /// <summary>WSTECZ: z powrotem do menu bez zmian.</summary>
-        void Cancel() => Hide();
+        internal void Cancel() => Hide();
 
         /// <summary>PRZYWRÓĆ DOMYŚLNE: domyślne opcje, jedna trasa, start od nowa.</summary>
         void Defaults()

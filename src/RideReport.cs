@@ -359,7 +359,8 @@ namespace GarvoRia
             EventUi.TopLeft(zapis.rectTransform, 48f, 712f, 800f, 30f);
             r.uploadText = zapis;
             Button eksport = EventUi.Button(karta, "ExportBtn", "EKSPORT .FIT", EventUi.BtnStyle.Blue, r.UiExportFit, out r.exportBtnText, 24f, 10f);
-            EventUi.Place((RectTransform)eksport.transform, Vector2.zero, Vector2.zero, new Vector2(48f, 40f), new Vector2(420f, 64f));
+            // Left of ZAMKNIJ: the segment card hangs under uploadText on the left, on a higher canvas.
+            EventUi.Place((RectTransform)eksport.transform, new Vector2(1f, 0f), new Vector2(1f, 0f), new Vector2(-372f, 40f), new Vector2(420f, 64f));
             Button zamknij = EventUi.Button(karta, "CloseBtn", "ZAMKNIJ", EventUi.BtnStyle.Primary, r.UiClose, out _, 24f, 10f);
             EventUi.Place((RectTransform)zamknij.transform, new Vector2(1f, 0f), new Vector2(1f, 0f), new Vector2(-48f, 40f), new Vector2(300f, 64f));
             r.panel.SetActive(false);

@@ -40,8 +40,8 @@ namespace GarvoRia
         }
 
         /// <summary>
-        /// Menu główne na MenuCanvas: korzeń menu, panele (ukryte), lista Bluetooth, bramka logowania
-        /// i Escape; na HUD licznik klatek i menu pauzy. Program startuje w menu: HUD jest ukryty.
+        /// Menu główne na MenuCanvas: korzeń menu, panele (ukryte), lista Bluetooth i Escape; bramka logowania
+        /// na własnym płótnie nad menu; na HUD licznik klatek i menu pauzy. Program startuje w menu: HUD jest ukryty.
         /// </summary>
         public static MainMenuController Menu(GameObject menuCanvas, GameObject hud, RouteManager trasy)
         {
@@ -66,11 +66,8 @@ namespace GarvoRia
             m.fpsCounter = EventUi.Text((RectTransform)hud.transform, "FpsCounter", "", 14f, HudSkin.Muted, UiRuntimeFonts.Bold,
                                         TMPro.TextAlignmentOptions.TopRight);
             EventUi.Place(m.fpsCounter.rectTransform, Vector2.one, Vector2.one, new Vector2(-12f, -8f), new Vector2(160f, 22f));
-            var bramka = new GameObject("LoginGate", typeof(RectTransform));
-            bramka.transform.SetParent(plotno, false);
-            // Just above the menu: the rest of MenuCanvas opens only from the menu buttons under the gate.
-            bramka.transform.SetSiblingIndex(1);
-            EventUi.Stretch((RectTransform)bramka.transform, 0f, 0f, 0f, 0f);
+            // Own canvas just above the menu (MenuCanvas 0, HUD 10): MenuCanvas opens only from the menu buttons under the gate.
+            GameObject bramka = Plotno("LoginGate", 1);
             LoginGate gate = bramka.AddComponent<LoginGate>();
             gate.bridge = m.bridge;
             gate.menu = m;

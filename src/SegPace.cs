@@ -9,10 +9,13 @@ namespace GarvoRia
         static readonly Color Yellow = new Color(1f, 0.82f, 0.15f, 1f);
         static readonly Color Red = new Color(1f, 0.3f, 0.25f, 1f);
 
-        /// <summary>Jazda trwa: telemetria bez pauzy przyszła najwyżej holdSec sekund temu.</summary>
+        static HudV3Controller hud;
+
+        /// <summary>Jazda trwa: HUD jazdy jest widoczny (nie menu ani bramka), a telemetria bez pauzy przyszła najwyżej holdSec sekund temu.</summary>
         public static bool RideOn(SegmentLive live, float holdSec)
         {
-            return live != null && live.RideAt >= 0f && Time.unscaledTime - live.RideAt <= holdSec;
+            if (hud == null) hud = Object.FindFirstObjectByType<HudV3Controller>(FindObjectsInactive.Include);
+            return live != null && live.RideAt >= 0f && Time.unscaledTime - live.RideAt <= holdSec && hud != null && hud.isActiveAndEnabled;
         }
 
         /// <summary>ratio = prognoza / rekord: do 1 zielony, do 1,05 żółty, od 1,15 czerwony.</summary>

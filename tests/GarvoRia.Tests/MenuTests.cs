@@ -9,15 +9,22 @@ using static GarvoRia.Tests.Klikanie;
 
 namespace GarvoRia.Tests
 {
-    /// <summary>The menu, the sign-in gate, FREE RIDE, Escape, options and the Bluetooth list, on the base scene with both stand-ins.</summary>
-    public class MenuTests : IClassFixture<Serwery>
+    /// <summary>The menu, the sign-in gate, FREE RIDE, Escape, options and the Bluetooth list, on the base scene with both stand-ins (the bridge's sim streams from the connection on).</summary>
+    public class MenuTests : IClassFixture<MenuTests.ZSim>
     {
+        public sealed class ZSim : System.IDisposable
+        {
+            public readonly Serwery Serwery = Serwery.Z("--sim");
+            public void Dispose() => Serwery.Dispose();
+        }
+
         readonly MainMenuController menu;
         readonly LoginGate bramka;
         readonly BridgeClient mostek;
 
-        public MenuTests(Serwery serwery)
+        public MenuTests(ZSim sim)
         {
+            Serwery serwery = sim.Serwery;
             Player.Reset();
             ScenaBazowa.Zbuduj();
             menu = Object.FindAnyObjectByType<MainMenuController>();
@@ -40,7 +47,15 @@ namespace GarvoRia.Tests
         public void Signing_in_through_the_league_opens_the_menu()
         {
             Assert.True(bramka.loginRoot.activeInHierarchy);
-            Zaloguj();
+            SegmentLive live = Object.FindAnyObjectByType<SegmentLive>();
+            Assert.True(Serwery.Czekaj(() => live.Next.on));   // the sim nears a segment start: its banner stays off the gate
+            foreach (var (pole, tekst) in new[] { ("Email", "rider@league.example"), ("Haslo", "garvoria") })
+            {
+                Klik(pole);
+                StandInInput.Type(tekst);
+                Player.Frames(2);
+            }
+            Klik("Zaloguj");
             Assert.True(Serwery.Czekaj(() => !bramka.loginRoot.activeSelf));
             Assert.True(menu.menuRoot.activeInHierarchy);
             Assert.Equal("Jan Testowy", PlayerPrefs.GetString("liga.playerName"));
@@ -82,6 +97,15 @@ namespace GarvoRia.Tests
         {
             menu.UiFreeRide();
             HudV3Controller hud = menu.hudCanvas.GetComponent<HudV3Controller>();
+            RideReport raport = menu.hudCanvas.GetComponent<RideReport>();
+            RiderProfilePopup popup = menu.hudCanvas.GetComponent<RiderProfilePopup>();
+            raport.Show(new float[0], new float[0], new float[0]);
+            popup.Show("Ala", 212, 212f, 2.8f, 5400f, false, 9f);
+            Escape();
+            Assert.False(popup.panel.activeSelf);
+            Escape();
+            Assert.False(raport.IsShown);
+            Assert.False(hud.menuPanel.activeSelf);
             hud.UiGraphicsOptions();
             InfoModal.Show("Tytuł", "Treść", null, null, "OK", null, null, null, null, null, 0f, false, null, null, false, false);
             Escape();
@@ -94,6 +118,19 @@ namespace GarvoRia.Tests
             Assert.True(hud.menuPanel.activeSelf);
             Escape();
             Assert.False(hud.menuPanel.activeSelf);
+
+            // In the menu the screens close as their WSTECZ does.
+            menu.PokazMenu();
+            DyscyplinaStart.Pokaz(menu, false);
+            Escape();
+            Assert.Null(GameObject.Find("DyscyplinaStart"));
+            RideOptionsScreen.Open(menu);
+            Escape();
+            Assert.False(RideOptionsScreen.Current.transform.Find("RideOptionsCanvas").gameObject.activeSelf);
+            GarageController.Current.UiToggle();
+            Escape();
+            Assert.False(GarageController.Current.panel.activeSelf);
+            Assert.True(menu.menuRoot.activeSelf);
         }
 
         [Fact]

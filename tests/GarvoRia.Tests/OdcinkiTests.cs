@@ -26,7 +26,7 @@ namespace GarvoRia.Tests
             live = UnityEngine.Object.FindAnyObjectByType<SegmentLive>();
             rm = UnityEngine.Object.FindAnyObjectByType<RouteManager>();
             mostek.url = serwery.BridgeUrl;
-            UnityEngine.Object.FindAnyObjectByType<MainMenuController>().menuRoot.SetActive(false);
+            UnityEngine.Object.FindAnyObjectByType<MainMenuController>().UiFreeRide();
         }
 
         void Trasa(string id)

@@ -51,7 +51,8 @@ namespace GarvoRia.Tests
             Assert.Equal(1f, System.Linq.Enumerable.Max(System.Linq.Enumerable.Range(0, 60), Slupek));
             Assert.True(Serwery.Czekaj(() => ((TMP_Text)raport.uploadText).text == "ZAPISANO W LIDZE"));
 
-            raport.UiExportFit();
+            Assert.True(Serwery.Czekaj(() => GameObject.Find("OdcinkiRaportCanvas") != null));   // Wulkan's segment card under the report
+            Klikanie.Klik("ExportBtn");
             string plik = Path.Combine(Application.persistentDataPath, raport.exportBtnText.text.Substring("ZAPISANO ".Length));
             var fit = CzytajFit(File.ReadAllBytes(plik));
             List<Dictionary<int, long>> rekordy = fit.FindAll(m => m.glob == 20).ConvertAll(m => m.pola);

@@ -172,6 +172,7 @@ namespace GarvoRia.Tests
         {
             RouteManager rm = Scena("", "wulkan");
             RouteBrowser br = Przegladarka;
+            Object.FindAnyObjectByType<LoginGate>().loginRoot.SetActive(false);   // opened from the menu, past the gate
             br.gameObject.SetActive(true);
             Kliknij(Kafel(Zamki));
             Assert.True(Wiersz("bydgoszcz").gameObject.activeInHierarchy);

@@ -127,6 +127,7 @@ namespace GarvoRia.Tests
         }
 
         [Theory]
+        [InlineData(1, "ui-1-bramka", "LoginRoot/Karta/Tytul: KONTO LIGI")]
         [InlineData(3, "ui-3-menu")]
         [InlineData(10, "ui-10-raport")]
         [InlineData(12, "ui-12-pauza", "[ui] ESC test:")]
@@ -140,7 +141,9 @@ namespace GarvoRia.Tests
             Assert.Equal(0, code);
             Pliki(dane, plik + ".png");
             Assert.DoesNotContain("[ui] BLAD", log);
-            if (wpis != null) Assert.Contains(wpis, log);
+            string teksty = File.ReadAllText(Path.Combine(dane, plik + ".png.txt"));
+            Assert.NotEqual("", teksty);
+            if (wpis != null) Assert.Contains(wpis, log + teksty);
         }
 
         [Fact]

@@ -34,6 +34,7 @@ namespace GarvoRia.Tests
             mostek.url = serwery.BridgeUrl;
             Assert.True(Serwery.Czekaj(() => mostek.Connected));
             menu = UnityEngine.Object.FindAnyObjectByType<MainMenuController>();
+            UnityEngine.Object.FindAnyObjectByType<LoginGate>().loginRoot.SetActive(false);   // the profile opens from the menu, past the gate
             menu.UiToggleProfile();
         }
 

@@ -21,12 +21,19 @@ namespace UnityEngine
 
         public static int GetQualityLevel() { return level; }
 
-        /// <summary>Switches to a level (clamped) and applies that level's settings.</summary>
+        /// <summary>Switches to a level (clamped) and applies that level's settings; PlayerPrefs keep it for the next start.</summary>
         public static void SetQualityLevel(int index, bool applyExpensiveChanges)
         {
             level = Mathf.Clamp(index, 0, names.Length - 1);
             lodBias = LevelLodBias[level];
             shadowDistance = LevelShadowDistance[level];
+            PlayerPrefs.SetInt("UnityGraphicsQuality", level);
+        }
+
+        /// <summary>At the player's start: the level the last run kept, if any.</summary>
+        internal static void Restore()
+        {
+            if (PlayerPrefs.HasKey("UnityGraphicsQuality")) SetQualityLevel(PlayerPrefs.GetInt("UnityGraphicsQuality"), true);
         }
     }
 

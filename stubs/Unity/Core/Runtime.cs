@@ -36,11 +36,23 @@ namespace UnityEngine
         /// <summary>A desktop screen has no notches: the whole screen is safe.</summary>
         public static Rect safeArea { get { return new Rect(0f, 0f, width, height); } }
 
+        /// <summary>Like the standalone player, also keeps the size and mode in PlayerPrefs for the next start.</summary>
         public static void SetResolution(int w, int h, FullScreenMode mode)
         {
             width = w;
             height = h;
             fullScreenMode = mode;
+            PlayerPrefs.SetInt("Screenmanager Resolution Width", w);
+            PlayerPrefs.SetInt("Screenmanager Resolution Height", h);
+            PlayerPrefs.SetInt("Screenmanager Fullscreen mode", (int)mode);
+        }
+
+        /// <summary>At the player's start: the size and mode the last run kept, if any.</summary>
+        internal static void Restore()
+        {
+            if (PlayerPrefs.HasKey("Screenmanager Resolution Width"))
+                SetResolution(PlayerPrefs.GetInt("Screenmanager Resolution Width"), PlayerPrefs.GetInt("Screenmanager Resolution Height"),
+                              (FullScreenMode)PlayerPrefs.GetInt("Screenmanager Fullscreen mode"));
         }
     }
 

@@ -148,6 +148,9 @@ namespace UnityEngine.StandIn
         /// <summary>Loads the scene and runs frames in real time (or at captureFramerate) until Application.Quit.</summary>
         public static int Run(Action buildScene)
         {
+            // The standalone player starts with the resolution and quality level its last run kept.
+            Screen.Restore();
+            QualitySettings.Restore();
             RunInitMethods(RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded,
                 RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad);
             buildScene();
