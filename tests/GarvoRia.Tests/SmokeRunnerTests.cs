@@ -127,10 +127,12 @@ namespace GarvoRia.Tests
         }
 
         [Theory]
+        [InlineData(1, "ui-1-bramka", "LoginRoot/Karta/Tytul: KONTO LIGI")]
         [InlineData(3, "ui-3-menu")]
         [InlineData(10, "ui-10-raport")]
         [InlineData(12, "ui-12-pauza", "[ui] ESC test:")]
         [InlineData(21, "ui-21-ftp-wynik")]
+        [InlineData(22, "ui-22-bt-lista-dol")]
         [InlineData(23, "ui-23-opcje-jazdy")]
         [InlineData(29, "ui-29-grupa-na-trasie")]
         [InlineData(5, "ui-5-trasy-szczegoly")]
@@ -142,8 +144,9 @@ namespace GarvoRia.Tests
             Assert.Equal(0, code);
             Pliki(dane, plik + ".png");
             Assert.DoesNotContain("[ui] BLAD", log);
-            // The entry is looked for in the log and in the shot's visible texts.
-            if (wpis != null) Assert.Contains(wpis, log + File.ReadAllText(Path.Combine(dane, plik + ".png.txt")));
+            string teksty = File.ReadAllText(Path.Combine(dane, plik + ".png.txt"));
+            Assert.NotEqual("", teksty);
+            if (wpis != null) Assert.Contains(wpis, log + teksty);
         }
 
         [Fact]
