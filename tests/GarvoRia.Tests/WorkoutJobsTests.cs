@@ -128,7 +128,8 @@ namespace GarvoRia.Tests
         [Fact]
         public void The_FTP_test_ramps_warns_refuses_and_its_result_can_be_set_as_the_new_FTP()
         {
-            using Serwery s = Serwery.Z("--speed", "20", "--maxw", "230");
+            // At 10x a telemetry step (0.2 s) is 2 s of ride: the 10 s refusal takes the next ERG step held back a whole second, not half of one.
+            using Serwery s = Serwery.Z("--speed", "10", "--maxw", "230");
             Scena(s);
             var cele = new HashSet<int>();
             string ftpmark = null;
@@ -142,7 +143,7 @@ namespace GarvoRia.Tests
             Klik("FtpRamp");
             Assert.True(Serwery.Czekaj(() => odmowaPrzyOstrzezeniu != null, 60f));
             Assert.False(odmowaPrzyOstrzezeniu.Value);
-            Assert.True(Serwery.Czekaj(() => hud.DebugRefused, 20f));
+            Assert.True(Serwery.Czekaj(() => hud.DebugRefused, 60f));
             Assert.Subset(cele, new HashSet<int> { 100, 120, 140, 160, 180, 200, 220, 240 });
             FtpOutcome o = FtpTestRun.LastOutcome;
             Assert.True(o.valid);
