@@ -156,12 +156,13 @@ namespace GarvoRia
             return new[] { routeBrowser, sensorsPanel, accountPanel, optionsPanel, profilePanel, workoutsPanel, btListPanel };
         }
 
-        /// <summary>Lista z mostka: wiersz na urządzenie; „Pokaż wszystkie” prosi o pełną listę, reszta łączy.</summary>
+        /// <summary>Lista z mostka otwiera panel listy: wiersz na urządzenie; „Pokaż wszystkie” prosi o pełną listę, reszta łączy.</summary>
         void ListaBt(BridgeMsg m)
         {
             Wyczysc();
             BridgeMsg.BtDevice[] lista = m.devices ?? new BridgeMsg.BtDevice[0];
             btStatus.text = lista.Length == 0 ? "Nie znaleziono urządzeń." : "Wybierz urządzenie:";
+            btListPanel.SetActive(true);
             for (int i = 0; i < lista.Length; i++)
             {
                 BridgeMsg.BtDevice d = lista[i];

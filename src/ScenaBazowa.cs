@@ -135,7 +135,7 @@ namespace GarvoRia
             return new GameObject("BridgeClient").AddComponent<BridgeClient>();
         }
 
-        /// <summary>Przeglądarka tras na MenuCanvas (ukryta do otwarcia z menu) i RouteGate na obiekcie
+        /// <summary>Przeglądarka tras na MenuCanvas, rysowana nad bramką logowania (ukryta do otwarcia z menu), i RouteGate na obiekcie
         /// RouteManager; pola bramki są ustawiane przed pierwszym zastosowaniem wyłączeń.</summary>
         static void PrzegladarkaTras()
         {
@@ -147,6 +147,11 @@ namespace GarvoRia
             r.anchorMin = Vector2.zero;
             r.anchorMax = Vector2.one;
             r.offsetMin = r.offsetMax = Vector2.zero;
+            // Own sorting above the sign-in gate (LoginGate 1), so the browser draws and takes clicks over it.
+            Canvas warstwa = go.AddComponent<Canvas>();
+            warstwa.overrideSorting = true;
+            warstwa.sortingOrder = 2;
+            go.AddComponent<GraphicRaycaster>();
             RouteBrowser przegladarka = go.AddComponent<RouteBrowser>();
             go.AddComponent<RoutePresence>();
             przegladarka.catalog = katalog;

@@ -60,8 +60,9 @@ namespace GarvoRia.Tests
         [InlineData("-garvoria-shotzamek", "tour-1-0-km0.0.png tour-1-7-km1.2.png")]
         public void Shot_modes_write_their_images_and_quit_with_0(string flagi, string pliki, string tekst = null)
         {
-            var (code, _, dane) = Tryb("", flagi.Split(' '));
+            var (code, log, dane) = Tryb("", flagi.Split(' '));
             Assert.Equal(0, code);
+            Assert.DoesNotContain("KLIK PRZECHWYTUJE", log);
             Pliki(dane, pliki.Split(' '));
             if (tekst != null) Assert.Contains(tekst, File.ReadAllText(Path.Combine(dane, pliki.Split(' ')[0] + ".txt")));
         }
@@ -132,7 +133,7 @@ namespace GarvoRia.Tests
         [InlineData(10, "ui-10-raport")]
         [InlineData(12, "ui-12-pauza", "[ui] ESC test:")]
         [InlineData(21, "ui-21-ftp-wynik")]
-        [InlineData(22, "ui-22-bt-lista-dol")]
+        [InlineData(22, "ui-22-bt-lista-dol", "klik = modal otwarty i bez łączenia: TAK")]
         [InlineData(23, "ui-23-opcje-jazdy")]
         [InlineData(29, "ui-29-grupa-na-trasie")]
         [InlineData(5, "ui-5-trasy-szczegoly")]
@@ -143,7 +144,7 @@ namespace GarvoRia.Tests
             var (code, log, dane) = Tryb("", ("-garvoria-shotui " + scena + " " + flaga).TrimEnd().Split(' '));
             Assert.Equal(0, code);
             Pliki(dane, plik + ".png");
-            Assert.DoesNotContain("[ui] BLAD", log);
+            Assert.DoesNotContain("BLAD", log);
             string teksty = File.ReadAllText(Path.Combine(dane, plik + ".png.txt"));
             Assert.NotEqual("", teksty);
             if (wpis != null) Assert.Contains(wpis, log + teksty);
