@@ -213,6 +213,7 @@ namespace GarvoRia
                     case Mode.Dron: return "KAMERA: DRON";
                     case Mode.Flyover: return "";
                     case Mode.Bliska: return "KAMERA: BLISKA";
+                    case Mode.Bok: return "KAMERA: BOK";
                     default: return "KAMERA: ZA PLECAMI";
                 }
             }

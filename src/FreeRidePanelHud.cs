@@ -243,7 +243,7 @@ namespace GarvoRia
                 // are dropped from the end.
                 if (splitRows != null && splits.Count > splitRows.Length)
                     splits.RemoveRange(splitRows.Length, splits.Count - splitRows.Length);
-                kmStartT = t.t; kmPwSum = 0f; kmDt = 0f;
+                if (lastKmIdx == idx) { kmStartT = t.t; kmPwSum = 0f; kmDt = 0f; }
                 RenderSplits();
             }
 

@@ -57,8 +57,8 @@ namespace GarvoRia
                 client.Route(rid, true, r =>
                 {
                     // The callback is dropped if the screen was closed or rebuilt in the meantime.
-                    // A null result for a route other than the one now open is also dropped.
-                    if (canvas == null || !canvas.gameObject.activeSelf || r == null && rid != routeId) return;
+                    // A result for a route other than the one now open is also dropped.
+                    if (canvas == null || !canvas.gameObject.activeSelf || rid != routeId) return;
                     Render(r);
                 });
         }

@@ -449,10 +449,9 @@ namespace GarvoRia
                 // An unparsable distance field leaves dd at 0, since TryParse writes 0 on failure.
                 float.TryParse(f[1], fl, inv, out r.dd);
                 if (f.Length > 2) float.TryParse(f[2], fl, inv, out r.dv);
-                // The default of 3.2 is set before parsing, but a failed parse of a present field
-                // still overwrites it with 0.
+                // The default of 3.2 stays when the field is missing, empty or unparsable.
                 r.wkg = 3.2f;
-                if (f.Length > 3) float.TryParse(f[3], fl, inv, out r.wkg);
+                if (f.Length > 3 && float.TryParse(f[3], fl, inv, out float wkg)) r.wkg = wkg;
                 string sport = f.Length > 5 ? f[5].Trim().ToLowerInvariant() : "";
                 // An empty sport field falls back to the reel's own sport.
                 r.run = sport == "run" || (sport == "" && reelSport == "run");

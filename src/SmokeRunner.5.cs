@@ -90,11 +90,11 @@ namespace GarvoRia
                 frames++;
                 float riderYaw = rider.transform.eulerAngles.y;
                 float lean = rider.Lean;
-                Vector3 ce = cam.transform.eulerAngles;
+                Vector3 ce = cam != null ? cam.transform.eulerAngles : Vector3.zero;
                 // Pitch and roll are mapped from 0..360 to −180..180, so a small roll of 350° is
                 // logged as −10°.
                 float camYaw = ce.y, camPitch = Mathf.DeltaAngle(0, ce.x), camRoll = Mathf.DeltaAngle(0, ce.z);
-                Vector3 camLocal = rider.transform.InverseTransformPoint(cam.transform.position);
+                Vector3 camLocal = cam != null ? rider.transform.InverseTransformPoint(cam.transform.position) : Vector3.zero;
                 float ty = rig != null ? rig.TurnYaw : 0;
                 if (!float.IsNaN(prevRy))
                 {

@@ -90,6 +90,11 @@ namespace GarvoRia.Tests
             Assert.Equal("0,02 KM", Widac(panel.distText));
             Assert.Equal("0 W", Widac(panel.avgPwrText));
             Assert.Equal("00:00:02", Widac(panel.totalTimeText));
+
+            // Two kilometres in one message: each split gets the time since the last one.
+            Telemetria(100f, 2000f, 250f);
+            Assert.Equal(new[] { "2 KM", "36,0 KM/H", "250 W" }, new[] { Widac("Split1/Km"), Widac("Split1/Spd"), Widac("Split1/Pwr") });
+            Assert.Equal(new[] { "1 KM", "36,0 KM/H", "250 W" }, new[] { Widac("Split2/Km"), Widac("Split2/Spd"), Widac("Split2/Pwr") });
         }
 
         [Fact]

@@ -230,6 +230,20 @@ namespace GarvoRia.Tests
         }
 
         [Fact]
+        public void Leaderboards_drop_a_late_answer_for_the_route_opened_before()
+        {
+            var pytania = new List<string>();
+            mostek.OnSend += pytania.Add;
+            Assert.True(Serwery.Czekaj(() => mostek.Connected));
+            SegmentsBootstrap.Screen.Open("wulkan", "Wulkan");
+            int id = JsonUtility.FromJson<BridgeMsg>(pytania.Find(j => j.Contains("/ride/segments/wulkan?boards=1"))).id;
+            SegmentsBootstrap.Screen.Open("malbork", "Castle Malbork");
+            mostek.InjectLocal("{\"type\":\"wpApi\",\"id\":" + id + ",\"code\":200,\"body\":\"{\\\"segments\\\":[{\\\"id\\\":\\\"w-podjazd\\\",\\\"name\\\":\\\"Podjazd na Wulkan\\\"}]}\"}");
+            Assert.Equal("Castle Malbork", Widac("OdcinkiCanvas/Karta/Tytul"));
+            Assert.Equal("Wczytuję odcinki…", Widac("OdcinkiCanvas/Karta/Status"));
+        }
+
+        [Fact]
         public void Card_shows_route_segments_else_League_items_else_game_times()
         {
             string dane = System.IO.Directory.CreateTempSubdirectory("liga-odcinki").FullName;
