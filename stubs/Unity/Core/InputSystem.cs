@@ -1,6 +1,7 @@
 // Stand-in for Unity's Input System package: keyboard, mouse and gamepad state set by the stand-in.
 using System;
 using System.Collections.Generic;
+using UnityEngine.InputSystem.Controls;
 
 namespace UnityEngine.InputSystem
 {
@@ -8,7 +9,10 @@ namespace UnityEngine.InputSystem
     {
         public string name { get; internal set; }
     }
+}
 
+namespace UnityEngine.InputSystem.Controls
+{
     public class ButtonControl : InputControl
     {
         internal bool down;
@@ -36,7 +40,10 @@ namespace UnityEngine.InputSystem
         public float x { get { return value.x; } }
         public float y { get { return value.y; } }
     }
+}
 
+namespace UnityEngine.InputSystem
+{
     public abstract class InputDevice
     {
         public bool added { get; internal set; } = true;
@@ -48,7 +55,7 @@ namespace UnityEngine.InputSystem
         private readonly Dictionary<string, KeyControl> keys = new Dictionary<string, KeyControl>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>A key by its control name ("c", "digit1", "enter", "space", "escape", ...).</summary>
-        public KeyControl this[string control]
+        internal KeyControl this[string control]
         {
             get
             {

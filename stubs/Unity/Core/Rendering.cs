@@ -54,7 +54,7 @@ namespace UnityEngine.Rendering
     /// <summary>The project renders with URP, so its asset is the current pipeline.</summary>
     public static class GraphicsSettings
     {
-        public static RenderPipelineAsset currentRenderPipeline { get; set; } = new Universal.UniversalRenderPipelineAsset();
+        public static RenderPipelineAsset currentRenderPipeline { get; } = new Universal.UniversalRenderPipelineAsset();
     }
 
     public struct ScriptableRenderContext { }
