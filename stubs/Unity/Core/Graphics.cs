@@ -124,10 +124,10 @@ namespace UnityEngine
         public int anisoLevel { get; set; } = 1;
     }
 
-    /// <summary>Pixels kept in memory, bottom row first as in Unity.</summary>
     /// <summary>A sprite asset; nothing is drawn from it.</summary>
     public sealed class Sprite : Object { }
 
+    /// <summary>Pixels kept in memory, bottom row first as in Unity.</summary>
     public sealed class Texture2D : Texture
     {
         internal Color32[] pixels;
