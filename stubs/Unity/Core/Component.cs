@@ -36,10 +36,10 @@ namespace UnityEngine
             if (destroyed) return;
             if (this is Transform) { go.DestroyNow(); return; }
             if (this is Behaviour b) b.DisableNow();
-            DestroyComponent(go.activeInHierarchy);
+            DestroyComponent();
         }
 
-        internal void DestroyComponent(bool wasActive)
+        internal void DestroyComponent()
         {
             if (destroyed) return;
             if (awoken) Messages.Send(this, "OnDestroy");

@@ -200,12 +200,11 @@ namespace UnityEngine
         {
             if (destroyed) return;
             foreach (Transform ch in transform.children.ToArray()) ch.gameObject.DestroyNow();
-            bool wasActive = activeInHierarchy;
             foreach (Component c in Components.ToArray())
             {
                 if (c is Behaviour b) b.DisableNow();
             }
-            foreach (Component c in Components.ToArray()) c.DestroyComponent(wasActive);
+            foreach (Component c in Components.ToArray()) c.DestroyComponent();
             transform.SetParentRaw(null);
             destroyed = true;
             All.Remove(this);
