@@ -26,7 +26,7 @@ namespace UnityEngine
         public bool SetData(float[] values, int offsetSamples)
         {
             if (data == null || values == null || offsetSamples < 0 || offsetSamples * channels + values.Length > data.Length) return false;
-            System.Array.Copy(values, 0, data, offsetSamples * channels, values.Length);
+            Array.Copy(values, 0, data, offsetSamples * channels, values.Length);
             return true;
         }
 
