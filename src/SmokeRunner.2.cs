@@ -349,7 +349,7 @@ namespace GarvoRia
                 if (phase < 2.5f) { yield return new WaitForSeconds(dt); t += dt; continue; }
                 float tw = Time.realtimeSinceStartup;
                 yield return new WaitForSeconds(dt);
-                if (!NookJobsAux.ReelRideActive()) break;
+                if (!ReelShowState.ReelRideActive()) break;
                 // Seconds left until the end of the current cycle; rival positions are
                 // extrapolated across this span.
                 float tSeg = cycle - phase;

@@ -200,7 +200,7 @@ namespace GarvoRia.Tests
             File.Delete(mostek.showReplayPath);
             TelemetryReplay.ShowUrl = "file://" + mostek.showReplayPath;
             router.OpenShowDebug();
-            Assert.True(NookJobsAux.ReelRideActive());
+            Assert.True(ReelShowState.ReelRideActive());
             float kol = 0f;
             for (float t = 0f; !ReelTimeline.Finished(t); t += 0.05f)
             {

@@ -1,7 +1,7 @@
 namespace GarvoRia
 {
     /// <summary>Stan pokazu dla automatu, który go prowadzi.</summary>
-    public static class NookJobsAux
+    public static class ReelShowState
     {
         /// <summary>Pokaz trwa: replay włączony, a zawodnik na wczytanej trasie.</summary>
         public static bool ReelRideActive()
