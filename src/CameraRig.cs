@@ -269,7 +269,7 @@ namespace GarvoRia
             ApplyModeSettings();
         }
         /// Tryby wycofane: Follow, Szeroka i Dron — zamieniane na Bliska.
-        static bool IsRetired(Mode m) { return (int)m == 0 || m == Mode.Szeroka || m == Mode.Dron; }
+        static bool IsRetired(Mode m) { return m == Mode.Follow || m == Mode.Szeroka || m == Mode.Dron; }
 
         public void CycleMode()
         {

@@ -340,7 +340,7 @@ namespace GarvoRia
                 float drawV = Mathf.Clamp(kb.v.GetPreferredValues(v, S(innerW), 0f).y / u, oneLine, twoLines);
                 // The title (15), the gap (6) and the value are centred together in a 107‑unit
                 // tile. A one-line value of 20 gives a top offset of 43.5.
-                float drawT = (107f - drawV) * 0.5f;
+                float drawT = (KomDockH - drawV) * 0.5f;
                 EventUi.TopLeft(kb.t.rectTransform, S(cut), S(drawT), S(innerW), S(15f));
                 EventUi.TopLeft(kb.v.rectTransform, S(cut), S(drawT + 15f + 6f), S(innerW), S(drawV + 2f));
                 // The notch points at the centre of the selected tile. If the selection is not

@@ -33,7 +33,7 @@ namespace GarvoRia
         /// Starts equal to Top, so the first Update only repositions when SegUi.Shift() moves the
         /// card by more than half a unit.
         /// </summary>
-        private float placedY = 230f;
+        private float placedY = Top;
 
         public bool IsShowing => group != null ? group.alpha > 0.05f : false;
 
