@@ -117,7 +117,7 @@ namespace GarvoRia
                     0.12f, 0.96f) * H);
                 // ZoneOf is treated as returning a 1-based zone, hence the minus one when indexing
                 // the colour table.
-                Color32 col = (Color32)WorkoutEditor.ZoneColors[WorkoutMath.ZoneOf(p, ftp) - 1];
+                Color32 col = WorkoutEditor.ZoneColors[WorkoutMath.ZoneOf(p, ftp) - 1];
                 col.a = 235;
                 // Row 0 is the bottom row of a Texture2D, so filling rows from 0 upward draws bars
                 // standing on the lower edge.
@@ -377,7 +377,7 @@ namespace GarvoRia
                 var pts = new List<(float sec, string label)> { (0f, "0") };
                 // Quarter-hour ticks stop before 88% of the duration so the last one does not
                 // collide with the end label; 60 min shows 0, 15, 30, 45 and "60 MIN".
-                for (int m = 15; m * 60 < dur * 0.88f; m += 15) pts.Add(((float)(m * 60), m.ToString()));
+                for (int m = 15; m * 60 < dur * 0.88f; m += 15) pts.Add((m * 60, m.ToString()));
                 pts.Add((dur, Mathf.RoundToInt(dur / 60f) + " MIN"));
                 for (int i = 0; i < pts.Count; i++)
                 {

@@ -62,12 +62,12 @@ namespace GarvoRia
             {
                 int idx = i;
                 string nazwa = routes.routeNames != null && i < routes.routeNames.Length ? routes.routeNames[i] : routes.routeIds[i];
-                wiersze.Add(("Trasa-" + routes.routeIds[i], nazwa, (UnityEngine.Events.UnityAction)(() =>
+                wiersze.Add(("Trasa-" + routes.routeIds[i], nazwa, () =>
                 {
                     if (routes.Selected != idx) routes.Select(idx);
                     WorkoutRun.Arm(def);
                     menu.UiStartWorkoutRide();
-                })));
+                }));
             }
             Wiersze(pickerRoot, wiersze);
         }
