@@ -16,7 +16,7 @@ namespace GarvoRia
         static readonly Color Tlo = new Color(0.05f, 0.07f, 0.10f, 0.85f);
         static readonly Color TloWiersza = new Color(1f, 1f, 1f, 0.06f);
         static readonly Color Etykieta = new Color(0.73f, 0.75f, 0.78f, 1f);
-        static readonly Color Akcent = new Color(0.79f, 0.96f, 0.01f, 1f);
+        static readonly Color Akcent = HudSkin.Lime;
 
         public static HudV3Controller Zbuduj(GameObject hudCanvas, BridgeClient mostek, CameraRig kamera)
         {
