@@ -297,17 +297,16 @@ namespace GarvoRia
                 // SetGateOff.
                 if (rc.index >= 0 && rc.index < cyc.Count)
                 {
-                    var parowane = catalog.InCycle(cyc[rc.index]);
-                    int paru = 0, wezgrane = 0;
-                    foreach (RouteEntry ce in parowane)
+                    int grywalne = 0, wylaczone = 0;
+                    foreach (RouteEntry ce in catalog.InCycle(cyc[rc.index]))
                         if (ce.routeIndex >= 0)
                         {
-                            paru++;
-                            if (IsDisabled(ce.routeId)) wezgrane++;
+                            grywalne++;
+                            if (IsDisabled(ce.routeId)) wylaczone++;
                         }
                     // A cycle with no playable routes (all routeIndex < 0) stays visible. It hides
                     // only when every playable route is disabled.
-                    off = paru > 0 && wezgrane == paru;
+                    off = grywalne > 0 && wylaczone == grywalne;
                 }
                 browser.SetGateOff(rc.index, off);
             }
