@@ -62,7 +62,7 @@ namespace GarvoRia
                     + string.Join(",", KafleGora) + " · NOWA " + string.Join(",", Nowe));
         }
 
-         static string[] ArgLista(string flaga)
+        static string[] ArgLista(string flaga)
         {
             string[] a = Environment.GetCommandLineArgs();
             // Stops one short of the end, so a flag given as the last argument without a value is
@@ -216,7 +216,7 @@ namespace GarvoRia
             // can rely on catalog being set.
             if (catalog == null || browser == null) return;
             /* flaga do testu, bez WordPressa: -garvoria-kafle id,id,id */
-              string[] ak = ArgLista("-garvoria-kafle");
+            string[] ak = ArgLista("-garvoria-kafle");
             string[] an = ArgLista("-garvoria-nowe");
             if (ak != null || an != null)
                 UstawKafle(ak ?? an, an);
