@@ -112,8 +112,7 @@ namespace GarvoRia
         /// <summary>Minimapa w prawym górnym rogu HudCanvas: okno, punkty trasy, kropki, dymek, przycisk przybliżenia.</summary>
         public static MinimapHud Zbuduj(GameObject hud, RouteManager routes)
         {
-            Graphic tlo = EventUi.Fill(hud.transform, "Minimap", EventUi.CardBg, false);
-            RectTransform okno = tlo.rectTransform;
+            RectTransform okno = EventUi.Fill(hud.transform, "Minimap", EventUi.CardBg, false).rectTransform;
             EventUi.Place(okno, Vector2.one, Vector2.one, new Vector2(-24f, -24f), new Vector2(360f, 360f));
             MinimapHud m = okno.gameObject.AddComponent<MinimapHud>();
             m.routes = routes;

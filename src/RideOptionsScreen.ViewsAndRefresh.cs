@@ -61,8 +61,7 @@ namespace GarvoRia
             var btn = rt.gameObject.AddComponent<Button>();
             btn.targetGraphic = card;
             btn.transition = Selectable.Transition.None;
-            var dd = d;
-            btn.onClick.AddListener(() => { TreningWybierz(dd); });
+            btn.onClick.AddListener(() => { TreningWybierz(d); });
 
             float tw = w - 4 - 12 - 124 - 26;
             var title = EventUi.Text(fill, "T", string.IsNullOrEmpty(d.name) ? "Trening" : d.name,
