@@ -147,9 +147,8 @@ namespace GarvoRia
                 }
                 y += 4;
                 float j = kom ? 40 : pion ? 54 : 48;
-                TMP_Text bs;
                 EventUi.TopLeft(EventUi.Button(warContent, "TreningNowy", "+  UTWÓRZ TRENING",
-                                               EventUi.BtnStyle.Ghost, TreningUtworz, out bs, S(kom ? 13 : 16), 12).transform as RectTransform, 0, S(y), S(w), S(j));
+                                               EventUi.BtnStyle.Ghost, TreningUtworz, out _, S(kom ? 13 : 16), 12).transform as RectTransform, 0, S(y), S(w), S(j));
                 y += j + KomDockGap;
             }
             else if (extra == "trasy") // wybór tras dla jazdy na kilku trasach
@@ -225,7 +224,7 @@ namespace GarvoRia
                 y += wys + KomDockGap;
                 float j = kom ? 40 : pion ? 54 : 48;
                 EventUi.TopLeft(EventUi.Button(warContent, "CdaMail", "NAPISZ NA " + CdaMail,
-                                               EventUi.BtnStyle.Blue, CdaNapisz, out TMP_Text bs, S(kom ? 13 : 16), 12).transform as RectTransform,
+                                               EventUi.BtnStyle.Blue, CdaNapisz, out _, S(kom ? 13 : 16), 12).transform as RectTransform,
                                 0, S(y), S(w), S(j));
                 y += j + 12;
             }
