@@ -62,7 +62,7 @@ namespace GarvoRia
                     + string.Join(",", KafleGora) + " · NOWA " + string.Join(",", Nowe));
         }
 
-         static string[] ArgLista(string flaga)
+        static string[] ArgLista(string flaga)
         {
             string[] a = Environment.GetCommandLineArgs();
             // Stops one short of the end, so a flag given as the last argument without a value is
@@ -216,7 +216,7 @@ namespace GarvoRia
             // can rely on catalog being set.
             if (catalog == null || browser == null) return;
             /* flaga do testu, bez WordPressa: -garvoria-kafle id,id,id */
-              string[] ak = ArgLista("-garvoria-kafle");
+            string[] ak = ArgLista("-garvoria-kafle");
             string[] an = ArgLista("-garvoria-nowe");
             if (ak != null || an != null)
                 UstawKafle(ak ?? an, an);
@@ -297,17 +297,16 @@ namespace GarvoRia
                 // SetGateOff.
                 if (rc.index >= 0 && rc.index < cyc.Count)
                 {
-                    var parowane = catalog.InCycle(cyc[rc.index]);
-                    int paru = 0, wezgrane = 0;
-                    foreach (RouteEntry ce in parowane)
+                    int grywalne = 0, wylaczone = 0;
+                    foreach (RouteEntry ce in catalog.InCycle(cyc[rc.index]))
                         if (ce.routeIndex >= 0)
                         {
-                            paru++;
-                            if (IsDisabled(ce.routeId)) wezgrane++;
+                            grywalne++;
+                            if (IsDisabled(ce.routeId)) wylaczone++;
                         }
                     // A cycle with no playable routes (all routeIndex < 0) stays visible. It hides
                     // only when every playable route is disabled.
-                    off = paru > 0 && wezgrane == paru;
+                    off = grywalne > 0 && wylaczone == grywalne;
                 }
                 browser.SetGateOff(rc.index, off);
             }
