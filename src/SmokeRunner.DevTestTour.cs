@@ -198,7 +198,7 @@ namespace GarvoRia
             var gate = UnityEngine.Object.FindFirstObjectByType<LoginGate>(FindObjectsInactive.Include);
             if (gate != null && gate.loginRoot != null && gate.loginRoot.activeSelf)
                 gate.loginRoot.SetActive(false);
-            // oracle-tour-lookat: wyłącz CameraRig, żeby jego pętla nie nadpisywała
+            // Wyłącz CameraRig, żeby jego pętla nie nadpisywała
             // ustawianej ręcznie kamery.
             if (!string.IsNullOrEmpty(tourLookAt) && rm.cameraRig != null)
                 rm.cameraRig.enabled = false;
@@ -250,7 +250,7 @@ namespace GarvoRia
                 var cam = rm.cameraRig;
                 if (cam != null)
                 {
-                    // oracle-tour-lookat: kadry 0-3 z 300 m od celu (N/E/S/W, wys. 150 m),
+                    // Kadry 0-3 z 300 m od celu (N/E/S/W, wys. 150 m),
                     // dalsze z pozycji ridera na wys. 2.2 m — kamera celuje w obiekt.
                     // Bez celu — klasyczna kamera za riderem.
                     var lookObj = !string.IsNullOrEmpty(tourLookAt) ? GameObject.Find(tourLookAt) : null;
