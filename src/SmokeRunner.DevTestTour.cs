@@ -132,8 +132,8 @@ namespace GarvoRia
             yield return new WaitForSeconds(0.5f);
             // --- koła MUSZĄ się kręcić: czytamy BikeSync.wheels[0].localRotation
             // przez 30 klatek i sumujemy kąt obrotu.
-            BikeSync bsText = rider.GetComponentInChildren<BikeSync>();
-            var wheelT = bsText != null && bsText.wheels != null && bsText.wheels.Length > 0 ? bsText.wheels[0] : null;
+            BikeSync bikeSync = rider.GetComponentInChildren<BikeSync>();
+            var wheelT = bikeSync != null && bikeSync.wheels != null && bikeSync.wheels.Length > 0 ? bikeSync.wheels[0] : null;
             float spin = 0f;
             if (wheelT != null)
             {

@@ -276,8 +276,8 @@ namespace GarvoRia
         { // probe for the look bug: dump what the own rider (and each remote) is actually wearing — clothes texture + hashCode identity, helmet mesh, skin colour, so a pass or fail needs no visual judgement
             System.Text.StringBuilder sb = new System.Text.StringBuilder("[lookshot] " + when + ":");
             List<GameObject> targets = new List<GameObject>();
-            GameObject hud = GameObject.Find("Rider");
-            if (hud != null) targets.Add(hud);
+            GameObject rider = GameObject.Find("Rider");
+            if (rider != null) targets.Add(rider);
             foreach (Transform t in FindObjectsByType<Transform>(FindObjectsSortMode.None))
                 if (t.name.StartsWith("RemoteRider_")) targets.Add(t.gameObject);
             foreach (GameObject go in targets)
