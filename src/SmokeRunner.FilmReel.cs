@@ -112,7 +112,7 @@ namespace GarvoRia
             foreach (var seg in reelSegs)
             {
                 var parts = seg.Split(':');
-                float imm = parts.Length > 0 && float.TryParse(parts[0], NumberStyles.Float, inv, out var v0) ? v0 : 0.05f;
+                float km = parts.Length > 0 && float.TryParse(parts[0], NumberStyles.Float, inv, out var v0) ? v0 : 0.05f;
                 float to = parts.Length > 1 && float.TryParse(parts[1], NumberStyles.Float, inv, out var tv) ? tv : 5f;
                 string cam = parts.Length > 2 ? parts[2].ToLowerInvariant() : "follow";
                 var mode = CameraRig.Mode.Follow;
@@ -124,7 +124,7 @@ namespace GarvoRia
                 if (rm.cameraRig != null) rm.cameraRig.SetMode(mode);
                 // Start distance in metres, kept at least 5 m from the start and 50 m before the
                 // end so the run-up and look-ahead stay on the path. For "2.5" this gives 2500 m.
-                float d = Mathf.Clamp(imm * 1000f, 5f, len - 50f);
+                float d = Mathf.Clamp(km * 1000f, 5f, len - 50f);
                 System.Action<ScriptableRenderContext, Camera> camCb = null;
                 if (cam == "przod" && rm.cameraRig != null)
                 {
@@ -153,8 +153,8 @@ namespace GarvoRia
                 }
                 else if (cam == "statyw" && rm.cameraRig != null)
                 {
-                    float kmK = ReelPole(parts, 3, imm + 0.06f), bokK = ReelPole(parts, 4, 4f), hK = ReelPole(parts, 5, 1.7f);
-                    float kmC = ReelPole(parts, 6, imm + 0.03f), bokC = ReelPole(parts, 7, 0f), hC = ReelPole(parts, 8, 1.1f);
+                    float kmK = ReelPole(parts, 3, km + 0.06f), bokK = ReelPole(parts, 4, 4f), hK = ReelPole(parts, 5, 1.7f);
+                    float kmC = ReelPole(parts, 6, km + 0.03f), bokC = ReelPole(parts, 7, 0f), hC = ReelPole(parts, 8, 1.1f);
                     float sled = ReelPole(parts, 9, 0.3f);   // śledzenie kolarza statywem
                     var camS0 = rm.cameraRig.GetComponent<Camera>();
                     camCb = (ctx, cam0) =>
@@ -213,11 +213,11 @@ namespace GarvoRia
                     }
                     Debug.Log($"[reel] boty gry: {reelBots} od {d:0} m, gracz {vEst * 3.6f:0.0} km/h");
                 }
-                string dir1 = Path.Combine(dir, $"{reelRouteId}_{imm.ToString("F2", inv)}_{cam}");
+                string dir1 = Path.Combine(dir, $"{reelRouteId}_{km.ToString("F2", inv)}_{cam}");
                 Directory.CreateDirectory(dir1);
                 int n = Mathf.RoundToInt(to * FPS);
                 int padM = Mathf.RoundToInt(3f * FPS);   // klatki rozbiegu przed zapisem
-                Debug.Log($"[reel] {reelRouteId} km {imm:F2} · {to:F1} s · kamera {cam} · {reelWatts:F0} W · v0 {vEst * 3.6f:F1} km/h -> {dir1}");
+                Debug.Log($"[reel] {reelRouteId} km {km:F2} · {to:F1} s · kamera {cam} · {reelWatts:F0} W · v0 {vEst * 3.6f:F1} km/h -> {dir1}");
                 var regData = ReelRivals();
 
                 // Fotoradar: pole "fired" i metoda Fire są prywatne — przez refleksję.
@@ -232,7 +232,7 @@ namespace GarvoRia
                 }
                 // Must equal the start distance so a camera right at the start is not treated as
                 // already crossed.
-                float prevZ = d;
+                float prevD = d;
 
                 if (regData.Count > 0)
                 {
@@ -248,7 +248,7 @@ namespace GarvoRia
                 Time.captureFramerate = Mathf.RoundToInt(FPS);
                 // Seeded from the start kilometre so each segment produces the same power noise on
                 // every run.
-                var rng = new System.Random(Mathf.RoundToInt(imm * 1000f));
+                var rng = new System.Random(Mathf.RoundToInt(km * 1000f));
                 float regT = 0f, avgSec = reelWatts;
                 // Frames with negative f are a run-up: telemetry, rivals and speed cameras
                 // advance, but nothing is written, so the first saved frame already shows motion.
@@ -297,11 +297,11 @@ namespace GarvoRia
                     {
                         for (int si = 0; si < radar.stacje.Count; si++)
                         {
-                            float km = radar.stacje[si].km * 1000f - radar.wyzwolM;
+                            float triggerM = radar.stacje[si].km * 1000f - radar.wyzwolM;
                             // A camera fires only when this frame crosses its trigger point
-                            // (station minus wyzwolM); checking prevZ keeps it from firing again
+                            // (station minus wyzwolM); checking prevD keeps it from firing again
                             // on later frames past the point.
-                            if (prevZ < km && d >= km)
+                            if (prevD < triggerM && d >= triggerM)
                             {
                                 // The private set of fired stations is shared with the camera's
                                 // own logic, so adding the index first stops the game firing the
@@ -315,7 +315,7 @@ namespace GarvoRia
                             }
                         }
                     }
-                    prevZ = d;
+                    prevD = d;
                     // Popup profilu rywala: tsSek|nick|...|meta|ranga|notka
                     if (!string.IsNullOrEmpty(reelProfil) && f >= 0)
                     {
