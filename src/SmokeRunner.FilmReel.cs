@@ -270,7 +270,7 @@ namespace GarvoRia
                     // Running ignores power; speed follows reelV with a small wobble, or when
                     // reelStart is positive ramps up linearly from zero after the first second of
                     // the segment.
-                    if (reelSport == "run") { target = 0f; avgSec = 0f; vEst = reelV + 0.08f * Mathf.Sin(sim * 0.5f); if (reelStart > 0f) vEst = reelV * Mathf.Clamp01(((float)f / FPS - 1f) / reelStart); }
+                    if (reelSport == "run") { target = 0f; avgSec = 0f; vEst = reelV + 0.08f * Mathf.Sin(sim * 0.5f); if (reelStart > 0f) vEst = reelV * Mathf.Clamp01((f / FPS - 1f) / reelStart); }
                     else vEst = Mathf.Clamp(vEst + (target / Mathf.Max(vEst, 1f) - pM) / 83.5f * dt, 1.5f, 22f);
                     // Distance never passes 5 m before the end of the route.
                     d = Mathf.Min(d + vEst * dt, len - 5f);
