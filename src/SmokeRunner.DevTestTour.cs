@@ -227,7 +227,7 @@ namespace GarvoRia
             // Zoom minimapy zmieniany w trakcie przelotu; na końcu przywracany.
             var mini = UnityEngine.Object.FindFirstObjectByType<MinimapHud>(FindObjectsInactive.Include);
             // Read before the loop cycles the zoom. Defaults to 1 when nothing was saved.
-            int zoomWas = PlayerPrefs.GetInt("liga.minimap.zoom", 1);
+            int zoomWas = PlayerPrefs.GetInt(MinimapHud.Klucz, 1);
             float[] frac = { 0.002f, 0.06f, 0.16f, 0.3f, 0.5f, 0.7f, 0.86f, 0.995f };
             // In slice mode the 8 shots are spread evenly from km0 to km1 and clamped to the
             // route. For example, km0 = 2 and km1 = 9 give 2000, 3000, …, 9000 m.
@@ -330,7 +330,7 @@ namespace GarvoRia
                 yield return new WaitForSeconds(0.5f); // dopisz zrzut, zanim ruszy następny kadr
             }
 
-            PlayerPrefs.SetInt("liga.minimap.zoom", zoomWas); // przywróć zoom, z którym przyszedł user
+            PlayerPrefs.SetInt(MinimapHud.Klucz, zoomWas); // przywróć zoom, z którym przyszedł user
             yield return new WaitForSeconds(1.5f);
             Application.Quit(0);
         }

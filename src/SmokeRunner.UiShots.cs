@@ -988,7 +988,7 @@ namespace GarvoRia
                     {
                         // The previous model is saved before overriding it, with "" meaning the
                         // key was not set. The shared tail uses this to restore or delete the key.
-                        modelRestore = UnityEngine.PlayerPrefs.GetString("liga.garage.model", "");
+                        modelRestore = UnityEngine.PlayerPrefs.GetString(RiderFit.Klucz, "");
                         RiderFit.SetModelGracza(RiderFit.ParseModel(garageModel));
                     }
                     GarderobaNaZrzut();
@@ -1225,9 +1225,9 @@ namespace GarvoRia
                 // An empty saved value means the key did not exist before, so it is deleted
                 // instead of being written back as an empty string.
                 if (modelRestore == "")
-                    UnityEngine.PlayerPrefs.DeleteKey("liga.garage.model");
+                    UnityEngine.PlayerPrefs.DeleteKey(RiderFit.Klucz);
                 else
-                    UnityEngine.PlayerPrefs.SetString("liga.garage.model", modelRestore);
+                    UnityEngine.PlayerPrefs.SetString(RiderFit.Klucz, modelRestore);
                 UnityEngine.PlayerPrefs.Save();
             }
             GarderobaPoZrzucie();
