@@ -297,7 +297,7 @@ namespace GarvoRia
 
             float w45 = WorkoutRun.TargetAt(t9 + 40f);
             // Forty seconds past the 840 s test the target should be the 75 W cooldown.
-            bool okCooldown = Mathf.Abs(w45 - 75f) < 0.5f;
+            bool okCooldown = Mathf.Abs(w45 - FtpTestRun.SchladzanieW) < 0.5f;
 
             fhud.UiFinishNow();
             yield return null;
