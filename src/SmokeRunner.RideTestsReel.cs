@@ -10,7 +10,7 @@ namespace GarvoRia
     {
         static WorkoutDef SampleBieg2()
         {
-            var d = new WorkoutDef { id = "wb-demo-tempo", name = "Niedzielne tempo 3 × 2 km",
+            return new WorkoutDef { id = "wb-demo-tempo", name = "Niedzielne tempo 3 × 2 km",
                 sport = "run", blocks = new[] {
                 new WorkoutBlock { type = 0, segs = new[] {
                     new WorkoutSeg { dur = 720, w = 380 } } },
@@ -19,12 +19,11 @@ namespace GarvoRia
                     new WorkoutSeg { dur = 180, w = 420 } } },
                 new WorkoutBlock { type = 1, segs = new[] {
                     new WorkoutSeg { dur = 420, w = 360, w2 = 420 } } }, } };
-            return d;
         }
 
         static WorkoutDef SampleWorkout2()
         {
-            var d = new WorkoutDef { id = "demo-ss", name = "Sweet Spot 3×10", blocks = new[] {
+            return new WorkoutDef { id = "demo-ss", name = "Sweet Spot 3×10", blocks = new[] {
                 new WorkoutBlock { type = 1, segs = new[] {
                     new WorkoutSeg { dur = 600, w = 100, w2 = 180 } } },
                 new WorkoutBlock { type = 2, reps = 3, segs = new[] {
@@ -32,7 +31,6 @@ namespace GarvoRia
                     new WorkoutSeg { dur = 300, w = 140 } } },
                 new WorkoutBlock { type = 1, segs = new[] {
                     new WorkoutSeg { dur = 300, w = 160, w2 = 100 } } }, } };
-            return d;
         }
 
         IEnumerator ZrzutEkranu(string nazwa)
