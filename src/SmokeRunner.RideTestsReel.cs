@@ -269,8 +269,7 @@ namespace GarvoRia
             }
             yield return null; yield return null;   // widok odświeża się w Update
             // kolejne 20 s: moc z celu przy 88 rpm
-            float t9 = tEnd;
-            for (float t = t9 + 0.5f; t <= t9 + 20f; t += 0.5f)
+            for (float t = tEnd + 0.5f; t <= tEnd + 20f; t += 0.5f)
                 bridge.InjectLocal(frame(t, WorkoutRun.TargetAt(t), 88f, false, ""));
             yield return null;
             yield return null;
@@ -279,7 +278,7 @@ namespace GarvoRia
             bool warned = false;
             // Power 100 W at 40 rpm for up to 13.5 s; the loop stops as soon as the HUD refuses,
             // and the warning must show before that.
-            for (float t = t9 + 20.5f; t <= t9 + 34f; t += 0.5f)   // 13.5 s pod progiem
+            for (float t = tEnd + 20.5f; t <= tEnd + 34f; t += 0.5f)   // 13.5 s pod progiem
             {
                 bridge.InjectLocal(frame(t, 100f, 40f, false, ""));
                 yield return null;   // widok aktualizuje się w Update
@@ -293,7 +292,7 @@ namespace GarvoRia
             yield return null;
             bool okWarn = warned, okRefused = fhud.DebugRefused;
 
-            float w45 = WorkoutRun.TargetAt(t9 + 40f);
+            float w45 = WorkoutRun.TargetAt(tEnd + 40f);
             // Forty seconds past the 840 s test the target should be the 75 W cooldown.
             bool okCooldown = Mathf.Abs(w45 - FtpTestRun.SchladzanieW) < 0.5f;
 
@@ -308,7 +307,7 @@ namespace GarvoRia
             // The ftpmark message sent to the bridge must carry the same FTP as the outcome.
             bool okMarkFtp = okMark && oc != null && ftpmarkJson.Contains("\"ftpW\":" + oc.ftpW);
             // wynik jazdy otwiera panel wyniku
-            bridge.InjectLocal("{\"type\":\"result\",\"timeSec\":" + (t9 + 40f).ToString("0.#", inv) +
+            bridge.InjectLocal("{\"type\":\"result\",\"timeSec\":" + (tEnd + 40f).ToString("0.#", inv) +
                 ",\"distanceM\":3500,\"avgW\":180,\"maxW\":270,\"avgHr\":150,\"maxHr\":170,\"avgCadence\":85,\"wkg\":2.4,\"kg\":75,\"completed\":false}");
             yield return new WaitForSeconds(1.5f);
             bool okPanel = fpanel.panel != null && fpanel.panel.activeSelf;
