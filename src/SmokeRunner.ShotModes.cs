@@ -164,7 +164,7 @@ namespace GarvoRia
             Application.Quit(0);
         }
 
-        // -garvoria-rideshot [wariant]: free ride on 'malbork', four screenshots 0.25 m apart along the route.
+        // -garvoria-shotride [wariant]: free ride on 'malbork', four screenshots 0.25 m apart along the route.
         private IEnumerator RideShotRoutine()
         {
             yield return new WaitForSeconds(3f);
@@ -253,7 +253,7 @@ namespace GarvoRia
             Application.Quit(0);
         }
 
-        // -garvoria-stroj: zrzut okienka z nowym strojem (z -garvoria-bieg w dyscyplinie bieg).
+        // -garvoria-strojshot: zrzut okienka z nowym strojem (z -garvoria-bieg w dyscyplinie bieg).
         private IEnumerator StrojShotRoutine()
         {
             // Set before the wait so the demo popup opens in the run discipline.
