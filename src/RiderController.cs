@@ -12,10 +12,10 @@ namespace GarvoRia
         /// <summary>FTP [W], od którego liczony jest gaz DevDrive.</summary>
         private const float DevFtp = 250f;
         /// <summary>m·g [N] zawodnika z rowerem (83,5 kg).</summary>
-        private const float CiezarN = 819.135f;
-        private const float OporToczenia = 0.004f;
+        internal const float CiezarN = 819.135f;
+        internal const float OporToczenia = 0.004f;
         /// <summary>½·ρ·CdA [kg/m].</summary>
-        private const float OporPowietrza = 0.192f;
+        internal const float OporPowietrza = 0.192f;
         private const float MaxPredkosc = 25f;
         /// <summary>Stała czasowa [s] wygładzenia prędkości i kadencji.</summary>
         private const float TauPredkosci = 0.8f;

@@ -184,7 +184,7 @@ namespace GarvoRia
                     // balance used per frame, so the rider enters the segment already near steady
                     // state instead of accelerating from a standstill. Result is held to 1.5–20
                     // m/s.
-                    float gr = Mathf.Atan(path.GradeAt(d)), vm = 819.135f * (Mathf.Sin(gr) + 0.004f * Mathf.Cos(gr)) + 0.192f * vEst * vEst;
+                    float gr = Mathf.Atan(path.GradeAt(d)), vm = RiderController.CiezarN * (Mathf.Sin(gr) + RiderController.OporToczenia * Mathf.Cos(gr)) + RiderController.OporPowietrza * vEst * vEst;
                     vEst = Mathf.Clamp(vEst + (reelWatts / Mathf.Max(vEst, 1f) - vm) / 83.5f * 0.5f, 1.5f, 20f);
                 }
                 if (reelSport == "run") vEst = reelV;
@@ -266,7 +266,7 @@ namespace GarvoRia
                     // Resistive force in newtons: gravity plus rolling term for the slope angle,
                     // plus aerodynamic drag 0.192·v². At 0 % grade and 10 m/s this is about 3.3 +
                     // 19.2 = 22.5 N.
-                    float pM = 819.135f * (Mathf.Sin(alpha) + 0.004f * Mathf.Cos(alpha)) + 0.192f * vEst * vEst;
+                    float pM = RiderController.CiezarN * (Mathf.Sin(alpha) + RiderController.OporToczenia * Mathf.Cos(alpha)) + RiderController.OporPowietrza * vEst * vEst;
                     // Running ignores power; speed follows reelV with a small wobble, or when
                     // reelStart is positive ramps up linearly from zero after the first second of
                     // the segment.
