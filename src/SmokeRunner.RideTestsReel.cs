@@ -10,7 +10,7 @@ namespace GarvoRia
     {
         static WorkoutDef SampleBieg2()
         {
-            var d = new WorkoutDef { id = "wb-demo-tempo", name = "Niedzielne tempo 3 × 2 km",
+            return new WorkoutDef { id = "wb-demo-tempo", name = "Niedzielne tempo 3 × 2 km",
                 sport = "run", blocks = new[] {
                 new WorkoutBlock { type = 0, segs = new[] {
                     new WorkoutSeg { dur = 720, w = 380 } } },
@@ -19,12 +19,11 @@ namespace GarvoRia
                     new WorkoutSeg { dur = 180, w = 420 } } },
                 new WorkoutBlock { type = 1, segs = new[] {
                     new WorkoutSeg { dur = 420, w = 360, w2 = 420 } } }, } };
-            return d;
         }
 
         static WorkoutDef SampleWorkout2()
         {
-            var d = new WorkoutDef { id = "demo-ss", name = "Sweet Spot 3×10", blocks = new[] {
+            return new WorkoutDef { id = "demo-ss", name = "Sweet Spot 3×10", blocks = new[] {
                 new WorkoutBlock { type = 1, segs = new[] {
                     new WorkoutSeg { dur = 600, w = 100, w2 = 180 } } },
                 new WorkoutBlock { type = 2, reps = 3, segs = new[] {
@@ -32,7 +31,6 @@ namespace GarvoRia
                     new WorkoutSeg { dur = 300, w = 140 } } },
                 new WorkoutBlock { type = 1, segs = new[] {
                     new WorkoutSeg { dur = 300, w = 160, w2 = 100 } } }, } };
-            return d;
         }
 
         IEnumerator ZrzutEkranu(string nazwa)
@@ -271,8 +269,7 @@ namespace GarvoRia
             }
             yield return null; yield return null;   // widok odświeża się w Update
             // kolejne 20 s: moc z celu przy 88 rpm
-            float t9 = tEnd;
-            for (float t = t9 + 0.5f; t <= t9 + 20f; t += 0.5f)
+            for (float t = tEnd + 0.5f; t <= tEnd + 20f; t += 0.5f)
                 bridge.InjectLocal(frame(t, WorkoutRun.TargetAt(t), 88f, false, ""));
             yield return null;
             yield return null;
@@ -281,7 +278,7 @@ namespace GarvoRia
             bool warned = false;
             // Power 100 W at 40 rpm for up to 13.5 s; the loop stops as soon as the HUD refuses,
             // and the warning must show before that.
-            for (float t = t9 + 20.5f; t <= t9 + 34f; t += 0.5f)   // 13.5 s pod progiem
+            for (float t = tEnd + 20.5f; t <= tEnd + 34f; t += 0.5f)   // 13.5 s pod progiem
             {
                 bridge.InjectLocal(frame(t, 100f, 40f, false, ""));
                 yield return null;   // widok aktualizuje się w Update
@@ -295,9 +292,9 @@ namespace GarvoRia
             yield return null;
             bool okWarn = warned, okRefused = fhud.DebugRefused;
 
-            float w45 = WorkoutRun.TargetAt(t9 + 40f);
+            float w45 = WorkoutRun.TargetAt(tEnd + 40f);
             // Forty seconds past the 840 s test the target should be the 75 W cooldown.
-            bool okCooldown = Mathf.Abs(w45 - 75f) < 0.5f;
+            bool okCooldown = Mathf.Abs(w45 - FtpTestRun.SchladzanieW) < 0.5f;
 
             fhud.UiFinishNow();
             yield return null;
@@ -310,7 +307,7 @@ namespace GarvoRia
             // The ftpmark message sent to the bridge must carry the same FTP as the outcome.
             bool okMarkFtp = okMark && oc != null && ftpmarkJson.Contains("\"ftpW\":" + oc.ftpW);
             // wynik jazdy otwiera panel wyniku
-            bridge.InjectLocal("{\"type\":\"result\",\"timeSec\":" + (t9 + 40f).ToString("0.#", inv) +
+            bridge.InjectLocal("{\"type\":\"result\",\"timeSec\":" + (tEnd + 40f).ToString("0.#", inv) +
                 ",\"distanceM\":3500,\"avgW\":180,\"maxW\":270,\"avgHr\":150,\"maxHr\":170,\"avgCadence\":85,\"wkg\":2.4,\"kg\":75,\"completed\":false}");
             yield return new WaitForSeconds(1.5f);
             bool okPanel = fpanel.panel != null && fpanel.panel.activeSelf;

@@ -132,8 +132,8 @@ namespace GarvoRia
             yield return new WaitForSeconds(0.5f);
             // --- koła MUSZĄ się kręcić: czytamy BikeSync.wheels[0].localRotation
             // przez 30 klatek i sumujemy kąt obrotu.
-            BikeSync bsText = rider.GetComponentInChildren<BikeSync>();
-            var wheelT = bsText != null && bsText.wheels != null && bsText.wheels.Length > 0 ? bsText.wheels[0] : null;
+            BikeSync bikeSync = rider.GetComponentInChildren<BikeSync>();
+            var wheelT = bikeSync != null && bikeSync.wheels != null && bikeSync.wheels.Length > 0 ? bikeSync.wheels[0] : null;
             float spin = 0f;
             if (wheelT != null)
             {
@@ -198,7 +198,7 @@ namespace GarvoRia
             var gate = UnityEngine.Object.FindFirstObjectByType<LoginGate>(FindObjectsInactive.Include);
             if (gate != null && gate.loginRoot != null && gate.loginRoot.activeSelf)
                 gate.loginRoot.SetActive(false);
-            // oracle-tour-lookat: wyłącz CameraRig, żeby jego pętla nie nadpisywała
+            // Wyłącz CameraRig, żeby jego pętla nie nadpisywała
             // ustawianej ręcznie kamery.
             if (!string.IsNullOrEmpty(tourLookAt) && rm.cameraRig != null)
                 rm.cameraRig.enabled = false;
@@ -227,7 +227,7 @@ namespace GarvoRia
             // Zoom minimapy zmieniany w trakcie przelotu; na końcu przywracany.
             var mini = UnityEngine.Object.FindFirstObjectByType<MinimapHud>(FindObjectsInactive.Include);
             // Read before the loop cycles the zoom. Defaults to 1 when nothing was saved.
-            int zoomWas = PlayerPrefs.GetInt("liga.minimap.zoom", 1);
+            int zoomWas = PlayerPrefs.GetInt(MinimapHud.Klucz, 1);
             float[] frac = { 0.002f, 0.06f, 0.16f, 0.3f, 0.5f, 0.7f, 0.86f, 0.995f };
             // In slice mode the 8 shots are spread evenly from km0 to km1 and clamped to the
             // route. For example, km0 = 2 and km1 = 9 give 2000, 3000, …, 9000 m.
@@ -250,7 +250,7 @@ namespace GarvoRia
                 var cam = rm.cameraRig;
                 if (cam != null)
                 {
-                    // oracle-tour-lookat: kadry 0-3 z 300 m od celu (N/E/S/W, wys. 150 m),
+                    // Kadry 0-3 z 300 m od celu (N/E/S/W, wys. 150 m),
                     // dalsze z pozycji ridera na wys. 2.2 m — kamera celuje w obiekt.
                     // Bez celu — klasyczna kamera za riderem.
                     var lookObj = !string.IsNullOrEmpty(tourLookAt) ? GameObject.Find(tourLookAt) : null;
@@ -330,7 +330,7 @@ namespace GarvoRia
                 yield return new WaitForSeconds(0.5f); // dopisz zrzut, zanim ruszy następny kadr
             }
 
-            PlayerPrefs.SetInt("liga.minimap.zoom", zoomWas); // przywróć zoom, z którym przyszedł user
+            PlayerPrefs.SetInt(MinimapHud.Klucz, zoomWas); // przywróć zoom, z którym przyszedł user
             yield return new WaitForSeconds(1.5f);
             Application.Quit(0);
         }
