@@ -83,7 +83,7 @@ namespace GarvoRia.Tests
         [Fact]
         public void A_workout_ride_sends_ERG_targets_skips_a_step_and_ends_completed_with_the_report()
         {
-            using Serwery s = Serwery.Z("--speed", "10");
+            using Serwery s = Serwery.Z("--speed", "5");
             WorkoutLog.Zapisz(new WorkoutDef { id = "wt-erg", name = "Test ERG", blocks = new[] {
                 new WorkoutBlock { segs = new[] { new WorkoutSeg { dur = 30, w = 150 } } },
                 new WorkoutBlock { type = 1, segs = new[] { new WorkoutSeg { dur = 30, w = 150, w2 = 250 } } },
